@@ -37,6 +37,11 @@ namespace GarriTec
             Five = 4,
             Windup = 5,
             Hug = 6,
+            Relax = 7,
+            Lap = 8,
+            Point = 9,
+            Rest = None,
+            Embrace = Hug,
         }
 
         /// <summary>
@@ -1228,6 +1233,8 @@ namespace GarriTec
                 case HeroArt.Arm.Five: return "five";
                 case HeroArt.Arm.Windup: return "windup";
                 case HeroArt.Arm.Hug: return "hug";
+                case HeroArt.Arm.Lap: return "hold";
+                case HeroArt.Arm.Point: return "wave";
             }
 
             // Stride 2 swings the near arm back and stride -2 swings it forward, opposite to the

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GarriTec.Net;
 using UnityEngine;
-using static GarriTec.Lang;
+using static GarriTec.Loc;
 
 namespace GarriTec {
 public partial class StripClient : MonoBehaviour {
@@ -230,7 +230,7 @@ public partial class StripClient : MonoBehaviour {
         return value;
     }
 
-    int Swatches(int value, float size, bool twoRows) {
+    int Swatches(int value, float size, bool twoRows = true) {
         // In two-row mode the first row takes the extra swatch on an odd count, e.g. 25 colours
         // give 13 per row.
         int n = _colors.Length, perRow = twoRows ? (n + 1) / 2 : n, rows = twoRows ? 2 : 1;

@@ -119,7 +119,7 @@ namespace GarriTec
             }
             DrawParticles(ox, oy, T);
             float y0 = oy + gh + 8 * _ui;
-            if (_log.Count > 0 && Time.time - _log[_log.Count - 1].t < 6)
+            if (_log.Count > 0 && Time.time - _log[_log.Count - 1].at < 6)
                 Pill(_log[_log.Count - 1].text, W / 2, y0, new Color32((byte)GiftMaxItems, 24, 30, 220), _small);
             else if (ghost) Pill(L("Ты — призрак: WASD — ход, лови героев касанием · Пробел — задуть свечу рядом · к горящей свече не подойти · Esc — свернуть"), W / 2, y0, new Color32(0, 0, 0, 0), _small);
             else Pill(L("WASD — ход · свечи догорают: наступи — зажжёшь или подновишь, дверь — когда горит норма разом · белый гонится, голубой задувает, сиреневая ходит сквозь стены · Пробел — вспышка · Esc — свернуть"), W / 2, y0, new Color32(0, 0, 0, 0), _small);
@@ -232,6 +232,8 @@ namespace GarriTec
                 case 6: _panel = Panel.Season; Send(Cmd.SeasonOpen()); break;
             }
         }
+
+        void OpenTab(Tab t) => OpenTab((int)t);
 
         /// <summary>Заголовок панели с кнопкой «← Назад» — логика навигации меню.</summary>
         bool PanelHeader(string title)

@@ -346,7 +346,7 @@ namespace GarriTec
                 var arm = new Color32(82, 86, 96, 255);
                 GUI.DrawTexture(new Rect(art.x - tile * 0.45f, ay, tile * 0.55f, tile * 1.1f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, arm, 0, 5 * _ui);
                 GUI.DrawTexture(new Rect(art.xMax - tile * 0.10f, ay, tile * 0.55f, tile * 1.1f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, arm, 0, 5 * _ui);
-                GUI.DrawTexture(art, RaidArt.Golem(), ScaleMode.StretchToFill, true, 0, flash ? new Color(1f, 1f, 0.75f) : st.boss.warn && Mathf.FloorToInt(Time.time * 8f) % 2 == 0 ? new Color(1f, 0.55f, 0.55f) : Color.white);
+                GUI.DrawTexture(art, RaidArt.Golem(), ScaleMode.StretchToFill, true, 0, flash ? new Color(1f, 1f, 0.75f) : st.boss.warn && Mathf.FloorToInt(Time.time * 8f) % 2 == 0 ? new Color(1f, 0.55f, 0.55f) : Color.white, 0, 0);
                 var core = new Rect(art.center.x - tile * 0.3f, art.center.y - tile * 0.3f, tile * 0.6f, tile * 0.6f);
                 GUI.DrawTexture(core, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color32(255, 106, 61, 255), 0, tile * 0.3f);
                 Vector2 toward = Vector2.zero;

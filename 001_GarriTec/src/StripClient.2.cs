@@ -194,7 +194,7 @@ namespace GarriTec
                     return new Rect(cx - w / 2f, gy - 10 * px, w, 10 * px);
             }
         }
-        static Texture2D Bld(string kind, string[] old, int px, float scale, string tint = null, int variant = 0)
+        static Texture2D Bld(string kind, string[] old, int px, float scale = 1.5f, string tint = null, int variant = 0)
         {
             int hp = HeroPx(px);
             // The pattern size (columns = row length, rows = line count) is scaled by px/hp, so

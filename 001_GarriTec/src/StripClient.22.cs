@@ -68,7 +68,7 @@ namespace GarriTec
             if (_draft == null) return;
             int hairstyle = _bodyChoice == 1 && _draft.hairstyle == 0 ? 2 : _draft.hairstyle; // girls: bob, not bald
             Texture2D tex = HeroArt.Get(Hex(_draft.hair), Hex(_draft.skin), Hex(_draft.shirt),
-                Hex(_draft.pants), Hex(_draft.shoes), (int)HeroArt.Pose.Front, Blink(1), 0, 0,
+                Hex(_draft.pants), Hex(_draft.shoes), 0, Blink(1), 0, HeroArt.FrontPose,
                 HeroArt.Style(_bodyChoice, hairstyle, _draft.glasses), 0, 0, false);
             float px = Mathf.Max(2, Mathf.Round(3f * _ui));
             Rect r = GUILayoutUtility.GetRect(tex.width * px, tex.height * px, GUILayout.ExpandWidth(false));
@@ -136,7 +136,7 @@ namespace GarriTec
                         L("За помощь, подарки и заказы растёт дружба — уровни от 0 до 5. Друг продаёт тебе в лавке со скидкой до 20%."),
                         L("Друга из жизни зови кодом друга в меню, новых соседей найдёшь на площади."),
                     },
-                    art = r => { GuideArt(r, HeroArt.Get("#4a8ad8", "#5a3a22", (int)HeroArt.Pose.Front, false), HeroArt.Get("#d85a4a", "#e0b040", (int)HeroArt.Pose.Walk1, false)); },
+                    art = r => { GuideArt(r, HeroArt.Get("#5a3a22", "#f1c7a1", "#4a8ad8", "#39404c", "#5a3a22", 0, false, pose: HeroArt.FrontPose), HeroArt.Get("#d85a4a", "#e0b040", 1, false)); },
                 },
                 new GuidePage
                 {
@@ -474,7 +474,7 @@ namespace GarriTec
 
         // ======= soft dancing specks =======
 
-        void Specks(Vector2 at, int n, string hex, float speed, float life, float size, float gravity, Vector2 drift = default)
+        void Specks(Vector2 at, int n, string hex, float speed, float life, float size, float gravity = 0f, Vector2 drift = default)
         {
             if (s_calm) return;
             Color col = PixelArt.Hex(hex);

@@ -13,7 +13,7 @@ namespace GarriTec
         /// mirrored, and returns the rect it covers.
         /// </summary>
         static Rect DrawSprite(Texture2D tex, float cx, float bottom,
-                               float px, bool flip)
+                               float px, bool flip = false)
         {
             // Sprite size is the texture size times the pixel scale, e.g. a 16x24 texture at px 4
             // becomes a 64x96 rect.
@@ -113,7 +113,7 @@ namespace GarriTec
         /// Hit-test rectangles gathered while drawing, paired with the id they stand for, so clicks
         /// can be matched to what is on screen.
         /// </summary>
-        readonly List<(Rect r, int id)> _buildingRects = new List<(Rect, int)>();
+        readonly List<(Rect rect, int id)> _buildingRects = new List<(Rect, int)>();
         readonly List<(Rect r, int def)> _slotRects = new List<(Rect, int)>();
 
         DefView[] _defs = Array.Empty<DefView>();
@@ -164,7 +164,7 @@ namespace GarriTec
         // Leafs: what makes a passing deer stop. Rendered through the
         // forest folding, so a leaf in a cut skewer still counts if it
         // is visible.
-        readonly Dictionary<int, (float gone, bool pick)> _leafJumps =
+        readonly Dictionary<int, (float From, bool Landed)> _leafJumps =
             new Dictionary<int, (float, bool)>();
         /// <summary>
         /// Eased x per id, so movers slide toward a new position instead of jumping.
@@ -224,7 +224,7 @@ namespace GarriTec
         /// <summary>
         /// Queued moments: two strings and four floats per entry.
         /// </summary>
-        readonly List<(string, string, float, float, float, float)> _momentQueue =
+        readonly List<(string key, string text, float x, float span, float start, float expire)> _momentQueue =
             new List<(string, string, float, float, float, float)>();
         readonly Dictionary<string, Texture2D> _momentTex =
             new Dictionary<string, Texture2D>();
@@ -248,18 +248,18 @@ namespace GarriTec
         AchView[] _achs = Array.Empty<AchView>();
         TodoView[] _todos = Array.Empty<TodoView>();
         readonly string[] _todoDraft = { "", "", "" };
-        readonly List<(Rect, int)> _petRects = new List<(Rect, int)>();
+        readonly List<(Rect rect, int id)> _petRects = new List<(Rect, int)>();
         readonly Dictionary<int, float> _petShown = new Dictionary<int, float>();
         readonly List<(Vector2, float)> _hearts = new List<(Vector2, float)>();
-        readonly Dictionary<int, (PetPose, float, float)> _petIdle =
+        readonly Dictionary<int, (PetPose sit, float until, float x)> _petIdle =
             new Dictionary<int, (PetPose, float, float)>();
         readonly Dictionary<int, float> _bellyHeart = new Dictionary<int, float>();
         float _strayDir = 1f;
         readonly Dictionary<(int, int, string), float> _gestureStart =
             new Dictionary<(int, int, string), float>();
-        readonly Dictionary<int, (float, float)> _traces = new Dictionary<int, (float, float)>();
+        readonly Dictionary<int, (float done, float log)> _traces = new Dictionary<int, (float, float)>();
         readonly Dictionary<int, float> _raccoonShown = new Dictionary<int, float>();
-        readonly Dictionary<int, (float, float, float, float)> _raccoonLeg =
+        readonly Dictionary<int, (float a, float b, float speed, float start)> _raccoonLeg =
             new Dictionary<int, (float, float, float, float)>();
         readonly Dictionary<int, float> _raccoonFace = new Dictionary<int, float>();
         readonly Dictionary<int, float> _raccoonHitAt = new Dictionary<int, float>();
@@ -272,7 +272,7 @@ namespace GarriTec
         float _raidWantedAt = -999f;
         readonly Dictionary<int, Vector2> _raidShown = new Dictionary<int, Vector2>();
         readonly List<KeyCode> _heldDirs = new List<KeyCode>();
-        readonly List<(Rect, Action)> _buttons = new List<(Rect, Action)>();
+        readonly List<(Rect r, Action act)> _buttons = new List<(Rect, Action)>();
         readonly Dictionary<int, Vector2> _slimeShown = new Dictionary<int, Vector2>();
         readonly HashSet<KeyCode> _usesHeld = new HashSet<KeyCode>();
 
@@ -398,13 +398,13 @@ namespace GarriTec
         MutedView[] _mutedList = Array.Empty<MutedView>();
         MailView[] _mails = Array.Empty<MailView>();
         string _mailDraft = "";
-        readonly List<(string text, bool mine, float age)> _log =
+        readonly List<(string text, bool mine, float at)> _log =
             new List<(string, bool, float)>();
         readonly Dictionary<int, float> _shownX = new Dictionary<int, float>();
-        readonly Dictionary<int, (string text, float age)> _localBubbles =
+        readonly Dictionary<int, (string text, float until)> _localBubbles =
             new Dictionary<int, (string, float)>();
-        readonly List<(Rect r, int avatar)> _heroRects = new List<(Rect, int)>();
-        readonly List<(Rect r, int plot)> _chestRects = new List<(Rect, int)>();
+        readonly List<(Rect rect, int id)> _heroRects = new List<(Rect, int)>();
+        readonly List<(Rect rect, int id)> _chestRects = new List<(Rect, int)>();
         string _friendCode = "";
         string _chatText = "";
         bool _notify = true;
@@ -413,11 +413,11 @@ namespace GarriTec
         float _notifyAt = -100f;
         readonly List<string> _notifyQueue = new List<string>();
         // Hit-testable on the name plates
-        readonly List<(Rect r, int avatar)> _nameRects = new List<(Rect, int)>();
+        readonly List<(Rect rect, int id)> _nameRects = new List<(Rect, int)>();
         // Custom name plate: each hero's screen rect + plate colors, keyed by
         // avatar id, so the Window-code shortcut key that already scans hero
         // plates finds the new names too.
-        readonly Dictionary<int, (Rect r, string text, float age, float fontScale)>
+        readonly Dictionary<int, (Rect r, string text, float cx, float y)>
             _heroLabels = new Dictionary<int, (Rect, string, float, float)>();
         List<int> _pickIds = new List<int>();
         /// <summary>

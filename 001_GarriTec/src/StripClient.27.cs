@@ -48,7 +48,8 @@ namespace GarriTec
         /// </summary>
         private enum Panel
         {
-            Main, Settings, Street, Season, Build, Building, Market, Shop, Exchange, Look, Profs, Bourse, Board, Person, Pick, People, Raid, Log, Album
+            Main, Settings, Street, Season, Build, Building, Market, Shop, Exchange, Look, Profs, Bourse, Board, Person, Pick, People, Raid, Log, Album, Plots,
+            None = Main, Hero = 1000, Pet = 1001
         }
 
         /// <summary>
@@ -117,7 +118,10 @@ namespace GarriTec
 
         private enum Hunt { None, Stalk, Wiggle, Pounce, Groom }
 
-        private enum LookTab { Hero, Clothes, Emblem, House, HouseEmblem, Flag, Plot, Painting }
+        private enum LookTab { Hero, Clothes, Emblem, House, HouseEmblem, Flag, Plot, Painting, Draw = Hero }
+
+        /// <summary>Menu tabs in OpenTab's order; the guide card is on the home tab.</summary>
+        private enum Tab { Guide, Market, Profs, Look, Settings, Street, Season }
 
         /// <summary>
         /// Same layout as Speck; the two are separate types and do not convert into each other.

@@ -63,7 +63,7 @@ public partial class StripClient : MonoBehaviour
             {
                 // Restore _guiBase rather than true so an outer disabled state survives.
                 GUI.enabled = _guiBase && string.IsNullOrEmpty(nd.locked);
-                if (GUILayout.Button(L("Улучшить: {0} ({1})", nd.name, CostText(nd.cost)), _btn, GUILayout.ExpandWidth(false))) { Send(Cmd.Build(nd.kind)); SetMenu(false); }
+                if (GUILayout.Button(L("Улучшить: {0} ({1})", nd.name, CostText(nd.cost)), _btn, GUILayout.ExpandWidth(false))) { Send(Cmd.Build(nd.kind, 0)); SetMenu(false); }
                 GUI.enabled = _guiBase;
                 if (!string.IsNullOrEmpty(nd.locked)) GUILayout.Label(nd.locked, _small, GUILayout.ExpandWidth(false));
             }

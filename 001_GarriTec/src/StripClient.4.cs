@@ -421,7 +421,7 @@ namespace GarriTec
             foreach (var mem in members)
                 if (mem.spot == "leaves" && mem.since < 1.5f)
                 {
-                    if (_leafJumps.TryGetValue(mem.id, out var j) && Time.time - j.at <= 2f) continue;
+                    if (_leafJumps.TryGetValue(mem.id, out var j) && Time.time - j.From <= 2f) continue;
                     _leafJumps[mem.id] = (Time.time - mem.since, false);
                 }
             var skewers = m.skewers ?? Array.Empty<SkewerView>();

@@ -228,7 +228,7 @@ namespace GarriTec
             return _glides.TryGetValue(key, out var g) && ((g.shown - g.target).sqrMagnitude > 0.0004f || Time.time - g.changedAt < 0.2f);
         }
 
-        private float GlideDir(long key, float fallback)
+        private float GlideDir(long key, float fallback = 1f)
         {
             return _glides.TryGetValue(key, out var g) ? g.dir : fallback;
         }

@@ -376,7 +376,7 @@ namespace GarriTec
             var keep = CurrentOutfit();
             PutOn(_draft, o);
             var t = HeroArt.Get(Hex(_draft.hair), Hex(_draft.skin), Hex(o.shirt), Hex(o.pants), Hex(o.shoes),
-                0, false, 0, 0, HeroArt.Style(_draft), 0, 0, false, accent: Hex(o.acc_color));
+                0, false, 0, 0, HeroArt.Style(_draft), 0, 0, false, acc: Hex(o.acc_color));
             // This must run on every path after PutOn. If the HeroArt.Get call threw, the draft
             // would be left wearing the previewed outfit.
             PutOn(_draft, keep);

@@ -488,7 +488,7 @@ namespace GarriTec
             }
         }
 
-        private static void Plate(Rect r, Color c, float radius)
+        private static void Plate(Rect r, Color c, float radius = 0)
         {
             if (Event.current.type != EventType.Repaint) return;
             GUI.DrawTexture(r, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, c, 0, radius);

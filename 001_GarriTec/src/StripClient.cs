@@ -115,18 +115,18 @@ namespace GarriTec
         private static readonly string[] HeroFoods = new[] { "hero-jam", "hero-loaf", "hero-cherry" };
 
         /// <summary>
-        /// Emoji table from EmojiData: tag, sequences, and the Russian label where
-        /// there is one, else the tag.
+        /// Emoji table from EmojiData: the chat code, its pixel rows, and the body colour
+        /// (palette key 'y'), yellow where none is given.
         /// </summary>
-        private static readonly (string tag, string[] emoji, string label)[] Emojis =
+        private static readonly (string code, string[] px, string body)[] Emojis =
             EmojiData.Names
-                .Select(kv => (kv.Key, kv.Value, EmojiData.Ru.TryGetValue(kv.Key, out var ru) ? ru : kv.Key))
+                .Select(kv => (kv.Key, kv.Value, EmojiData.Body.TryGetValue(kv.Key, out var body) ? body : "#f2c94c"))
                 .ToArray();
 
-        // First characters of every emoji sequence — a cheap first gate before
+        // First characters of every emoji code — a cheap first gate before
         // full string compares.
         private static readonly char[] EmojiStarts =
-            EmojiData.Names.Values.SelectMany(seq => seq)
+            EmojiData.Names.Keys
                 .Select(s => s[0]).Distinct().ToArray();
 
         private bool _emojiOpen;
@@ -292,14 +292,22 @@ namespace GarriTec
         private StripClient.Beast _hare;
         private StripClient.Beast _hedgehog;
         private StripClient.Beast _boar;
-        private static readonly StripClient.Gait DeerGait;
-        private static readonly StripClient.Gait BoarGait;
-        private static readonly StripClient.Gait HedgehogGait;
+        private static readonly StripClient.Gait DeerGait = new StripClient.Gait { frames = CreatureSprites.Deer, pal = CreatureSprites.DeerPal, walk = 4f, run = 24f, stay = 9f, stepRate = 3f,
+            every0 = 60f, every1 = 150f, lift = 0f, stayFrame = 2, lookUp = 3f, curl = 0.25f, curlFrame = 0, dig = false };
+        private static readonly StripClient.Gait BoarGait = new StripClient.Gait { frames = CreatureSprites.Boar, pal = CreatureSprites.BoarPal, walk = 3f, run = 18f, stay = 7f, stepRate = 4f,
+            every0 = 45f, every1 = 120f, lift = 0f, stayFrame = 2, lookUp = 4f, curl = 0.2f, curlFrame = 0, dig = true };
+        private static readonly StripClient.Gait HedgehogGait = new StripClient.Gait { frames = CreatureSprites.Hedgehog, pal = CreatureSprites.HedgehogPal, walk = 1.5f, run = 8f, stay = 6f, stepRate = 5f,
+            every0 = 40f, every1 = 100f, lift = 0f, stayFrame = 0, lookUp = 0f, curl = 2.5f, curlFrame = 2, dig = false };
         private const int GroundRows = 10;
         private const int GroundTile = 97;
-        private static readonly string[] SquareGround;
+        private static readonly string[] SquareGround = new[] { "#8a7e6c", "#b0a48e", "#5e5446" }; // paving: body, stones, joint line
         private static readonly Dictionary<string, Texture2D> GroundCache = new Dictionary<string, Texture2D>();
-        private static readonly (string, uint, uint)[] HideKeys;
+        private static readonly (string Name, uint Mods, uint Vk)[] HideKeys =
+        {
+            ("", 0, 0), // off
+            ("Ctrl+Alt+H", StripHost.MOD_CONTROL | StripHost.MOD_ALT, 0x48), ("Ctrl+Shift+H", StripHost.MOD_CONTROL | StripHost.MOD_SHIFT, 0x48),
+            ("Alt+`", StripHost.MOD_ALT, 0xC0), ("Pause", 0, 0x13), ("Scroll Lock", 0, 0x91),
+        };
         private int _hideKey;
         private DateTime? _hiddenUntil;
         private float _showPollAt;
@@ -313,11 +321,23 @@ namespace GarriTec
         private Rect _pickRect;
         private string _houseTip;
         private Rect _petBedRect;
-        private static readonly string[] FurnitureKinds;
-        private static readonly Dictionary<string, string> DecorNames;
-        private static readonly string[] Wallpapers;
-        private static readonly string[] SpecialDecor;
-        private static readonly string[] WallDecor;
+        private static readonly string[] FurnitureKinds = new[] { "table", "chair", "bed", "shelf", "lamp", "rug", "petbed" };
+        private static readonly Dictionary<string, string> DecorNames = new Dictionary<string, string>
+        {
+            {"table", "Стол"}, {"chair", "Стул"}, {"bed", "Кровать"}, {"shelf", "Полка"}, {"lamp", "Лампа"}, {"rug", "Ковёр"}, {"petbed", "Лежанка"},
+            {"painting", "Картина"}, {"stainedglass", "Витраж"}, {"tapestry", "Гобелен"}, {"masterpiece", "Шедевр"},
+            {"golemshard", "Осколок голема"}, {"goldidol", "Золотой идол"}, {"geode", "Жеода"}, {"goldturnip", "Золотая репка"},
+            {"goldladle", "Золотой половник"}, {"ghostlamp", "Призрачная лампа"}, {"mushroomlamp", "Грибной светильник"},
+            {"icestatue", "Ледяная статуя"}, {"beehive", "Улей"}, {"berrybasket", "Корзина ягод"}, {"seasoncup", "Кубок сезона"},
+            {"faircup", "Кубок ярмарки"}, {"rockingchair", "Кресло-качалка"}, {"cupboard", "Буфет"},
+        };
+        private static readonly string[] Wallpapers = new[] { "#e8d8b8", "#d8e4c8", "#e4d0d8", "#d0dce8" }; // per room
+        private static readonly string[] SpecialDecor = new[]
+        {
+            "golemshard", "goldidol", "geode", "goldturnip", "goldladle", "ghostlamp", "mushroomlamp", "icestatue", "beehive",
+            "berrybasket", "seasoncup", "faircup", "rockingchair", "cupboard",
+        };
+        private static readonly string[] WallDecor = new[] { "stainedglass", "tapestry", "masterpiece" };
         private float _insideX, _insideTo, _insideWait;
         private static readonly Dictionary<int, Dictionary<char, string>> PaintingPals = new Dictionary<int, Dictionary<char, string>>
         {
@@ -656,7 +676,7 @@ namespace GarriTec
         // Night is deep navy through twilight to a clear hour; sky-light only —
         // the palette itself is untouched.
         private static readonly Color NightTint = new Color(0.55f, 0.65f, 1.05f);
-        private static readonly (float hour, Color tint)[] DayKeys = {
+        private static readonly (float t, Color c)[] DayKeys = {
             (0f, NightTint), (3.8f, NightTint), (5.0f, new Color(0.93f, 0.78f, 1.03f)),
             (7.0f, Color.white), (16.5f, Color.white), (18.3f, new Color(1.07f, 0.80f, 0.80f)),
             (20.0f, new Color(0.93f, 0.80f, 1.07f)), (22.0f, NightTint), (24f, NightTint),
@@ -691,19 +711,26 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
 
         private static readonly Dictionary<(int, int, int, bool), Texture2D> s_canvasCache = new Dictionary<(int, int, int, bool), Texture2D>();
         private Rect _hudRect;
-        private static readonly Dictionary<string, string[]> LootFrom;
-        private static readonly Dictionary<string, (string[], Dictionary<char, string>)> LootIcons;
-        private static readonly string[] SparkRows;
+        private static readonly Dictionary<string, string[]> LootFrom = new Dictionary<string, string[]>
+        {
+            {"wood", new[] { "grove" }}, {"stone", new[] { "quarry" }}, {"plank", new[] { "workshop" }}, {"block", new[] { "workshop" }},
+            {"flax", new[] { "beds" }}, {"carrot", new[] { "beds" }}, {"pumpkin", new[] { "beds" }}, {"meat", new[] { "pen" }}, {"gem", new[] { "mine" }},
+            {"furniture", new[] { "atelier" }}, {"garden", new[] { "atelier" }}, {"dye", new[] { "atelier" }},
+            {"flower-rose", new[] { "flowers" }}, {"flower-tulip", new[] { "flowers" }}, {"flower-daisy", new[] { "flowers" }},
+            {"flower-violet", new[] { "flowers" }}, {"flower-sunflower", new[] { "flowers" }}, {"flower-dandelion", new[] { "flowers" }},
+        };
+        private static readonly Dictionary<string, (string[], Dictionary<char, string>)> LootIcons = new Dictionary<string, (string[], Dictionary<char, string>)>(); // filled by LootIcon
+        private static readonly string[] SparkRows = new[] { "..w..", ".wWw.", "wWWWw", ".wWw.", "..w.." }; // 5x5
         private float _celebrateUntil;
-        private static readonly string[] CandleSprite;
-        private static readonly Dictionary<char, string> CandlePal;
-        private static readonly string[] ChestSprite;
-        private static readonly Dictionary<char, string> ChestPal;
-        private static readonly Dictionary<char, string> GhostBlowPal;
-        private static readonly Dictionary<char, string> GhostLadyPal;
-        private static readonly string[] KeySprite;
-        private static readonly Dictionary<char, string> KeyPal;
-        private static readonly string[] TabNames;
+        private static readonly string[] CandleSprite = new[] { "..f.", ".ff.", "wwww", "wwww", "wwww", "wwww", "bbbb" }; // 4x7
+        private static readonly Dictionary<char, string> CandlePal = new Dictionary<char, string> { { 'f', "#ffb040" }, { 'w', "#f3efe2" }, { 'b', "#8a6a3a" } };
+        private static readonly string[] ChestSprite = new[] { "bbbbbbbbbb", "bwwwwwwwwb", "bbbbybbbbb", "bwwwywwwwb", "bwwwwwwwwb", "bbbbbbbbbb" }; // 10x6
+        private static readonly Dictionary<char, string> ChestPal = new Dictionary<char, string> { { 'b', "#5a3a1a" }, { 'w', "#a8733d" }, { 'y', "#f2d04b" } };
+        private static readonly Dictionary<char, string> GhostBlowPal = new Dictionary<char, string> { { 'w', "#8ad0e0" }, { 'W', "#d4f4fc" }, { 'b', "#6ab0c8" }, { 'k', "#1a1a2a" }, { 'o', "#3a3a5a" }, { 'p', "#b8e8f0" } };
+        private static readonly Dictionary<char, string> GhostLadyPal = new Dictionary<char, string> { { 'w', "#c8a8e8" }, { 'W', "#eedcff" }, { 'b', "#a888d0" }, { 'k', "#1a1a2a" }, { 'o', "#3a3a5a" }, { 'p', "#f0c0d0" } };
+        private static readonly string[] KeySprite = new[] { "yy....", "yyyyyy", "yy..y." }; // 6x3
+        private static readonly Dictionary<char, string> KeyPal = new Dictionary<char, string> { { 'y', "#f2d04b" } };
+        private static readonly string[] TabNames = new[] { "Дом", "Торговля", "Профессии", "Внешность", "Настройки", "Улица", "Сезон" }; // Russian keys; the menu head passes them through L
         private Vector2 _placesScroll;
         private float _copiedUntil;
         private Vector2 _bodyScroll;
@@ -714,8 +741,8 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private bool _capturing;
         private int _albumTab;
         private Vector2 _momentScroll;
-        private static readonly string[] NoteArt;
-        private static readonly Dictionary<char, string> NotePal;
+        private static readonly string[] NoteArt = new[] { "..kk", "..k.", "..k.", "kkk.", "kkk." }; // 4x5
+        private static readonly Dictionary<char, string> NotePal = new Dictionary<char, string> { { 'k', "#2a1d2e" } };
         private const string LastSeenKey = "last_seen_unix";
         private const double GreetAfterSecs = 14400d;
         private const float GreetSecs = 7f;
@@ -732,31 +759,61 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private float _biteUntil;
         private int _streak;
         private bool _todoEditing;
-        private static readonly string[][] BugFramesStrip;
-        private static readonly Dictionary<string, string> BugColors;
-        private static readonly Dictionary<string, string[]> FindArts;
-        private static readonly Dictionary<char, string> FindPal;
-        private static readonly string[] CropSprite;
-        private static readonly Dictionary<char, string>[] CropPals;
-        private static readonly string[] PumpkinSprite;
-        private static readonly Dictionary<char, string> PumpkinPal;
+        private static readonly string[][] BugFramesStrip = new[] { new[] { "ww.ww", "wwbww", ".wbw.", "..b.." }, new[] { ".w.w.", ".wbw.", "..b..", "..b.." } }; // 2 frames, 5x4
+        private static readonly Dictionary<string, string> BugColors = new Dictionary<string, string> { {"ladybug", "#d8322a"}, {"beetle", "#2a6a3a"}, {"bee", "#e8c030"}, {"dragonfly", "#3aa0c8"}, {"firefly", "#c8d040"}, {"goldfly", "#f0c040"} };
+        private static readonly Dictionary<string, string[]> FindArts = new Dictionary<string, string[]>
+        {
+            {"clover", new[] { ".gg.", "gggg", ".gg.", "..b." }}, {"mushroom", new[] { ".rrr.", "rwrrr", "..w..", "..w.." }},
+            {"feather", new[] { "...w", "..ww", ".ww.", "b..." }}, {"acorn", new[] { ".bb.", "yyyy", "yyyy", ".yy." }},
+        };
+        private static readonly Dictionary<char, string> FindPal = new Dictionary<char, string> { { 'g', "#4f9a45" }, { 'r', "#d8324a" }, { 'w', "#f3efe2" }, { 'b', "#6e4630" }, { 'y', "#c8963a" } };
+        private static readonly string[] CropSprite = new[] { "..l.l..", ".l.l.l.", "..lll..", "..ccc..", ".ccccc.", ".ccccc.", "..ccc..", "..ccc..", "...c..." }; // 7x9
+        private static readonly Dictionary<char, string>[] CropPals = new[]
+        {
+            new Dictionary<char, string> { { 'l', "#4f9a45" }, { 'c', "#e8802a" } },
+            new Dictionary<char, string> { { 'l', "#3f8a3a" }, { 'c', "#9a3a6a" } },
+            new Dictionary<char, string> { { 'l', "#5aa84a" }, { 'c', "#e8d8a0" } },
+        };
+        private static readonly string[] PumpkinSprite = new[] { "....s....", "...s.....", ".ooOoOoo.", "oooOoOooo", "oooOoOooo", "oooOoOooo", ".ooOoOoo." }; // 9x7
+        private static readonly Dictionary<char, string> PumpkinPal = new Dictionary<char, string> { { 'o', "#e8802a" }, { 'O', "#c05a1a" }, { 's', "#4a7a2a" } };
         private GarriTec.Net.PetView _myPet;
         private string _petNameDraft;
-        private static readonly string[][] DogFrames;
-        private static readonly string[] DogSleep;
-        private static readonly string[][] CatFrames;
-        private static readonly string[] CatSleep;
-        private static readonly string[][] HogFrames;
-        private static readonly string[] HogSleep;
-        private static readonly string[] DogSit;
-        private static readonly string[] DogLie;
-        private static readonly string[] CatSit;
-        private static readonly string[] CatLie;
-        private static readonly Dictionary<char, string>[] DogPals;
-        private static readonly Dictionary<char, string>[] CatPals;
-        private static readonly Dictionary<char, string>[] HogPals;
-        private static readonly string[] PaidCoats;
-        private static readonly string[] PetAccessories;
+        private static readonly string[][] DogFrames = new[] { new[] { "bbbb", "bbbb" }, new[] { "bbbb", "bbbb" } }; // 2 frames
+        private static readonly string[] DogSleep = new[] { "bbbb", "bbbb" };
+        private static readonly string[][] CatFrames = new[] { new[] { "bbbb", "bbbb" }, new[] { "bbbb", "bbbb" } }; // 2 frames
+        private static readonly string[] CatSleep = new[] { "bbbb", "bbbb" };
+        private static readonly string[][] HogFrames = new[] { new[] { "ssss", "ssss" }, new[] { "ssss", "ssss" } }; // 2 frames
+        private static readonly string[] HogSleep = new[] { "ssss", "ssss" };
+        private static readonly string[] DogSit = new[] { "bbbb", "bbbb" };
+        private static readonly string[] DogLie = new[] { "bbbb", "bbbb" };
+        private static readonly string[] CatSit = new[] { "bbbb", "bbbb" };
+        private static readonly string[] CatLie = new[] { "bbbb", "bbbb" };
+        private static readonly Dictionary<char, string>[] DogPals = new[]
+        {
+            new Dictionary<char, string> { { 'b', "#a0703a" }, { 'd', "#6e4a24" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 'b', "#3a3230" }, { 'd', "#221c1a" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 'b', "#e8dcc0" }, { 'd', "#b8a888" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 'b', "#e8b54a" }, { 'd', "#b8862a" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 'b', "#f4f6ff" }, { 'd', "#c8d0e8" }, { 'e', "#111111" }, { 'n', "#222222" } },
+        }; // coats 0..2, then PaidCoats (gold, snow)
+        private static readonly Dictionary<char, string>[] CatPals = new[]
+        {
+            new Dictionary<char, string> { { 'b', "#e0903a" }, { 'd', "#b0602a" }, { 'e', "#3aa040" }, { 'n', "#e07080" } },
+            new Dictionary<char, string> { { 'b', "#9a9aa4" }, { 'd', "#6a6a74" }, { 'e', "#3aa040" }, { 'n', "#e07080" } },
+            new Dictionary<char, string> { { 'b', "#2e2a30" }, { 'd', "#1a181c" }, { 'e', "#e0c040" }, { 'n', "#e07080" } },
+            new Dictionary<char, string> { { 'b', "#e8b54a" }, { 'd', "#b8862a" }, { 'e', "#3aa040" }, { 'n', "#e07080" } },
+            new Dictionary<char, string> { { 'b', "#f4f6ff" }, { 'd', "#c8d0e8" }, { 'e', "#3a8ad8" }, { 'n', "#e07080" } },
+        }; // coats 0..2, then PaidCoats (gold, snow)
+        private static readonly Dictionary<char, string>[] HogPals = new[]
+        {
+            new Dictionary<char, string> { { 's', "#6a5040" }, { 'f', "#e8d0b0" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 's', "#4a3a30" }, { 'f', "#d8b890" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 's', "#9a8070" }, { 'f', "#f0e0c8" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 's', "#c8962a" }, { 'f', "#f8e0a0" }, { 'e', "#111111" }, { 'n', "#222222" } },
+            new Dictionary<char, string> { { 's', "#d8dce8" }, { 'f', "#ffffff" }, { 'e', "#111111" }, { 'n', "#222222" } },
+        }; // coats 0..2, then PaidCoats (gold, snow)
+        private static readonly string[] PaidCoats = new[] { "coat:gold", "coat:snow" }; // coats 3 and 4
+        private static readonly string[] PetAccessories = new[] { "pet:collar", "pet:bow", "pet:scarf" };
         private int _strayId;
         private float _strayX;
         private float _strayTo;
@@ -766,15 +823,19 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private float _dropX;
         private float _dropUntil;
         private Vector2 _dragStart;
-        private static readonly Color PlateEdge;
-        private static readonly Color PlateDark;
-        private static readonly Color PlateMine;
-        private static readonly Color PlateLight;
-        private static readonly Color PlateHover;
-        private static readonly Color PlateWood;
-        private static readonly Color PlateBot;
-        private static readonly HeroArt.Arm[] DanceArms;
-        private static readonly int[] DanceLegs;
+        private static readonly Color PlateEdge = PixelArt.Hex("#1f1a24"); // outline and dark ink
+        private static readonly Color PlateDark = PixelArt.Hex("#14181ee0"); // name plates
+        private static readonly Color PlateMine = PixelArt.Hex("#2e7d4feb"); // own hero
+        private static readonly Color PlateLight = PixelArt.Hex("#fdf7e9"); // light ink and bubbles
+        private static readonly Color PlateHover = PixelArt.Hex("#f0d68cf0"); // hover tip
+        private static readonly Color PlateWood = PixelArt.Hex("#7a4b2aeb"); // doors and sites
+        private static readonly Color PlateBot = PixelArt.Hex("#3c506ee6"); // street bots
+        private static readonly HeroArt.Arm[] DanceArms = new[] // 8 beats
+        {
+            HeroArt.Arm.Wave, HeroArt.Arm.None, HeroArt.Arm.Five, HeroArt.Arm.None, HeroArt.Arm.Wave, HeroArt.Arm.Five, HeroArt.Arm.Wave,
+            HeroArt.Arm.None,
+        };
+        private static readonly int[] DanceLegs = new[] { 2, 0, 6, 0, 2, 0, 6, 0 }; // walk frames per beat
         private bool _popOpen;
         private StripClient.Panel _popPanel;
         private int _popId;
@@ -782,21 +843,22 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private Rect _popRect;
         private Vector2 _popScroll;
         private bool _inPopup;
-        private const StripClient.Panel HeroPop = (StripClient.Panel)1000;
-        private const StripClient.Panel PetPop = (StripClient.Panel)1001;
+        private const StripClient.Panel HeroPop = StripClient.Panel.Hero;
+        private const StripClient.Panel PetPop = StripClient.Panel.Pet;
+        private const int PANEL_CHOICE = (int)HeroPop, PANEL_PERSON = (int)PetPop, PANEL_STALL = (int)StripClient.Panel.Market, PANEL_STALL_GO = (int)StripClient.Panel.Shop;
         private float _popContentH;
         private const float TraceMax = 90f;
         private const float TraceRegrow = 600f;
-        private static readonly string[] SignArt;
-        private static readonly Dictionary<char, string> SignPal;
-        private static readonly string[] FlowerBoxArt;
-        private static readonly Dictionary<char, string> FlowerBoxPal;
-        private static readonly string[] FlagArt;
-        private static readonly Dictionary<char, string> FlagPal;
-        private static readonly string[] HangLampArt;
-        private static readonly Dictionary<char, string> HangLampPal;
-        private static readonly string[] RubbleArt;
-        private static readonly Dictionary<char, string> RubblePal;
+        private static readonly string[] SignArt = new[] { "wwwwwwww", "wwwwwwww", "wwwwwwww", "...pp...", "...pp..." }; // 8x5
+        private static readonly Dictionary<char, string> SignPal = new Dictionary<char, string> { { 'w', "#a8733d" }, { 'p', "#6e4630" } };
+        private static readonly string[] FlowerBoxArt = new[] { ".r.y.r.", "ggggggg", "bbbbbbb", "bbbbbbb" }; // 7x4
+        private static readonly Dictionary<char, string> FlowerBoxPal = new Dictionary<char, string> { { 'r', "#d8324a" }, { 'y', "#f2d04b" }, { 'g', "#4f9a45" }, { 'b', "#8a5a3c" } };
+        private static readonly string[] FlagArt = new[] { "pfff", "pfff", "p...", "p...", "p..." }; // 4x5
+        private static readonly Dictionary<char, string> FlagPal = new Dictionary<char, string> { { 'p', "#5a3a1a" }, { 'f', "#d8322a" } };
+        private static readonly string[] HangLampArt = new[] { ".k.", "kkk", "yyy", "yyy", "kkk" }; // 3x5
+        private static readonly Dictionary<char, string> HangLampPal = new Dictionary<char, string> { { 'k', "#3a342e" }, { 'y', "#ffd86b" } };
+        private static readonly string[] RubbleArt = new[] { "..ss...", ".sssss.", "sssssss" }; // 7x3
+        private static readonly Dictionary<char, string> RubblePal = new Dictionary<char, string> { { 's', "#8a8478" } };
         private GarriTec.Net.ServerMsg _invite;
         private float _inviteUntil;
         private GarriTec.Net.ServerMsg _lobby;
@@ -809,42 +871,60 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private Rect _raidPanel;
         private bool _spaceHeld;
         private Vector2Int _sentInput;
-        private static readonly string[] BombSprite;
-        private static readonly string[] FireSprite;
-        private static readonly Dictionary<char, string> BombPal;
-        private static readonly Dictionary<char, string> FirePal;
+        private static readonly string[] BombSprite = new[] { "........s.", ".......f..", "......f...", "...kkkk...", "..kkkkkk..", ".kgkkkkkk.", ".kgkkkkkk.", ".kkkkkkkk.", "..kkkkkk..", "...kkkk..." }; // 10x10
+        private static readonly string[] FireSprite = new[] { "...r....", "..rr..r.", ".rror.rr", ".roorrr.", "rrooorrr", "rooyyorr", "royyyyor", "royyyyor", ".roooor.", "..rrrr.." }; // 8x10
+        private static readonly Dictionary<char, string> BombPal = new Dictionary<char, string> { { 'k', "#2a2a34" }, { 'g', "#5a5a6a" }, { 'f', "#c8a060" }, { 's', "#ffd040" } };
+        private static readonly Dictionary<char, string> FirePal = new Dictionary<char, string> { { 'r', "#e04020" }, { 'o', "#ff9a30" }, { 'y', "#ffe070" } };
         private bool _raidCompanion;
         private GarriTec.Net.SeasonView _season;
         private int _seasonTab;
         private Vector2 _passScroll;
         private Vector2 _shopScroll;
-        private static readonly string[] SeasonTabs;
-        private static readonly Dictionary<string, (string[], Dictionary<char, string>, int)> Hats;
+        private static readonly string[] SeasonTabs = new[] { "Пропуск", "Магазин", "Ярмарка" }; // pass, shop, fair; passed through L
+        private static readonly Dictionary<string, (string[] rows, Dictionary<char, string> pal, int bottom)> Hats =
+            new Dictionary<string, (string[] rows, Dictionary<char, string> pal, int bottom)>
+        {
+            {"hat:straw", (new[] { "...yyyyyy...", "...yyyyyy...", "..rrrrrrrr..", "yyyyyyyyyyyy" }, new Dictionary<char, string> { { 'y', "#e8c870" }, { 'r', "#c04040" } }, 0)},
+            {"hat:helmet", (new[] { "...gggg...", ".gggggggg.", "gggggggggg", "GGGGGGGGGG" }, new Dictionary<char, string> { { 'g', "#8a8a94" }, { 'G', "#b0b0bc" } }, 0)},
+            {"hat:wizard", (new[] { "....bb....", "...bbb....", "...bbbb...", "..bbybbb..", "..bbbbbb..", ".bbbbbbbb.", "bbbbbbbbbb" }, new Dictionary<char, string> { { 'b', "#3a3a9a" }, { 'y', "#f2d04b" } }, 0)},
+        };
         private const float HatScale = 1f;
-        private static readonly Dictionary<string[], string[]> FrontHats;
-        private static readonly Dictionary<string, string[]> FrontHatArt;
-        private static readonly string[] BoltArt;
-        private static readonly Dictionary<char, string> BoltPal;
-        private static readonly string[] FishArt;
-        private static readonly Dictionary<char, string> FishPal;
-        private static readonly Dictionary<char, string> MothPal;
-        private static readonly string[] ChatLines;
-        private static readonly int[] TicTacMoves;
+        private static readonly Dictionary<string[], string[]> FrontHats = new Dictionary<string[], string[]>(); // cache, keyed by the rows array
+        private static readonly Dictionary<string, string[]> FrontHatArt = new Dictionary<string, string[]>(); // hand-drawn fronts; none yet, FrontHat mirrors
+        private static readonly string[] BoltArt = new[] { ".yy", ".y.", "yyy", ".y.", "y.." }; // 3x5
+        private static readonly Dictionary<char, string> BoltPal = new Dictionary<char, string> { { 'y', "#ffe040" } };
+        private static readonly string[] FishArt = new[] { ".ffff.f", "ffkffff", "ffffff.", ".ffff.f" }; // 7x4
+        private static readonly Dictionary<char, string> FishPal = new Dictionary<char, string> { { 'f', "#8ab0c8" }, { 'k', "#1f1a24" } };
+        private static readonly Dictionary<char, string> MothPal = new Dictionary<char, string> { { 'w', "#f0ead8" }, { 'b', "#8a7a6a" } };
+        private static readonly string[] ChatLines = new[]
+        {
+            "Как дела?", "Хорошо сидим", "Слышал новости с площади?", "Погода сегодня чудесная", "Что строишь?", "Пойдём вечером в рейд?",
+            "Смотри, бабочка!", "Чаю бы сейчас",
+        };
+        private static readonly int[] TicTacMoves = new[] { 4, 0, 8, 2, 6, 3, 5, 1, 7 }; // cells 0..8, row by row
         private int _squareId;
         private int _personId;
         private GarriTec.Net.ServerMsg _board;
         private int _dealIdx;
         private int _dealSide;
         private float _dealsAsked;
-        private static readonly string[] ExchangeItems;
+        private static readonly string[] ExchangeItems = new[]
+        {
+            "wood", "stone", "plank", "block", "flax", "carrot", "pumpkin", "meat", "fish", "berry", "gem", "dye", "furniture", "garden",
+            "painting",
+        };
         private int _peoplePage;
         private const int PeoplePerPage = 16;
-        private static readonly string[] DealSides;
+        private static readonly string[] DealSides = new[] { "все заявки", "куплю", "продам" }; // filter: all, buy orders, sell orders
         private bool _hasStreet;
         private bool _renaming;
         private bool _emblemEdit;
         private Vector2 _journalScroll;
-        private static readonly string[] MuseumItems;
+        private static readonly string[] MuseumItems = new[]
+        {
+            "golemshard", "goldidol", "geode", "goldturnip", "goldladle", "ghostlamp", "mushroomlamp", "icestatue", "seasoncup", "faircup",
+            "stainedglass", "tapestry", "masterpiece", "painting", "teapot", "bouquet", "dress",
+        };
         private bool _museumTab;
         private Vector2 _museumScroll;
         private static Font s_font;
@@ -876,8 +956,8 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private GUIStyle _iconBtn;
         private string _armed;
         private float _armedUntil;
-        private static readonly string[][] BallFrames;
-        private static readonly Dictionary<char, string> BallPal;
+        private static readonly string[][] BallFrames = new[] { new[] { ".rrr.", "rrwrr", "rwwwr", "rrwrr", ".rrr." }, new[] { ".rrr.", "rwrwr", "rrrrr", "rwrwr", ".rrr." } }; // 2 frames, 5x5
+        private static readonly Dictionary<char, string> BallPal = new Dictionary<char, string> { { 'r', "#d9534f" }, { 'w', "#f3efe2" } };
         private const float BallG = 70f;
         private const float BallCeil = 9f;
         private const float BallWall = 0.5f;
@@ -903,13 +983,13 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private StripClient.Fetch _fetch;
         private float _fetchUntil;
         private int _catBats;
-        private static readonly string[] SeedBagArt;
-        private static readonly Dictionary<char, string> SeedBagPal;
-        private static readonly string[] SparrowStand;
-        private static readonly string[] SparrowPeck;
-        private static readonly string[] SparrowFly1;
-        private static readonly string[] SparrowFly2;
-        private static readonly Dictionary<char, string> SparrowPal;
+        private static readonly string[] SeedBagArt = new[] { "..tt..", ".bbbb.", "bbbbbb", "bbbbbb", "bbbbbb", "bbbbbb", ".bbbb." }; // 6x7
+        private static readonly Dictionary<char, string> SeedBagPal = new Dictionary<char, string> { { 'b', "#c8a870" }, { 't', "#7a5a3a" } };
+        private static readonly string[] SparrowStand = new[] { "..bbk", ".bbb.", "bbww.", ".ww..", ".k.k." }; // 5x5
+        private static readonly string[] SparrowPeck = new[] { ".....", "..bb.", ".bbbb", "bbwwk", ".k.k." };
+        private static readonly string[] SparrowFly1 = new[] { "b...b", ".bbb.", "..wbk", "....." };
+        private static readonly string[] SparrowFly2 = new[] { ".....", "bbbbb", "..wbk", "....." };
+        private static readonly Dictionary<char, string> SparrowPal = new Dictionary<char, string> { { 'b', "#8a6a4a" }, { 'w', "#e8dcc0" }, { 'k', "#3a2a1a" } };
         private float _seedCd;
         private StripClient.Hunt _hunt;
         private float _huntUntil;
@@ -925,11 +1005,24 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private int _wantIdx;
         private int _wantN;
         private string _sellItem;
-        private static readonly string[] TradeItems;
+        private static readonly string[] TradeItems = new[]
+        {
+            "coin", "wood", "stone", "plank", "block", "flax", "carrot", "pumpkin", "meat", "fish", "berry", "gem", "dye", "furniture",
+            "garden", "painting", "fertilizer", "potion", "stew", "pie", "pettreat",
+        };
         private Vector2 _sellScroll;
         private Vector2 _guildScroll;
         private static readonly Dictionary<char, string> Gold;
-        private static readonly Dictionary<string, (string[], Dictionary<char, string>)> TrophyArt;
+        private static readonly Dictionary<string, (string[], Dictionary<char, string>)> TrophyArt = new Dictionary<string, (string[], Dictionary<char, string>)>
+        {
+            // 5x6 placeholders, one colour per raid trophy
+            {"golemshard", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#8a97ae" } })},
+            {"goldidol", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#e8b54a" } })},
+            {"geode", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#9a70e0" } })},
+            {"goldturnip", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#f2d04b" } })},
+            {"goldladle", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#d8a040" } })},
+            {"ghostlamp", (new[] { ".yyy.", "yyyyy", "yyyyy", ".yyy.", "..y..", ".yyy." }, new Dictionary<char, string> { { 'y', "#c8d0e8" } })},
+        };
         private bool _askName;
         private string[] _awayLines;
         private long _awaySecs;
@@ -948,7 +1041,7 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private string _goalHint;
         private string _goalTab;
         private HashSet<string> _open = new HashSet<string>();
-        private static readonly string[] TabFeature;
+        private static readonly string[] TabFeature = new[] { null, "trade", "profs", "look", null, "street", "season" }; // feature each tab waits for (goal_open); null = always open
         private int _bodyChoice;
         private Vector2 _guideScroll;
         private const float UpdateEverySecs = 10800f;
@@ -958,23 +1051,62 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private float _windUntil;
         private StripClient.Critter _critter;
         private float _critterAt;
-        private static readonly string[][] BirdFrames;
-        private static readonly Dictionary<char, string> BirdPal;
+        private static readonly string[][] BirdFrames = new[] { new[] { "k...k", ".k.k.", "..k.." }, new[] { ".....", "kkkkk", "..k.." } }; // 2 frames, 5x3
+        private static readonly Dictionary<char, string> BirdPal = new Dictionary<char, string> { { 'k', "#2a2a34" } };
         private bool _windowLit;
         private float _windowWave;
         private float _orbUntil;
-        private static readonly string[] Predictions;
-        private static readonly string[][] SnowmanStages;
-        private static readonly Dictionary<char, string> SnowmanPal;
-        private static readonly string[][] CastleStages;
-        private static readonly Dictionary<char, string> CastlePal;
-        private static readonly string[] YardKinds;
-        private static readonly string[] YardNames;
+        private static readonly string[] Predictions = new[]
+        {
+            "Сегодня повезёт в рейде", "Сосед принесёт подарок", "Найдёшь редкую находку", "Рыба клюнет с первого раза",
+            "Лучший день для стройки", "Торговля пойдёт бойко", "Загляни к соседу — будет приятно",
+        };
+        private static readonly string[][] SnowmanStages = new[]
+        {
+            // stages 1..5, 7 wide
+            new[] { ".sssss.", "sssssss" },
+            new[] { ".sssss.", "sssssss", "sssssss", ".sssss." },
+            new[] { "..sss..", ".sssss.", ".sssss.", "sssssss", "sssssss", ".sssss." },
+            new[] { "..sss..", "..sss..", ".sssss.", ".sssss.", "sssssss", "sssssss", ".sssss." },
+            new[] { "..sss..", "..kso..", ".sssss.", ".sksss.", "sssssss", "sssssss", ".sssss." },
+        };
+        private static readonly Dictionary<char, string> SnowmanPal = new Dictionary<char, string> { { 's', "#f3f6ff" }, { 'k', "#2a2a34" }, { 'o', "#e8802a" } };
+        private static readonly string[][] CastleStages = new[]
+        {
+            // stages 1..5, 7 wide
+            new[] { ".aaaaa.", "aaaaaaa" },
+            new[] { "a.a.a.a", "aaaaaaa", "aaaaaaa" },
+            new[] { "a.a.a.a", "aaaaaaa", "adaaada", "aaaaaaa" },
+            new[] { "..a.a..", "..aaa..", "a.aaa.a", "aaaaaaa", "adaaada", "aaaaaaa" },
+            new[] { "...r...", "...a...", "..a.a..", "..aaa..", "a.aaa.a", "aaaaaaa", "adadada", "aaaaaaa" },
+        };
+        private static readonly Dictionary<char, string> CastlePal = new Dictionary<char, string> { { 'a', "#e8c878" }, { 'd', "#c8a050" }, { 'r', "#d8322a" } };
+        private static readonly string[] YardKinds = new[] { "planter", "fence", "bench", "lantern", "well", "scarecrow", "pond", "hammock", "orb" };
+        private static readonly string[] YardNames = new[] // by YardKinds
+        {
+            "Клумба", "Заборчик", "Скамейка", "Фонарь", "Колодец", "Пугало", "Пруд", "Гамак", "Волшебный шар",
+        };
         private const int YardSpots = 8;
         private int _yardSpot;
-        private static readonly Dictionary<char, string> YardPal;
-        private static readonly Dictionary<string, string[]> YardArts;
-        private static readonly HashSet<string> YardPlain;
+        private static readonly Dictionary<char, string> YardPal = new Dictionary<char, string>
+        {
+            { 'w', "#a8733d" }, { 'd', "#6e4630" }, { 'g', "#4f9a45" }, { 'f', "#e05a7a" }, { 's', "#9a9282" }, { 'b', "#5aa0d8" },
+            { 'c', "#c8a870" }, { 'p', "#9a70e0" },
+        };
+        private static readonly Dictionary<string, string[]> YardArts = new Dictionary<string, string[]>
+        {
+            // BuildingArt draws most kinds and takes only their size from here; hammock and orb (YardPlain) are drawn from these rows.
+            {"planter", new[] { "f.f.f.f.f.", "gggggggggg", "gggggggggg", "dddddddddd", "dddddddddd", "dddddddddd" }},
+            {"fence", new[] { "w..w..w..w..", "wwwwwwwwwwww", "w..w..w..w..", "wwwwwwwwwwww", "w..w..w..w.." }},
+            {"bench", new[] { "wwwwwwwwww", "wwwwwwwwww", "dddddddddd", ".d......d.", ".d......d." }},
+            {"lantern", new[] { ".dd.", "dffd", "dffd", "dffd", ".dd.", ".dd.", ".dd.", ".dd.", ".dd.", ".dd.", ".dd.", "dddd" }},
+            {"well", new[] { "dddddddddd", ".d......d.", ".d......d.", ".d......d.", "ssssssssss", "sbbbbbbbbs", "ssssssssss", "ssssssssss", "ssssssssss", "ssssssssss" }},
+            {"scarecrow", new[] { "...cc...", "..cccc..", "...cc...", "wwwwwwww", "..cccc..", "..cccc..", "..cccc..", "...dd...", "...dd...", "...dd...", "...dd..." }},
+            {"pond", new[] { "..bbbbbbbbbbbb..", ".bbbbbbbbbbbbbb.", "bbbbbbbbbbbbbbbb", ".gggggggggggggg." }},
+            {"hammock", new[] { "d..................d", "d..................d", "dcc..............ccd", "d.cccc........cccc.d", "d....cccccccccc....d", "d..................d", "d..................d", "d..................d" }},
+            {"orb", new[] { "..pp..", ".pppp.", "pppppp", "pppppp", ".pppp.", "..pp..", "..dd..", ".dddd.", "dddddd" }},
+        };
+        private static readonly HashSet<string> YardPlain = new HashSet<string> { "hammock", "orb" };
         private const float PlotW = 100f;
         private const float HeroSpeed = 8f;
         private const int BaseHeight = 140;

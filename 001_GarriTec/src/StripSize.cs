@@ -10,4 +10,5 @@ public enum StripSize
     Compact,
     Normal,
     Large,
+    Medium = Normal,
 }

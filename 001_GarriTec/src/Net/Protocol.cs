@@ -537,7 +537,7 @@ namespace GarriTec.Net
         /// "companion" appears only when true. Leaving it false sends the same shape as a plain
         /// kind/diff open.
         /// </summary>
-        public static string RaidOpen(string kind, string diff, bool companion = false) =>
+        public static string RaidOpen(string kind, string diff = "normal", bool companion = false) =>
             @"{""t"":""raid_open"",""kind"":" + S(kind) + @",""diff"":" + S(diff) + (companion ? @",""companion"":true" : "") + "}";
         public static string RaidCompanion() => @"{""t"":""raid_companion""}";
         public static string RaidUse(string item) => @"{""t"":""raid_use"",""item"":" + S(item) + "}";
@@ -594,7 +594,7 @@ namespace GarriTec.Net
         /// The h parameter is sent under the key "y". Both booleans are always written, even when
         /// false.
         /// </summary>
-        public static string BallThrow(float x, float h, float vx, float vy, bool held, bool pet) =>
+        public static string BallThrow(float x, float h, float vx, float vy, bool held, bool pet = false) =>
             "{\"t\":\"ball_throw\",\"x\":" + Num(x) + ",\"y\":" + Num(h) + ",\"vx\":" + Num(vx) + ",\"vy\":" + Num(vy) +
             ",\"held\":" + (held ? "true" : "false") + ",\"pet\":" + (pet ? "true" : "false") + "}";
         public static string BallAsk() => @"{""t"":""ball_ask""}";

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace GarriTec.Tests
+{
+    /// A program of the build run under Mono, its output lines collected as they come.
+    public class MonoProcess : IDisposable
+    {
+        public static readonly string Build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+        protected readonly Process Proc;
+        readonly List<string> _lines = new List<string>();
+        int _seen;
+
+        public MonoProcess(string exe, string args, string home = null)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+                RedirectStandardError = true, StandardOutputEncoding = System.Text.Encoding.UTF8,
+            };
+            if (home != null) psi.EnvironmentVariables["HOME"] = home;
+            Proc = Process.Start(psi);
+            Proc.StandardInput.AutoFlush = true;
+            Proc.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_lines) { _lines.Add(e.Data); Monitor.PulseAll(_lines); } };
+            Proc.ErrorDataReceived += (_, e) => { if (e.Data != null) Console.Error.WriteLine("  [" + Path.GetFileName(exe) + "] " + e.Data); };
+            Proc.BeginOutputReadLine();
+            Proc.BeginErrorReadLine();
+        }
+
+        public void Send(string line) => Proc.StandardInput.WriteLine(line);
+
+        /// Waits for the next output line (after those already taken) that matches.
+        public string WaitLine(Func<string, bool> match, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            lock (_lines)
+                while (true)
+                {
+                    for (; _seen < _lines.Count; _seen++)
+                        if (match(_lines[_seen])) return _lines[_seen++];
+                    var left = until - DateTime.Now;
+                    if (left <= TimeSpan.Zero) throw new TimeoutException("no matching line; last: " + string.Join(" | ", _lines.Skip(Math.Max(0, _lines.Count - 8))));
+                    Monitor.Wait(_lines, left);
+                }
+        }
+
+        public virtual void Dispose()
+        {
+            try { if (!Proc.HasExited) { Proc.Kill(); Proc.WaitForExit(5000); } } catch (InvalidOperationException) { }
+        }
+    }
+
+    /// The game-server stand-in on a free port.
+    public class ServerProcess : MonoProcess
+    {
+        public readonly int Port;
+
+        public ServerProcess() : base(Path.Combine(Build, "GameServer", "GameServer.exe"), "0")
+        {
+            Port = int.Parse(WaitLine(l => l.StartsWith("listening ")).Substring(10));
+        }
+    }
+}
