@@ -64,4 +64,64 @@ namespace GarriTec.Tests
             Port = int.Parse(WaitLine(l => l.StartsWith("listening ")).Substring(10));
         }
     }
+
+    /// The game (the player running the scripts) against a server stand-in, with its own home folder.
+    public class GameProcess : MonoProcess
+    {
+        public readonly string Home;
+
+        public GameProcess(ServerProcess server, string home = null, string args = "")
+            : this(server, home ?? NewHome(), args, true) { }
+
+        GameProcess(ServerProcess server, string home, string args, bool _)
+            : base(Path.Combine(Build, "GarriTec", "GarriTec.exe"), "-server ws://127.0.0.1:" + server.Port + " -profile t " + args, home)
+        {
+            Home = home;
+        }
+
+        public static string NewHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "garritec-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            return home;
+        }
+
+        /// The controls of the last frame, a line each (`button "text" x,y,w,h`).
+        public List<string> Dump()
+        {
+            Send("print");
+            WaitLine(l => l.StartsWith("frame "));
+            var lines = new List<string>();
+            for (string l; (l = WaitLine(_ => true)) != "end";) lines.Add(l);
+            return lines;
+        }
+
+        /// Waits until a control of the frame holds the text; returns that frame.
+        public List<string> WaitFor(string text, int seconds = 20)
+        {
+            var until = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                var d = Dump();
+                if (d.Any(l => l.Contains(text))) return d;
+                if (DateTime.Now > until) throw new TimeoutException("no «" + text + "» in:\n" + string.Join("\n", d.Where(l => !l.StartsWith("texture"))));
+                Thread.Sleep(200);
+            }
+        }
+
+        /// Clicks the first control that holds the text, once it is drawn.
+        public void Click(string text)
+        {
+            WaitFor(text);
+            Send("click " + text);
+            Send("wait 0.2");
+        }
+
+        /// Quits through the game (so settings are saved) and waits for the exit.
+        public void Quit()
+        {
+            Send("quit");
+            Proc.WaitForExit(20000);
+        }
+    }
 }

@@ -62,7 +62,8 @@ namespace GarriTec
             // HKEY_CURRENT_USER, the hive PlayerPrefs writes to on Windows.
             nuint hkcu = new UIntPtr(0x80000001);
             nuint srcKey;
-            if (RegOpenKeyEx(hkcu, @"Software\Taskbar Town\Taskbar Town", 0, KEY_READ, out srcKey) == 0)
+            // The registry exists only in the Windows player.
+            if (StripWindow.IsNative && RegOpenKeyEx(hkcu, @"Software\Taskbar Town\Taskbar Town", 0, KEY_READ, out srcKey) == 0)
             {
                 nuint dstKey;
                 if (RegCreateKey(hkcu, @"Software\" + Application.companyName + @"\" + Application.productName, out dstKey) == 0)

@@ -62,6 +62,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly LayoutCache layout = new LayoutCache();
+        internal readonly Dictionary<string, Delegate> messages = new Dictionary<string, Delegate>();
 
         /// Runs the routine to its first yield now, then on from frame to frame.
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
@@ -135,13 +136,26 @@ namespace UnityEngine
 
         internal static bool Has(MonoBehaviour mb, string name, int args = 0) => Method(mb.GetType(), name, args) != null;
 
-        /// Calls a message if the behaviour has it; an exception is printed and swallowed.
+        /// Calls a message if the behaviour has it (a bound delegate, so the stack shows the script's
+        /// frames); an exception is printed and swallowed.
         internal static void Send(MonoBehaviour mb, string name, params object[] args)
         {
-            MethodInfo m = Method(mb.GetType(), name, args.Length);
-            if (m == null) return;
-            try { m.Invoke(mb, args); }
+            if (!mb.messages.TryGetValue(name, out Delegate d))
+            {
+                MethodInfo m = Method(mb.GetType(), name, args.Length);
+                Type type = args.Length == 0 ? typeof(Action) : args.Length == 1 && args[0] is bool ? typeof(Action<bool>) : null;
+                d = m == null ? null : type != null ? Delegate.CreateDelegate(type, mb, m, false) : null;
+                if (m != null && d == null) d = (Action<object[]>)(a => m.Invoke(mb, a));
+                mb.messages[name] = d;
+            }
+            try
+            {
+                if (d is Action call) call();
+                else if (d is Action<bool> flag) flag((bool)args[0]);
+                else if (d is Action<object[]> any) any(args);
+            }
             catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
+            catch (Exception e) { Report(e); }
         }
 
         internal static void Report(Exception e)
