@@ -23,6 +23,7 @@ namespace GarriTec.Tests
                 RedirectStandardError = true, StandardOutputEncoding = System.Text.Encoding.UTF8,
             };
             if (home != null) psi.EnvironmentVariables["HOME"] = home;
+            psi.EnvironmentVariables["LANG"] = "ru_RU.UTF-8";   // a Russian desktop: the game's first language
             Proc = Process.Start(psi);
             Proc.StandardInput.AutoFlush = true;
             Proc.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_lines) { _lines.Add(e.Data); Monitor.PulseAll(_lines); } };

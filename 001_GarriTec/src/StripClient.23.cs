@@ -557,6 +557,7 @@ namespace GarriTec
                 {
                     case "-server": _server = args[i + 1]; _serverFromArgs = true; break;
                     case "-profile": _profile = args[i + 1]; break;
+                    case "-lang": _langArg = args[i + 1]; break;
                     // A -row value that does not parse sets _row to 0.
                     case "-row": int.TryParse(args[i + 1], out _row); break;
                     case "-updatebase": _updateBase = args[i + 1]; break;

@@ -34,7 +34,7 @@ namespace GarriTec
 
         private StripClient.Panel _panel = StripClient.Panel.None;
         private int _panelId;                     // board/building id of the current panel
-        private string _placeKind = "";           // server's place.kind (authoritative)
+        private string _placeKind;               // server's place.kind (authoritative)
 
         private long _cap;
 
@@ -59,7 +59,7 @@ namespace GarriTec
 
         private static readonly Dictionary<string, string> NextHome = new Dictionary<string, string>
         {
-            {"road", "/district-road/"}, {"bourne", "/bourne/"}, {"manor", "/manor/"},
+            {"tent", "hut"}, {"hut", "house"}, {"house", "manor"},
         };
         private static readonly string[] KeyItems = new[] {
             "flag-set", "flag-torn", "flag-painted", "flag-sunario", "flag-island",
@@ -601,8 +601,8 @@ namespace GarriTec
         private bool _appBarMode;
         private bool? _autostartCached;
 
-        // `-lang ru` / `-lang en`, parsed in Awake. Empty = game default.
-        private string _langArg = "";
+        // `-lang ru` / `-lang en`, parsed in Awake. Null = the saved language.
+        private string _langArg;
         private bool _soundOff;
 
         private int _knownScreenH; // notice a taskbar height change without polling a shell
@@ -684,7 +684,7 @@ namespace GarriTec
         private static Texture2D s_shadowTex, s_glowTex;
 
         // --- Wardrobe (M15 #25) — everything the Main hero wears ---------------------
-        private static readonly string[] LookTabNames = new[] { L("Make Art"), L("Body"), L("Fit"), L("Pet"), L("Wardrobe") };
+        private static readonly string[] LookTabNames = new[] { "Герой", "Одежда", "Эмблема", "Дом", "Эмблема дома", "Флаг", "Участок", "Картина" };
         private static readonly string[] ThemeIds = new[] { "meadow", "sky", "water", "cave", "fire", "mountain", "ice", "forest" };      // server fields
         private static readonly string[] ThemeNames = new[] { "🌷 " + L("Meadow"), "☁️ " + L("Sky"), "💧 " + L("Water"), "🦇 " + L("Cave"), "🌋 " + L("Fire"), "🗻 " + L("Mountain"), "❄️ " + L("Ice"), "🌲 " + L("Forest") };
         private static readonly string[] BodyNames = CharacterArt.BodyColors.Select(c => c.name).ToArray();

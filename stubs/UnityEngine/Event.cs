@@ -54,7 +54,7 @@ namespace UnityEngine
         EventType _type;
 
         /// The event the current GUI pass handles; null outside OnGUI.
-        public static Event current { get; set; }
+        public static Event current { get; internal set; }
 
         public EventType type { get => _type; set => _type = value; }
 
@@ -65,17 +65,11 @@ namespace UnityEngine
         internal Vector2 screenMouse;
 
         /// The mouse in the coordinates of the current GUI group (clips, areas, scroll views, GUI.matrix).
-        public Vector2 mousePosition
-        {
-            get => GuiState.ToLocal(screenMouse);
-            set => screenMouse = GuiState.ToScreen(value);
-        }
+        public Vector2 mousePosition => GuiState.ToLocal(screenMouse);
 
-        public int button { get; set; }
-        public KeyCode keyCode { get; set; }
-        public char character { get; set; }
-
-        public Event() { }
+        public int button { get; internal set; }
+        public KeyCode keyCode { get; internal set; }
+        public char character { get; internal set; }
 
         internal Event(EventType type, Vector2 screenMouse)
         {

@@ -12,13 +12,9 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
 
         /// The tooltip of the control under the mouse, from the controls drawn so far in this pass.
-        public static string tooltip { get; set; } = "";
+        public static string tooltip { get; internal set; } = "";
 
-        public static GUISkin skin
-        {
-            get => s_skin ?? (s_skin = GUISkin.MakeDefault());
-            set => s_skin = value;
-        }
+        public static GUISkin skin => s_skin ?? (s_skin = GUISkin.MakeDefault());
 
         public static Matrix4x4 matrix
         {

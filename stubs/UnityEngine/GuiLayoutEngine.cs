@@ -26,7 +26,7 @@ namespace UnityEngine
         {
             var e = new LEntry { style = style, content = content, options = options };
             style.CalcMinMaxWidth(content, out e.minW, out e.maxW);
-            e.wrap = e.minW != e.maxW || (style.wordWrap && style.fixedWidth <= 0);
+            e.wrap = style.wordWrap && style.fixedWidth <= 0;
             e.minH = e.maxH = style.CalcSize(content).y;
             e.stretchW = style.fixedWidth <= 0 && style.stretchWidth ? 1 : 0;
             e.stretchH = style.fixedHeight <= 0 && style.stretchHeight ? 1 : 0;
@@ -230,13 +230,14 @@ namespace UnityEngine
             return null;
         }
 
-        /// Places a new item after the last one (flow layout): its least size, or the group's width when
-        /// it stretches in a vertical group.
+        /// Places a new item after the last one (flow layout): its natural width within the room left,
+        /// or all that room when it stretches in a vertical group.
         internal void Flow(LEntry e)
         {
             RectOffset m = e.Margin;
             e.CalcWidth();
-            float w = vertical && e.stretchW > 0 ? Math.Max(e.minW, inner.width - m.horizontal) : e.minW;
+            float room = inner.xMax - flowNext.x - m.horizontal;
+            float w = room <= 0 ? e.maxW : vertical && e.stretchW > 0 ? Math.Max(e.minW, room) : Math.Max(e.minW, Math.Min(e.maxW, room));
             e.SetHorizontal(flowNext.x + m.left, w);
             e.CalcHeight();
             e.SetVertical(flowNext.y + m.top, e.minH);

@@ -95,7 +95,8 @@ namespace UnityEngine
         internal static List<Drawn> frame = new List<Drawn>(), lastFrame = new List<Drawn>();
         internal static int lastFrameNumber;
 
-        static bool Repainting => Event.current != null && Event.current.rawType == EventType.Repaint;
+        // As in the engine, drawing happens only while the current event's type is Repaint.
+        static bool Repainting => Event.current != null && Event.current.type == EventType.Repaint;
 
         internal static void Record(string kind, Rect local, string text, string flags = null, string state = null)
         {

@@ -19,13 +19,10 @@ namespace UnityEngine
         public string text;
         public string tooltip;
 
-        public GUIContent() { text = ""; tooltip = ""; }
         public GUIContent(string text) : this(text, "") { }
         public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip ?? ""; }
 
         public static readonly GUIContent none = new GUIContent("");
-
-        internal static GUIContent Temp(string text) => new GUIContent(text);
     }
 
     public class GUIStyleState
@@ -49,7 +46,7 @@ namespace UnityEngine
         public float fixedHeight;
         public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(),
             focused = new GUIStyleState(), onNormal = new GUIStyleState(), onHover = new GUIStyleState(),
-            onActive = new GUIStyleState(), onFocused = new GUIStyleState();
+            onActive = new GUIStyleState();
         public RectOffset border = new RectOffset(), margin = new RectOffset(), padding = new RectOffset(),
             overflow = new RectOffset();
         internal bool stretchWidth = true, stretchHeight;
@@ -64,7 +61,7 @@ namespace UnityEngine
             fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
             normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy();
             focused = other.focused.Copy(); onNormal = other.onNormal.Copy(); onHover = other.onHover.Copy();
-            onActive = other.onActive.Copy(); onFocused = other.onFocused.Copy();
+            onActive = other.onActive.Copy();
             border = Copy(other.border); margin = Copy(other.margin); padding = Copy(other.padding);
             overflow = Copy(other.overflow);
             stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;

@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -82,6 +80,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done, atEndOfFrame;
+        internal int frame;                  // the frame it last yielded in
         internal Coroutine waitFor;
     }
 
@@ -221,6 +220,7 @@ namespace UnityEngine
             foreach (Coroutine co in s_coroutines.ToArray())
             {
                 if (co.done || !co.owner || co.atEndOfFrame != endOfFrame) continue;
+                if (!endOfFrame && co.frame == Time.frameCount) continue;   // yielded this frame: next one
                 if (co.waitFor != null && !co.waitFor.done) continue;
                 Step(co);
             }
@@ -234,6 +234,7 @@ namespace UnityEngine
         {
             co.atEndOfFrame = false;
             co.waitFor = null;
+            co.frame = Time.frameCount;
             while (co.stack.Count > 0)
             {
                 IEnumerator top = co.stack.Peek();
