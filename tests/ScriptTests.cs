@@ -86,6 +86,25 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void JoinedArtTablesDraw()
+        {
+            var table = PixelArt.Refined(ArtData.TableArt, ArtData.WoodPal);
+            Assert.Contains(table.GetPixels32(), p => p.a != 0);
+            Assert.Equal(Enum.GetValues(typeof(HeroArt.Top)).Length, CharacterArt.TopColors.Length);
+        }
+
+        [Fact]
+        public void PixelFontMeasuresAndDrawsText()
+        {
+            Assert.True(PixelFont.CanDraw("Ёлка 12:30"));
+            Assert.False(PixelFont.CanDraw("снег ☃"));
+            Assert.Equal(PixelFont.Width("O") * 2 + 1, PixelFont.Width("OO"));   // one pixel between glyphs
+            var tex = PixelFont.Texture("ОК");
+            Assert.Equal((PixelFont.Width("ОК"), 8), (tex.width, tex.height));
+            Assert.Contains(tex.GetPixels32(), p => p.a == 255 && p.r == 255);  // white ink, tinted by GUI.color
+        }
+
+        [Fact]
         public void SoundsAreSynthesised()
         {
             var host = new GameObject("sound");
