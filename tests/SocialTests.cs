@@ -1,0 +1,116 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace GarriTec.Tests
+{
+    // E, F: the street, the square, chat, mailbox notes and friends, through the player and the server stand-in.
+    public class SocialTests
+    {
+        const string Open = "{\"t\":\"goal\",\"goal_open\":[\"street\",\"square\"]}";
+        const string Street = "{\"t\":\"street\",\"left\":[{\"id\":2,\"name\":\"Оля\",\"online\":true}],\"right\":[]}";
+        const string StreetInfo = "{\"t\":\"street_info\",\"has_street\":true,\"street\":{\"name\":\"Липовая\",\"level\":1,\"max_level\":3,\"residents\":[\"Игрок 1\"]}}";
+        const string Square = "{\"t\":\"square\",\"instance\":1,\"members\":[{\"id\":1,\"name\":\"Игрок 1\"},{\"id\":5,\"name\":\"Вера\"}]}";
+        const string Mail = "{\"t\":\"mail\",\"mails\":[{\"mname\":\"Оля\",\"mtext\":\"Загляни ко мне\"}]}";
+        const string AtOlya = "{\"t\":\"view\",\"home\":false,\"plot\":2,\"owner\":\"Оля\",\"heroes\":[],\"buildings\":[]}";
+
+        [Fact]
+        public void StreetTabShowsTheStreetAndANeighbourCardVisits()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            Join(game);
+            server.Send(Open);
+            server.Send(Street);
+            server.Send(StreetInfo);
+            game.Click("Улица");
+            var tab = game.WaitFor("ул. Липовая");
+            Assert.Contains(tab, l => l.Contains("Жители: Игрок 1"));
+            Assert.Contains(tab, l => l.StartsWith("button \"Позвать Оля\""));   // a neighbour not yet living on it
+            game.Send("key Alpha1");
+            game.WaitFor("в сети");
+            game.Click("Оля");
+            server.WaitLine(l => l == "{\"t\":\"visit\",\"to\":2}");
+        }
+
+        [Fact]
+        public void SquareShowsWhoIsThereAndAPersonCard()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            game.WaitFor("Оставить как есть");   // welcomed
+            server.Send(Open);
+            game.Click("Площадь");
+            server.WaitLine(l => l == "{\"t\":\"square_enter\"}");
+            server.Send(Square);
+            game.Click("Кто здесь · 2");
+            game.Click("Вера");
+            game.Click("Позвать в соседи");
+            server.WaitLine(l => l == "{\"t\":\"friend_ask\",\"to\":5}");
+        }
+
+        [Fact]
+        public void ChatSendsTheTextAndTheReplyIsInTheJournal()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            game.WaitFor("Оставить как есть");   // welcomed (offline, chat is refused)
+            game.Click("Написать соседям…");
+            game.Send("type Всем привет");
+            game.Send("key Return");
+            server.WaitLine(l => l == "{\"t\":\"chat\",\"text\":\"Всем привет\"}");
+            server.Send("{\"t\":\"log\",\"text\":\"Оля: и тебе привет\"}");
+            game.Click("Оля и тебе привет");   // the newest line, the name in bold, opens the journal
+            var journal = game.WaitFor("label \"Журнал\"");
+            int foot = Box(journal.First(l => l.StartsWith("field")))[1];   // the chat field; the HUD shows the line below it
+            Assert.Contains(journal, l => l.StartsWith("label \"Оля: и тебе привет\"") && Box(l)[1] < foot);
+        }
+
+        [Fact]
+        public void MailboxNoteShowsAndANoteIsPosted()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            Join(game);
+            server.Send(Mail);
+            game.Send("key Escape");
+            game.Click("✉ 1");
+            game.WaitFor("Оля  Загляни ко мне");
+            server.Send(AtOlya);
+            game.WaitFor("В гостях у Оля");
+            game.Click("записка в почтовый ящик…");
+            game.Send("type Спасибо за яблоки");
+            game.Click("В ящик");
+            server.WaitLine(l => l == "{\"t\":\"mail_send\",\"to\":2,\"text\":\"Спасибо за яблоки\"}");
+        }
+
+        [Fact]
+        public void InviteLinkIsSentAndAFriendCodeIsAdded()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server, null, "garritec://friend/k7m2qp");
+            server.WaitLine(l => l == "{\"t\":\"add_friend\",\"code\":\"K7M2QP\"}");
+            Join(game);
+            var home = game.WaitFor("копировать");
+            Assert.Contains(home, l => Regex.IsMatch(l, "^button \"[A-Z0-9]{6}  копировать\""));   // the code from welcome
+            game.Click("код друга");
+            game.Send("type ab-12 cd");
+            game.Click("Добавить");
+            server.WaitLine(l => l == "{\"t\":\"add_friend\",\"code\":\"AB12CD\"}");
+        }
+
+        // A fresh player: keeps the offered name and closes the guide, so the home tab shows.
+        static void Join(GameProcess game)
+        {
+            game.Click("Оставить как есть");
+            var close = game.WaitFor("button \"Закрыть\"").First(l => l.StartsWith("button \"Закрыть\""));   // not the strip's label
+            var b = Box(close);
+            game.Send("click " + (b[0] + b[2] / 2) + " " + (b[1] + b[3] / 2));
+            game.WaitFor("Пригласить друга");
+        }
+
+        // x, y, w, h of a dumped control.
+        static int[] Box(string line) =>
+            line.Substring(line.LastIndexOf('"') + 2).Split(' ')[0].Split(',').Select(int.Parse).ToArray();
+    }
+}
