@@ -1,0 +1,101 @@
+using System;
+using Xunit;
+
+namespace GarriTec.Tests
+{
+    // G–I: the market, hand-to-hand trade, the raid lobby and the season pass, through the player and the server stand-in.
+    public class EconomyTests
+    {
+        const string Open = "{\"t\":\"goal\",\"goal_open\":[\"trade\",\"profs\",\"look\",\"street\",\"season\",\"raid\"]}";
+        const string Inv = "{\"t\":\"inv\",\"items\":[{\"item\":\"wood\",\"n\":7},{\"item\":\"stone\",\"n\":5},{\"item\":\"coin\",\"n\":50},{\"item\":\"star\",\"n\":40}],\"cap\":100}";
+        const string Catalog = "{\"t\":\"catalog\",\"item_names\":[{\"item\":\"wood\",\"name\":\"Дерево\"}],"
+            + "\"prices\":[{\"item\":\"wood\",\"base\":4,\"npc\":3,\"guild\":9,\"min\":2,\"max\":8}]}";
+        const string HomeWithStall = "{\"t\":\"view\",\"plot\":1,\"home\":true,\"buildings\":[{\"id\":5,\"kind\":\"stall\",\"slot\":2,\"width\":1}]}";
+
+        /// A started game past the name card, with every tab open and some goods in the bag.
+        static GameProcess Start(ServerProcess server)
+        {
+            var game = new GameProcess(server);
+            game.Click("Оставить как есть");
+            server.Send(Open);
+            server.Send(Inv);
+            server.Send(Catalog);
+            return game;
+        }
+
+        /// Clicks the button whose text is exactly this (a plain click takes the first control that holds the text).
+        static void Press(GameProcess game, string text)
+        {
+            var b = game.WaitFor("button \"" + text + "\" ").Find(l => l.StartsWith("button \"" + text + "\" "));
+            var r = Array.ConvertAll(b.Substring(b.LastIndexOf('"') + 2).Split(' ')[0].Split(','), int.Parse);
+            game.Send("click " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
+            game.Send("wait 0.2");
+        }
+
+        [Fact]
+        public void MarketSellsToTheBuyerAndPutsOnTheOwnStall()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send(HomeWithStall);
+            game.WaitFor("Дерево 7");
+            game.Send("key Alpha2");
+            game.WaitFor("Продать за 3 ◎");
+            Press(game, "+");   // the buyer's stepper comes first: 2 pieces
+            game.Click("Продать за 6 ◎");
+            server.WaitLine(l => l == "{\"t\":\"sell_npc\",\"item\":\"wood\",\"n\":2}");
+            Press(game, "Выставить");   // wood at its base price
+            server.WaitLine(l => l == "{\"t\":\"shop_put\",\"item\":\"wood\",\"n\":1,\"price\":4}");
+        }
+
+        [Fact]
+        public void TradeOfferFromANeighbourShowsAndIsAccepted()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send("{\"t\":\"trade\",\"id\":9,\"mine\":false,\"from_name\":\"Оля\",\"to_name\":\"Игрок 1\","
+                + "\"give\":[{\"item\":\"wood\",\"n\":2}],\"want\":[{\"item\":\"coin\",\"n\":5}]}");
+            game.Click("Обмен от Оля · открыть");
+            game.WaitFor("Оля → тебе: отдаёт Дерево ×2, просит");
+            game.Click("Согласен");
+            server.WaitLine(l => l == "{\"t\":\"trade_accept\",\"trade\":9}");
+        }
+
+        [Fact]
+        public void RaidPanelOpensALobbyThatCallsAFriendAndStarts()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send("{\"t\":\"friends\",\"list\":[{\"id\":4,\"name\":\"Оля\",\"online\":true}]}");
+            Press(game, "Закрыть");   // the guide a fresh player gets, over the home tab
+            game.Click("Рейд");
+            game.Click("обычная · 5 эт.");   // the first mode: bombers
+            server.WaitLine(l => l == "{\"t\":\"raid_open\",\"kind\":\"bomber\",\"diff\":\"normal\"}");
+            server.Send("{\"t\":\"raid_lobby\",\"open\":true,\"matched\":false,\"names\":[\"Игрок 1\"],\"host_id\":1,\"info\":\"Подрывники\"}");
+            game.WaitFor("Лобби: Подрывники · Игрок 1 (1/4)");
+            Press(game, "Позвать");
+            server.WaitLine(l => l == "{\"t\":\"raid_call\",\"to\":4}");
+            Press(game, "Старт (3 камня)");
+            server.WaitLine(l => l == "{\"t\":\"raid_start\"}");
+        }
+
+        [Fact]
+        public void SeasonTabAsksForTheSeasonAndBuysACosmetic()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            game.WaitFor("Сезон");
+            game.Send("key Alpha7");
+            server.WaitLine(l => l == "{\"t\":\"season_open\"}");
+            server.Send("{\"t\":\"season_info\",\"season\":{\"id\":\"autumn\",\"name\":\"Осень\",\"day\":3,\"days\":30,\"xp\":150,\"level\":1,"
+                + "\"per_level\":100,\"max_level\":10,\"pass_price\":60,\"rewards\":[{\"level\":1}],"
+                + "\"shop\":[{\"id\":\"hat:acorn\",\"name\":\"Жёлудь\",\"price\":25}],\"packs\":[\"0,100,0,99\"]}}");
+            game.WaitFor("Уровень 1 из 10");
+            game.Click("Магазин");
+            game.WaitFor("Жёлудь");
+            game.Click("Купить");
+            game.Click("Точно? Купить");   // a purchase is pressed twice
+            server.WaitLine(l => l == "{\"t\":\"star_buy\",\"what\":\"hat:acorn\"}");
+        }
+    }
+}
