@@ -191,6 +191,7 @@ namespace GarriTec
                     // not clear the identity this message brings.
                     ResetSession();
                     _me = m.you; _myName = m.name;
+                    _online = true;   // before set_tz below, which Send refuses while offline
                     // The offset is sent in whole minutes. For example, UTC+3 sends 180 and
                     // UTC-5:30 sends -330.
                     Send(Cmd.SetTz((int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes));
@@ -200,7 +201,6 @@ namespace GarriTec
                     // fresh player.
                     if (m.fresh && !_film) { _askName = true; _guidePage = 0; SetMenu(true); OpenTab(Tab.Guide); }
                     _code = m.code;
-                    _online = true;
                     _status = "";
                     // The server may hand over a new token; always keep the current one.
                     if (m.token != _token) { _token = m.token; SaveToken(m.token); }
