@@ -1,0 +1,138 @@
+using System.Linq;
+using Xunit;
+
+namespace GarriTec.Tests
+{
+    // D, E8, I, J1: the home plot, its buildings and house, the look, the album and focus, through the player and the server stand-in.
+    public class HomeTests
+    {
+        const string Catalog = "{\"t\":\"catalog\",\"defs\":[{\"kind\":\"hut\",\"name\":\"Хижина\",\"width\":2,\"home\":true},"
+            + "{\"kind\":\"workshop\",\"name\":\"Мастерская\",\"width\":2,\"cost\":[{\"item\":\"wood\",\"n\":5}],\"build_secs\":120,\"info\":\"делает вещи\"}],"
+            + "\"recipes\":[{\"id\":\"plank\",\"station\":\"workshop\",\"output\":\"plank\",\"n\":1,\"secs\":30,\"inputs\":[{\"item\":\"wood\",\"n\":2}]}],"
+            + "\"item_names\":[{\"item\":\"wood\",\"name\":\"Дерево\"},{\"item\":\"plank\",\"name\":\"Доска\"}],\"colors\":[\"#000000\",\"#ffffff\",\"#c04030\"]}";
+        // 10 slots of 192 px over the 1920 px strip: the hut (slots 0–1) is drawn centred on x 192, the workshop (3–4) on
+        // x 768, both standing on the ground at y 1060; the free run from slot 5 gets the placement target at x 962–1342.
+        const string Plot = "{\"t\":\"view\",\"plot\":1,\"home\":true,\"owner\":\"Игрок 1\",\"buildings\":[{\"id\":5,\"kind\":\"hut\",\"slot\":0,\"width\":2},"
+            + "{\"id\":6,\"kind\":\"workshop\",\"slot\":3,\"width\":2,\"level\":1,\"upgrade\":\"wood+stone\",\"salvage\":\"Дерево ×2\"}]}";
+        const string Hut = "texture 42x36 150,988,84,72", Workshop = "texture 42x30 726,1000,84,60";
+
+        /// A started game past the name card and the guide, on its own plot; `open` names the features the goal opens.
+        static GameProcess Start(ServerProcess server, params string[] open)
+        {
+            var game = new GameProcess(server);
+            game.WaitFor("Оставить как есть");
+            server.Send("{\"t\":\"goal\",\"goal_open\":[\"" + string.Join("\",\"", open) + "\"]}");
+            server.Send(Catalog);
+            server.Send(Plot);
+            game.Click("Оставить как есть");
+            ClickAt(game, "click", "button \"Закрыть\" ");   // the guide's own (the strip's «Закрыть» is a label)
+            game.Send("key Escape");
+            game.WaitFor(Workshop);   // the plot is drawn
+            return game;
+        }
+
+        /// Clicks (`click` or `rclick`) the centre of the first control of the frame whose dump line starts so
+        /// (`texture WxH x,y,w,h`, `button "text" `).
+        static void ClickAt(GameProcess game, string step, string control)
+        {
+            string line = game.WaitFor(control).Find(l => l.StartsWith(control));
+            var r = System.Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
+            game.Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
+            game.Send("wait 0.2");
+        }
+
+        [Fact]
+        public void BuildPanelPlacesANewBuildingOnAFreeSlot()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            game.Click("Меню");
+            game.Send("wait 0.5");
+            game.Click("Стройка");
+            game.Click("Мастерская · 2 слота");
+            game.WaitFor("Выбери место: Мастерская");
+            ClickAt(game, "click", "texture 4x4 962,976,380,84");   // the target over slots 5–6
+            server.WaitLine(l => l == "{\"t\":\"build\",\"kind\":\"workshop\",\"slot\":5}");
+        }
+
+        [Fact]
+        public void RightClickOpensTheBuildingCardThatDemolishes()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            ClickAt(game, "rclick", Workshop);
+            game.WaitFor("Уровень 2: wood+stone");
+            game.Click("Снести");
+            game.Click("Точно снести? Вернётся: Дерево ×2");
+            server.WaitLine(l => l == "{\"t\":\"demolish\",\"building\":6}");
+        }
+
+        [Fact]
+        public void WorkshopCardSetsARecipe()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            ClickAt(game, "rclick", Workshop);
+            game.Click("Доска ← Дерево ×2");
+            server.WaitLine(l => l == "{\"t\":\"recipe\",\"building\":6,\"recipe\":\"plank\"}");
+        }
+
+        [Fact]
+        public void HouseOpensAndFurnitureIsPlacedOnAnEmptyCell()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send("{\"t\":\"inv\",\"items\":[{\"item\":\"furniture\",\"n\":2}],\"cap\":50}");
+            ClickAt(game, "click", Hut);
+            server.WaitLine(l => l == "{\"t\":\"house_open\",\"plot\":1}");
+            server.Send("{\"t\":\"interior\",\"house_of\":1,\"can_edit\":true,\"cozy\":3,\"cozy_bonus\":5,"
+                + "\"rooms\":[{\"name\":\"Кухня\",\"floor\":[{\"decor\":\"\"},{\"decor\":\"chair\"}],\"wall\":[{\"decor\":\"\"}]}]}");
+            game.WaitFor("Твой дом · уют 3 · гость работает быстрее на 5%");
+            ClickAt(game, "click", "button \"\" 794,1023,175,32");   // the room's first floor cell (empty: no texture)
+            game.Click("Стол 2");   // the «Поставить на пол» picker
+            server.WaitLine(l => l == "{\"t\":\"decor_place\",\"room\":0,\"wall\":false,\"cell\":0,\"decor\":\"table\"}");
+        }
+
+        [Fact]
+        public void LookTabSavesAChangedHairstyle()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server, "look");
+            server.Send("{\"t\":\"my_look\",\"look\":{\"hair\":1,\"skin\":1,\"hairstyle\":0,\"body_set\":true}}");
+            game.Click("Меню");
+            game.Send("wait 0.5");
+            game.Send("key Alpha4");
+            game.Click("Волны");
+            game.WaitFor("есть несохранённые изменения");
+            game.Click("Сохранить");
+            server.WaitLine(l => l.StartsWith("{\"t\":\"set_look\",\"look\":{\"hair\":1,\"skin\":1,") && l.Contains("\"hairstyle\":2,"));
+        }
+
+        [Fact]
+        public void AlbumShowsCaughtAndMissingEntries()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server, "album");
+            game.Click("Альбом");
+            server.WaitLine(l => l == "{\"t\":\"album_open\"}");
+            server.Send("{\"t\":\"album\",\"album_title\":\"рыболов\",\"entries\":[{\"aname\":\"Карась\",\"akind\":\"fish\",\"awhen\":\"днём\",\"agot\":2},"
+                + "{\"aname\":\"Светляк\",\"akind\":\"bug\",\"awhen\":\"ночью\",\"arare\":true}]}");
+            var frame = game.WaitFor("Альбом находок · 1 из 2 · титул: рыболов");
+            Assert.Contains(frame, l => l.Contains("Карась ×2"));
+            Assert.Contains(frame, l => l.Contains("??? ★ · ночью"));
+        }
+
+        [Fact]
+        public void FocusStartsAndCountsDown()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server, "focus");
+            server.Send("{\"t\":\"focus\",\"active\":false,\"today\":1,\"max\":4}");
+            game.Click("Фокус 1/4");
+            server.WaitLine(l => l == "{\"t\":\"focus_start\"}");
+            server.Send("{\"t\":\"focus\",\"active\":true,\"secs_left\":1500,\"today\":1,\"max\":4}");
+            // 25:00 counting down on the strip button that now stops the session
+            Assert.Contains(game.WaitFor("Фокус 24:5"), l => l.Contains("Фокус 24:5") && l.Contains(" · стоп"));
+        }
+    }
+}
