@@ -23,15 +23,6 @@ namespace GarriTec.Tests
             return game;
         }
 
-        /// Clicks the button whose text is exactly this (a plain click takes the first control that holds the text).
-        static void Press(GameProcess game, string text)
-        {
-            var b = game.WaitFor("button \"" + text + "\" ").Find(l => l.StartsWith("button \"" + text + "\" "));
-            var r = Array.ConvertAll(b.Substring(b.LastIndexOf('"') + 2).Split(' ')[0].Split(','), int.Parse);
-            game.Send("click " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
-            game.Send("wait 0.2");
-        }
-
         [Fact]
         public void MarketSellsToTheBuyerAndPutsOnTheOwnStall()
         {
@@ -41,10 +32,10 @@ namespace GarriTec.Tests
             game.WaitFor("Дерево 7");
             game.Send("key Alpha2");
             game.WaitFor("Продать за 3 ◎");
-            Press(game, "+");   // the buyer's stepper comes first: 2 pieces
+            game.ClickAt("click", "button \"+\" ");   // the buyer's stepper comes first: 2 pieces
             game.Click("Продать за 6 ◎");
             server.WaitLine(l => l == "{\"t\":\"sell_npc\",\"item\":\"wood\",\"n\":2}");
-            Press(game, "Выставить");   // wood at its base price
+            game.ClickAt("click", "button \"Выставить\" ");   // wood at its base price
             server.WaitLine(l => l == "{\"t\":\"shop_put\",\"item\":\"wood\",\"n\":1,\"price\":4}");
         }
 
@@ -67,15 +58,15 @@ namespace GarriTec.Tests
             using var server = new ServerProcess();
             using var game = Start(server);
             server.Send("{\"t\":\"friends\",\"list\":[{\"id\":4,\"name\":\"Оля\",\"online\":true}]}");
-            Press(game, "Закрыть");   // the guide a fresh player gets, over the home tab
+            game.ClickAt("click", "button \"Закрыть\" ");   // the guide a fresh player gets, over the home tab
             game.Click("Рейд");
             game.Click("обычная · 5 эт.");   // the first mode: bombers
             server.WaitLine(l => l == "{\"t\":\"raid_open\",\"kind\":\"bomber\",\"diff\":\"normal\"}");
             server.Send("{\"t\":\"raid_lobby\",\"open\":true,\"matched\":false,\"names\":[\"Игрок 1\"],\"host_id\":1,\"info\":\"Подрывники\"}");
             game.WaitFor("Лобби: Подрывники · Игрок 1 (1/4)");
-            Press(game, "Позвать");
+            game.ClickAt("click", "button \"Позвать\" ");
             server.WaitLine(l => l == "{\"t\":\"raid_call\",\"to\":4}");
-            Press(game, "Старт (3 камня)");
+            game.ClickAt("click", "button \"Старт (3 камня)\" ");
             server.WaitLine(l => l == "{\"t\":\"raid_start\"}");
         }
 

@@ -118,6 +118,16 @@ namespace GarriTec.Tests
             Send("wait 0.2");
         }
 
+        /// Clicks (`click` or `rclick`) the centre of the first control of the frame whose dump line starts so
+        /// (`texture WxH x,y,w,h`, `button "text" `): a plain click takes the first control that holds the text.
+        public void ClickAt(string step, string control)
+        {
+            string line = WaitFor(control).Find(l => l.StartsWith(control));
+            var r = Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
+            Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
+            Send("wait 0.2");
+        }
+
         /// Quits through the game (so settings are saved) and waits for the exit.
         public void Quit()
         {

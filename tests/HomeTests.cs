@@ -25,20 +25,10 @@ namespace GarriTec.Tests
             server.Send(Catalog);
             server.Send(Plot);
             game.Click("Оставить как есть");
-            ClickAt(game, "click", "button \"Закрыть\" ");   // the guide's own (the strip's «Закрыть» is a label)
+            game.ClickAt("click", "button \"Закрыть\" ");   // the guide's own (the strip's «Закрыть» is a label)
             game.Send("key Escape");
             game.WaitFor(Workshop);   // the plot is drawn
             return game;
-        }
-
-        /// Clicks (`click` or `rclick`) the centre of the first control of the frame whose dump line starts so
-        /// (`texture WxH x,y,w,h`, `button "text" `).
-        static void ClickAt(GameProcess game, string step, string control)
-        {
-            string line = game.WaitFor(control).Find(l => l.StartsWith(control));
-            var r = System.Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
-            game.Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
-            game.Send("wait 0.2");
         }
 
         [Fact]
@@ -51,7 +41,7 @@ namespace GarriTec.Tests
             game.Click("Стройка");
             game.Click("Мастерская · 2 слота");
             game.WaitFor("Выбери место: Мастерская");
-            ClickAt(game, "click", "texture 4x4 962,976,380,84");   // the target over slots 5–6
+            game.ClickAt("click", "texture 4x4 962,976,380,84");   // the target over slots 5–6
             server.WaitLine(l => l == "{\"t\":\"build\",\"kind\":\"workshop\",\"slot\":5}");
         }
 
@@ -60,7 +50,7 @@ namespace GarriTec.Tests
         {
             using var server = new ServerProcess();
             using var game = Start(server);
-            ClickAt(game, "rclick", Workshop);
+            game.ClickAt("rclick", Workshop);
             game.WaitFor("Уровень 2: wood+stone");
             game.Click("Снести");
             game.Click("Точно снести? Вернётся: Дерево ×2");
@@ -72,7 +62,7 @@ namespace GarriTec.Tests
         {
             using var server = new ServerProcess();
             using var game = Start(server);
-            ClickAt(game, "rclick", Workshop);
+            game.ClickAt("rclick", Workshop);
             game.Click("Доска ← Дерево ×2");
             server.WaitLine(l => l == "{\"t\":\"recipe\",\"building\":6,\"recipe\":\"plank\"}");
         }
@@ -83,12 +73,12 @@ namespace GarriTec.Tests
             using var server = new ServerProcess();
             using var game = Start(server);
             server.Send("{\"t\":\"inv\",\"items\":[{\"item\":\"furniture\",\"n\":2}],\"cap\":50}");
-            ClickAt(game, "click", Hut);
+            game.ClickAt("click", Hut);
             server.WaitLine(l => l == "{\"t\":\"house_open\",\"plot\":1}");
             server.Send("{\"t\":\"interior\",\"house_of\":1,\"can_edit\":true,\"cozy\":3,\"cozy_bonus\":5,"
                 + "\"rooms\":[{\"name\":\"Кухня\",\"floor\":[{\"decor\":\"\"},{\"decor\":\"chair\"}],\"wall\":[{\"decor\":\"\"}]}]}");
             game.WaitFor("Твой дом · уют 3 · гость работает быстрее на 5%");
-            ClickAt(game, "click", "button \"\" 794,1023,175,32");   // the room's first floor cell (empty: no texture)
+            game.ClickAt("click", "button \"\" 794,1023,175,32");   // the room's first floor cell (empty: no texture)
             game.Click("Стол 2");   // the «Поставить на пол» picker
             server.WaitLine(l => l == "{\"t\":\"decor_place\",\"room\":0,\"wall\":false,\"cell\":0,\"decor\":\"table\"}");
         }

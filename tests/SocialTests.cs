@@ -103,9 +103,7 @@ namespace GarriTec.Tests
         static void Join(GameProcess game)
         {
             game.Click("Оставить как есть");
-            var close = game.WaitFor("button \"Закрыть\"").First(l => l.StartsWith("button \"Закрыть\""));   // not the strip's label
-            var b = Box(close);
-            game.Send("click " + (b[0] + b[2] / 2) + " " + (b[1] + b[3] / 2));
+            game.ClickAt("click", "button \"Закрыть\"");   // not the strip's label
             game.WaitFor("Пригласить друга");
         }
 
