@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace GarriTec
 {
     /// <summary>
-    /// The chat smileys: a code typed in chat (or put there by the emoji row) and the 9x9 pixel
-    /// face drawn in its place. Palette keys are the ones EmojiTex supplies: o outline, y body
+    /// The chat smileys: an emoji typed in chat (or put there by the emoji row) and the 9x9 pixel
+    /// face drawn in its place; the pixel font has no glyph for them, so plates show them as pills. Palette keys are the ones EmojiTex supplies: o outline, y body
     /// (from Body), k dark, w white, r red, b blue. The first entry is also the emoji button.
     /// </summary>
     public static class EmojiData
@@ -12,22 +12,22 @@ namespace GarriTec
         /// <summary>Chat code to pixel rows, in the order of the emoji row.</summary>
         public static readonly Dictionary<string, string[]> Names = new Dictionary<string, string[]>
         {
-            { ":)", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykyyykyo", "oyykkkyyo", ".oyyyyyo.", "..ooooo.." } },
-            { ":D", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykkkkkyo", "oykwwwkyo", ".oykkkyo.", "..ooooo.." } },
-            { ";)", new[] { "..ooooo..", ".oyyyyyo.", "oyyyyykyo", "oykkyykyo", "oyyyyyyyo", "oykyyykyo", "oyykkkyyo", ".oyyyyyo.", "..ooooo.." } },
-            { ":P", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykkkkkyo", "oyyyrryyo", ".oyyrryo.", "..ooooo.." } },
-            { ":O", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oyyykyyyo", "oyykykyyo", ".oyykyyo.", "..ooooo.." } },
-            { ":(", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oyykkkyyo", "oykyyykyo", ".oyyyyyo.", "..ooooo.." } },
-            { ":'(", new[] { "..ooooo..", ".oyyyyyo.", "oykkykkyo", "oybyyybyo", "oybyyybyo", "oyykkkyyo", "oykyyykyo", ".oyyyyyo.", "..ooooo.." } },
-            { ">:(", new[] { "..ooooo..", ".oyyyyyo.", "oykyyykyo", "oyykykyyo", "oyykykyyo", "oyyyyyyyo", "oyykkkyyo", ".okyyyko.", "..ooooo.." } },
-            { "<3", new[] { ".oo...oo.", "oyyo.oyyo", "oywyoyyyo", "oyyyyyyyo", "oyyyyyyyo", ".oyyyyyo.", "..oyyyo..", "...oyo...", "....o...." } },
+            { "🙂", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykyyykyo", "oyykkkyyo", ".oyyyyyo.", "..ooooo.." } },
+            { "😄", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykkkkkyo", "oykwwwkyo", ".oykkkyo.", "..ooooo.." } },
+            { "😉", new[] { "..ooooo..", ".oyyyyyo.", "oyyyyykyo", "oykkyykyo", "oyyyyyyyo", "oykyyykyo", "oyykkkyyo", ".oyyyyyo.", "..ooooo.." } },
+            { "😛", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oykkkkkyo", "oyyyrryyo", ".oyyrryo.", "..ooooo.." } },
+            { "😮", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oyyykyyyo", "oyykykyyo", ".oyykyyo.", "..ooooo.." } },
+            { "🙁", new[] { "..ooooo..", ".oyyyyyo.", "oyykyykyo", "oyykyykyo", "oyyyyyyyo", "oyykkkyyo", "oykyyykyo", ".oyyyyyo.", "..ooooo.." } },
+            { "😢", new[] { "..ooooo..", ".oyyyyyo.", "oykkykkyo", "oybyyybyo", "oybyyybyo", "oyykkkyyo", "oykyyykyo", ".oyyyyyo.", "..ooooo.." } },
+            { "😠", new[] { "..ooooo..", ".oyyyyyo.", "oykyyykyo", "oyykykyyo", "oyykykyyo", "oyyyyyyyo", "oyykkkyyo", ".okyyyko.", "..ooooo.." } },
+            { "❤", new[] { ".oo...oo.", "oyyo.oyyo", "oywyoyyyo", "oyyyyyyyo", "oyyyyyyyo", ".oyyyyyo.", "..oyyyo..", "...oyo...", "....o...." } },
         };
 
         /// <summary>Chat code to body colour (palette key 'y').</summary>
         public static readonly Dictionary<string, string> Body = new Dictionary<string, string>
         {
-            { ":)", "#f2c94c" }, { ":D", "#f2c94c" }, { ";)", "#f2c94c" }, { ":P", "#f2c94c" }, { ":O", "#f2c94c" },
-            { ":(", "#e8c25a" }, { ":'(", "#e8c25a" }, { ">:(", "#f0865a" }, { "<3", "#e0433a" },
+            { "🙂", "#f2c94c" }, { "😄", "#f2c94c" }, { "😉", "#f2c94c" }, { "😛", "#f2c94c" }, { "😮", "#f2c94c" },
+            { "🙁", "#e8c25a" }, { "😢", "#e8c25a" }, { "😠", "#f0865a" }, { "❤", "#e0433a" },
         };
     }
 }
