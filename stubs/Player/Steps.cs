@@ -132,7 +132,7 @@ namespace Player
 
         static char Character(KeyCode k)
         {
-            if (k >= KeyCode.Space && k <= KeyCode.BackQuote || k >= KeyCode.A && k <= KeyCode.Z) return (char)(int)k;
+            if (k >= KeyCode.Space && k <= KeyCode.Z) return (char)(int)k;
             if (k >= KeyCode.Keypad0 && k <= KeyCode.Keypad9) return (char)('0' + (k - KeyCode.Keypad0));
             return '\0';
         }

@@ -44,7 +44,7 @@ namespace UnityEngine
             {
                 if (s_white is null)
                 {
-                    var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = "UnityWhite" };
+                    var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
                     for (int i = 0; i < t.pixels.Length; i++) t.pixels[i] = new Color32(255, 255, 255, 255);
                     s_white = t;
                 }
@@ -154,16 +154,13 @@ namespace UnityEngine
 
         public int samples { get; private set; }
         public int channels { get; private set; }
-        public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return new AudioClip
             {
-                name = name,
                 samples = lengthSamples,
                 channels = channels,
-                frequency = frequency,
                 data = new float[lengthSamples * channels],
             };
         }
@@ -202,7 +199,7 @@ namespace UnityEngine
             if (typeof(T) != typeof(TextAsset)) return null;
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", path + ".txt");
             if (!File.Exists(file)) return null;
-            return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) } as T;
+            return new TextAsset(File.ReadAllText(file)) as T;
         }
     }
 
@@ -210,7 +207,7 @@ namespace UnityEngine
     {
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
         {
-            return new Font { name = fontnames != null && fontnames.Length > 0 ? fontnames[0] : "" };
+            return new Font();
         }
     }
 }

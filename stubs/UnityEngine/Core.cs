@@ -22,7 +22,6 @@ namespace UnityEngine
         Ukrainian = 38,
         ChineseSimplified = 40,
         ChineseTraditional = 41,
-        Unknown = 42,
     }
 
     public static class Application
@@ -83,7 +82,6 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width;
         public int height;
     }
 
@@ -92,8 +90,8 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
 
-        /// The monitor's resolution; the player may set it.
-        public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080 };
+        /// The monitor's resolution.
+        public static Resolution currentResolution { get; } = new Resolution { height = 1080 };
 
         /// Called by the player when the window gets its size.
         public static void SetSize(int w, int h) { width = w; height = h; }
@@ -236,7 +234,7 @@ namespace UnityEngine
         static Camera s_main;
 
         /// The one camera there is.
-        public static Camera main => s_main ?? (s_main = new Camera { name = "Main Camera" });
+        public static Camera main => s_main ?? (s_main = new Camera());
 
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.SolidColor;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
@@ -272,9 +270,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
-
-        public RuntimeInitializeLoadType loadType { get; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
     }
 }
 

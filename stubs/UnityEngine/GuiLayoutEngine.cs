@@ -44,12 +44,6 @@ namespace UnityEngine
             return e;
         }
 
-        protected bool Has(GUILayoutOption.Kind k)
-        {
-            if (options != null) foreach (var o in options) if (o != null && o.kind == k) return true;
-            return false;
-        }
-
         internal void ApplyW()
         {
             if (options == null) return;

@@ -29,7 +29,6 @@ namespace UnityEngine
             return new Vector2((m.m11 * x - m.m01 * y) / det, (-m.m10 * x + m.m00 * y) / det);
         }
 
-        internal static Vector2 ToScreen(Vector2 local) => Apply(matrix, local + Top.offset);
         internal static Vector2 ToLocal(Vector2 screen) => Unapply(matrix, screen) - Top.offset;
         internal static Vector2 Unclip(Vector2 local) => local + Top.offset;
 

@@ -6,13 +6,13 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
-    public enum TextClipping { Overflow = 0, Clip = 1 }
+    public enum TextClipping { Clip = 1 }
 
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+    public enum ScaleMode { StretchToFill = 0, ScaleToFit = 2 }
 
     public class GUIContent
     {
@@ -85,8 +85,6 @@ namespace UnityEngine
             string t = content?.text ?? "";
             return richText ? s_tags.Replace(t, "") : t;
         }
-
-        internal static string StripTags(string t) => s_tags.Replace(t ?? "", "");
 
         public Vector2 CalcSize(GUIContent content)
         {

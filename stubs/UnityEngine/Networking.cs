@@ -14,7 +14,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
+        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3 }
 
         static readonly HttpClient s_http = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
@@ -108,7 +108,7 @@ namespace UnityEngine.Networking
     {
         volatile bool _done;
 
-        public bool isDone { get => _done; internal set => _done = value; }
+        internal bool isDone { set => _done = value; }
 
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !_done;

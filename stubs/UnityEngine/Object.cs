@@ -2,12 +2,11 @@
 // A destroyed object compares equal to null, as in the engine.
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52 }
+    public enum HideFlags { DontSave = 52 }
 
     public partial class Object
     {
         public HideFlags hideFlags;
-        public string name;
         internal bool destroyed;
 
         public static void Destroy(Object obj)

@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public GameObject(string name)
         {
-            this.name = name;
             Engine.objects.Add(this);
         }
 
@@ -27,7 +26,6 @@ namespace UnityEngine
         {
             var c = (T)Activator.CreateInstance(typeof(T), true);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             Engine.Added(c);
             return c;
