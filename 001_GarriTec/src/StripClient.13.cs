@@ -307,7 +307,7 @@ namespace GarriTec
             if (GUILayout.Button(L("Как играть"), _btn, GUILayout.ExpandWidth(false))) OpenGuide();
             if (home && GUILayout.Button(L("Стройка"), _btn, GUILayout.ExpandWidth(false))) _panel = Panel.Build;
             if (!home && GUILayout.Button(L("Домой"), _btn, GUILayout.ExpandWidth(false))) Send(Cmd.Home());
-            if (!home)
+            if (!home && !IsBot(_view.plot))
             {
                 // A complaint asks for a second tap before it is sent.
                 if (GUILayout.Button(new GUIContent(IsArmed("report") ? L("Точно пожаловаться?") : L("Жалоба"), L("Три жалобы от разных соседей скрывают рисунки")), _btn, GUILayout.ExpandWidth(false)) && Arm("report")) Send(Cmd.Report(_view.plot));
@@ -358,8 +358,8 @@ namespace GarriTec
             // These controls appear only when visiting a neighbour the server placed.
             if (!home && IsNear(_view.plot))
             {
+                GUILayout.Label(L("Сосед поселился рядом сам — сервер подбирает тех, кто играет в те же часы"), S("muted-wrap", () => new GUIStyle(_muted) { wordWrap = true }));
                 GUILayout.BeginHorizontal();
-                GUILayout.Label(L("Сосед поселился рядом сам — сервер подбирает тех, кто играет в те же часы"), _muted);
                 GUILayout.FlexibleSpace();
                 if (GUILayout.Button(new GUIContent(L("В друзья"), L("Если согласится — останетесь соседями навсегда")), _btn, GUILayout.ExpandWidth(false)))
                     Send(Cmd.FriendAsk(_view.plot));

@@ -129,6 +129,8 @@ namespace GarriTec
                 while (_ballAcc >= BallStep) { _ballAcc -= BallStep; BallTick(); }
                 _ballSpin += (_bvx + px0) * 0.5f * dt / 0.5f; // обороты идут за средней скоростью
             }
+            // The carried ball is where the dog holds it (CarryBall), not at the frozen units.
+            if (_ballCarried) return;
             // Множитель k мог смениться — юниты те же, пиксели перерисовываются с новой плотности.
             _ballPos = new Vector2(_bx * k, gy - r - _bh * k);
             _ballVel = new Vector2(_bvx * k, -_bvy * k);

@@ -414,6 +414,7 @@ namespace GarriTec
             if (InRaid && _raidExpanded)
             {
                 RaidKeys(Event.current);
+                if (!InRaid) return;   // Esc closed the result: the raid is over
                 DrawRaid();
                 // The floor still reads as the focus mode
                 DrawFloorBanner();

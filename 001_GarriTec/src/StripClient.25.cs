@@ -445,8 +445,9 @@ namespace GarriTec
             if (e.button > 1) return;
             bool right = e.button == 1;
             if (!right)
-                foreach (var b in _buttons)
+                for (int i = _buttons.Count - 1; i >= 0; i--)   // the one drawn on top first
                 {
+                    var b = _buttons[i];
                     if (!b.r.Contains(e.mousePosition)) continue;
                     b.act();
                     e.Use();

@@ -34,11 +34,12 @@ namespace GarriTec
             }
             foreach (var r in _recipes)
                 if (r.station == b.kind && (!labeled || r.prof == _recipeProf || r.id == b.recipe)) recipes.Add(r);
-            // Recipes are laid out three per row.
-            for (var i = 0; i < recipes.Count; i += 3)
+            // Recipes are laid out as many per row as the body holds, with room for «Стоп» on the first.
+            var perRow = Mathf.Max(1, Mathf.FloorToInt((_bodyW - U(80)) / U(254)));
+            for (var i = 0; i < recipes.Count; i += perRow)
             {
                 GUILayout.BeginHorizontal();
-                for (var j = i; j < i + 3 && j < recipes.Count; j++)
+                for (var j = i; j < i + perRow && j < recipes.Count; j++)
                 {
                     var r = recipes[j];
                     var inSeason = string.IsNullOrEmpty(r.season) || r.season == _season?.id;

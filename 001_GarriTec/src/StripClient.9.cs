@@ -399,7 +399,7 @@ namespace GarriTec
                 var r = GUILayoutUtility.GetRect(t.width * zoom + 8 * _ui, t.height * zoom + 6 * _ui, GUILayout.ExpandWidth(false));
                 if (GUI.Button(r, GUIContent.none, SameOutfit(ws[i], cur) ? _chipOn : _chip)) wear = i; // надеть
                 if (Event.current.type == EventType.Repaint) GUI.DrawTexture(new Rect(r.center.x - t.width * zoom / 2, r.center.y - t.height * zoom / 2, t.width * zoom, t.height * zoom), t);
-                if (GUILayout.Button("×", _chip, GUILayout.Width(r.width))) del = i;
+                if (GUILayout.Button("×", _chip, GUILayout.Width(t.width * zoom + 8 * _ui))) del = i;
                 GUILayout.EndVertical();
             }
             bool known = ws.Exists(o => SameOutfit(o, cur));

@@ -108,7 +108,10 @@ public partial class StripClient : MonoBehaviour
         GUILayout.Label(L("Звёзды дают сезонный пропуск и ярмарка. Их нельзя передать или продать"), S("muted-wrap", () => new GUIStyle(_muted) { wordWrap = true }));
         var packs = s.packs ?? Array.Empty<string>();
         for (int i = 0; i < packs.Length; i++)
-            if (Confirm("pack-" + i, packs[i], _btn)) Send(Cmd.BuyStars(i));
+        {
+            var p = packs[i].Split(',');   // idx,stars,bonus,price
+            if (Confirm("pack-" + i, L("{0} ★ + {1} бонус · цена {2}", p[1], p[2], p[3]), _btn)) Send(Cmd.BuyStars(int.Parse(p[0])));
+        }
         GUILayout.Label(s.dev_store ? L("Заглушка оплаты: звёзды начисляются без денег (--dev-store)") : L("Покупка появится вместе с выходом в Steam"),
             S("hint-wrap", () => new GUIStyle(_hint) { wordWrap = true }));
         GUILayout.EndVertical();
