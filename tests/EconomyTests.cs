@@ -10,6 +10,9 @@ namespace GarriTec.Tests
         const string Inv = "{\"t\":\"inv\",\"items\":[{\"item\":\"wood\",\"n\":7},{\"item\":\"stone\",\"n\":5},{\"item\":\"coin\",\"n\":50},{\"item\":\"star\",\"n\":40}],\"cap\":100}";
         const string Catalog = "{\"t\":\"catalog\",\"item_names\":[{\"item\":\"wood\",\"name\":\"Дерево\"}],"
             + "\"prices\":[{\"item\":\"wood\",\"base\":4,\"npc\":3,\"guild\":9,\"min\":2,\"max\":8}]}";
+        const string Season = "{\"t\":\"season_info\",\"season\":{\"id\":\"autumn\",\"name\":\"Осень\",\"day\":3,\"days\":30,\"xp\":150,\"level\":1,"
+            + "\"per_level\":100,\"max_level\":10,\"pass_price\":60,\"rewards\":[{\"level\":1}],"
+            + "\"shop\":[{\"id\":\"hat:acorn\",\"name\":\"Жёлудь\",\"price\":25}],\"packs\":[\"2,500,100,399\",\"0,100,0,99\"]}}";
         const string HomeWithStall = "{\"t\":\"view\",\"plot\":1,\"home\":true,\"buildings\":[{\"id\":5,\"kind\":\"stall\",\"slot\":2,\"width\":1}]}";
 
         /// A started game past the name card, with every tab open and some goods in the bag.
@@ -78,15 +81,40 @@ namespace GarriTec.Tests
             game.WaitFor("Сезон");
             game.Send("key Alpha7");
             server.WaitLine(l => l == "{\"t\":\"season_open\"}");
-            server.Send("{\"t\":\"season_info\",\"season\":{\"id\":\"autumn\",\"name\":\"Осень\",\"day\":3,\"days\":30,\"xp\":150,\"level\":1,"
-                + "\"per_level\":100,\"max_level\":10,\"pass_price\":60,\"rewards\":[{\"level\":1}],"
-                + "\"shop\":[{\"id\":\"hat:acorn\",\"name\":\"Жёлудь\",\"price\":25}],\"packs\":[\"0,100,0,99\"]}}");
+            server.Send(Season);
             game.WaitFor("Уровень 1 из 10");
             game.Click("Магазин");
             game.WaitFor("Жёлудь");
             game.Click("Купить");
             game.Click("Точно? Купить");   // a purchase is pressed twice
             server.WaitLine(l => l == "{\"t\":\"star_buy\",\"what\":\"hat:acorn\"}");
+        }
+
+        [Fact]
+        public void StarPackIsLabelledFromItsRecordAndBoughtByItsIdx()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            game.WaitFor("Сезон");
+            game.Send("key Alpha7");
+            server.Send(Season);
+            game.Click("Магазин");
+            game.Click("500 ★ + 100 бонус · цена 399");   // the record "2,500,100,399"
+            game.Click("Точно? 500 ★");
+            server.WaitLine(l => l == "{\"t\":\"buy_stars\",\"pack\":2}");
+        }
+
+        [Fact]
+        public void EscClosesTheRaidResult()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send("{\"t\":\"raid_state\",\"mode\":\"bomber\",\"floor\":1,\"w\":4,\"h\":3,\"tiles\":\"............\"}");
+            server.Send("{\"t\":\"raid_end\",\"text\":\"Все выбрались\",\"win\":true}");
+            game.WaitFor("Закрыть · Esc");
+            game.Send("key Escape");
+            game.WaitFor("label \"Меню\"");   // the strip is back
+            Assert.DoesNotContain(game.Errors, l => l.Contains("Exception"));
         }
     }
 }

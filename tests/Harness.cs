@@ -13,6 +13,8 @@ namespace GarriTec.Tests
         public static readonly string Build = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
         protected readonly Process Proc;
         readonly List<string> _lines = new List<string>();
+        /// What the program wrote to standard error (the engine reports script exceptions there).
+        public readonly List<string> Errors = new List<string>();
         int _seen;
 
         public MonoProcess(string exe, string args, string home = null)
@@ -27,7 +29,12 @@ namespace GarriTec.Tests
             Proc = Process.Start(psi);
             Proc.StandardInput.AutoFlush = true;
             Proc.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_lines) { _lines.Add(e.Data); Monitor.PulseAll(_lines); } };
-            Proc.ErrorDataReceived += (_, e) => { if (e.Data != null) Console.Error.WriteLine("  [" + Path.GetFileName(exe) + "] " + e.Data); };
+            Proc.ErrorDataReceived += (_, e) =>
+            {
+                if (e.Data == null) return;
+                lock (Errors) Errors.Add(e.Data);
+                Console.Error.WriteLine("  [" + Path.GetFileName(exe) + "] " + e.Data);
+            };
             Proc.BeginOutputReadLine();
             Proc.BeginErrorReadLine();
         }
@@ -127,6 +134,10 @@ namespace GarriTec.Tests
             Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
             Send("wait 0.2");
         }
+
+        /// x, y, w, h of a dumped control.
+        public static int[] Box(string line) =>
+            line.Substring(line.LastIndexOf('"') + 2).Split(' ')[0].Split(',').Select(int.Parse).ToArray();
 
         /// Quits through the game (so settings are saved) and waits for the exit.
         public void Quit()

@@ -8,7 +8,9 @@ namespace GarriTec.Tests
     {
         const string Catalog = "{\"t\":\"catalog\",\"defs\":[{\"kind\":\"hut\",\"name\":\"Хижина\",\"width\":2,\"home\":true},"
             + "{\"kind\":\"workshop\",\"name\":\"Мастерская\",\"width\":2,\"cost\":[{\"item\":\"wood\",\"n\":5}],\"build_secs\":120,\"info\":\"делает вещи\"}],"
-            + "\"recipes\":[{\"id\":\"plank\",\"station\":\"workshop\",\"output\":\"plank\",\"n\":1,\"secs\":30,\"inputs\":[{\"item\":\"wood\",\"n\":2}]}],"
+            + "\"recipes\":[{\"id\":\"plank\",\"station\":\"workshop\",\"output\":\"plank\",\"n\":1,\"secs\":30,\"inputs\":[{\"item\":\"wood\",\"n\":2}]},"
+            + "{\"id\":\"stick\",\"station\":\"workshop\",\"output\":\"stick\",\"n\":1,\"secs\":9,\"inputs\":[{\"item\":\"wood\",\"n\":1}]},"
+            + "{\"id\":\"box\",\"station\":\"workshop\",\"output\":\"box\",\"n\":1,\"secs\":60,\"inputs\":[{\"item\":\"plank\",\"n\":2}]}],"
             + "\"item_names\":[{\"item\":\"wood\",\"name\":\"Дерево\"},{\"item\":\"plank\",\"name\":\"Доска\"}],\"colors\":[\"#000000\",\"#ffffff\",\"#c04030\"]}";
         // 10 slots of 192 px over the 1920 px strip: the hut (slots 0–1) is drawn centred on x 192, the workshop (3–4) on
         // x 768, both standing on the ground at y 1060; the free run from slot 5 gets the placement target at x 962–1342.
@@ -68,6 +70,17 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void WorkshopCardStopsItsRecipe()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send(Plot.Replace("\"level\":1,", "\"level\":1,\"recipe\":\"plank\","));
+            game.ClickAt("rclick", Workshop);
+            game.Click("Стоп");
+            server.WaitLine(l => l == "{\"t\":\"recipe\",\"building\":6,\"recipe\":null}");
+        }
+
+        [Fact]
         public void HouseOpensAndFurnitureIsPlacedOnAnEmptyCell()
         {
             using var server = new ServerProcess();
@@ -96,6 +109,22 @@ namespace GarriTec.Tests
             game.WaitFor("есть несохранённые изменения");
             game.Click("Сохранить");
             server.WaitLine(l => l.StartsWith("{\"t\":\"set_look\",\"look\":{\"hair\":1,\"skin\":1,") && l.Contains("\"hairstyle\":2,"));
+        }
+
+        [Fact]
+        public void WardrobeCrossUnderAnOutfitDeletesIt()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server, "look");
+            server.Send("{\"t\":\"my_look\",\"look\":{\"hair\":1,\"skin\":1,\"body_set\":true,\"wardrobe\":[{\"shirt\":2},{\"shirt\":4}]}}");
+            game.Click("Меню");
+            game.Send("wait 0.5");
+            game.Send("key Alpha4");
+            game.Click("Одежда");
+            var row = game.WaitFor("Гардероб").SkipWhile(l => !l.Contains("Гардероб")).ToList();
+            int[] outfit = GameProcess.Box(row.First(l => l.StartsWith("button \"\""))), del = GameProcess.Box(row.First(l => l.StartsWith("button \"×\"")));
+            game.Send("click " + (outfit[0] + outfit[2] / 2) + " " + (del[1] + del[3] / 2));   // under the first outfit's middle
+            server.WaitLine(l => l.StartsWith("{\"t\":\"set_look\"") && l.Contains("\"wardrobe\":[{\"shirt\":4,"));
         }
 
         [Fact]

@@ -62,8 +62,8 @@ namespace GarriTec.Tests
             server.Send("{\"t\":\"log\",\"text\":\"Оля: и тебе привет\"}");
             game.Click("Оля и тебе привет");   // the newest line, the name in bold, opens the journal
             var journal = game.WaitFor("label \"Журнал\"");
-            int foot = Box(journal.First(l => l.StartsWith("field")))[1];   // the chat field; the HUD shows the line below it
-            Assert.Contains(journal, l => l.StartsWith("label \"Оля: и тебе привет\"") && Box(l)[1] < foot);
+            int foot = GameProcess.Box(journal.First(l => l.StartsWith("field")))[1];   // the chat field; the HUD shows the line below it
+            Assert.Contains(journal, l => l.StartsWith("label \"Оля: и тебе привет\"") && GameProcess.Box(l)[1] < foot);
         }
 
         [Fact]
@@ -99,6 +99,28 @@ namespace GarriTec.Tests
             server.WaitLine(l => l == "{\"t\":\"add_friend\",\"code\":\"AB12CD\"}");
         }
 
+        [Fact]
+        public void APlacedNeighboursRowKeepsItsButtonsReachable()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            Join(game);
+            server.Send("{\"t\":\"street\",\"left\":[{\"id\":3,\"name\":\"Петя\",\"near\":true}],\"right\":[]}");
+            server.Send("{\"t\":\"view\",\"home\":false,\"plot\":3,\"owner\":\"Петя\",\"heroes\":[],\"buildings\":[]}");
+            game.Click("В друзья");
+            server.WaitLine(l => l == "{\"t\":\"friend_ask\",\"to\":3}");
+        }
+
+        [Fact]
+        public void ABotsPlotHasNoReportButton()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server);
+            Join(game);
+            server.Send("{\"t\":\"view\",\"home\":false,\"plot\":1000001,\"owner\":\"Бот\",\"heroes\":[],\"buildings\":[]}");
+            Assert.DoesNotContain(game.WaitFor("button \"Домой\""), l => l.Contains("Жалоба"));
+        }
+
         // A fresh player: keeps the offered name and closes the guide, so the home tab shows.
         static void Join(GameProcess game)
         {
@@ -106,9 +128,5 @@ namespace GarriTec.Tests
             game.ClickAt("click", "button \"Закрыть\"");   // not the strip's label
             game.WaitFor("Пригласить друга");
         }
-
-        // x, y, w, h of a dumped control.
-        static int[] Box(string line) =>
-            line.Substring(line.LastIndexOf('"') + 2).Split(' ')[0].Split(',').Select(int.Parse).ToArray();
     }
 }
