@@ -124,5 +124,32 @@ namespace GarriTec.Tests
             // 25:00 counting down on the strip button that now stops the session
             Assert.Contains(game.WaitFor("Фокус 24:5"), l => l.Contains("Фокус 24:5") && l.Contains(" · стоп"));
         }
+
+        [Fact]
+        public void HookOverThePondHooksRatherThanCasts()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            // the own hero (1) fishing at 66 facing right: its float, and «! Подсечь» over it, lie on the pond at 70
+            server.Send(Plot.TrimEnd('}') + ",\"heroes\":[{\"id\":1,\"name\":\"Игрок 1\",\"anim\":\"fish\",\"x\":66,\"to\":66,\"dir\":1}],"
+                + "\"yard\":[{\"ykind\":\"pond\",\"yspot\":0,\"yx\":70}]}");
+            server.Send("{\"t\":\"fish_bite\",\"window\":30}");
+            game.Click("! Подсечь");
+            Assert.Equal("{\"t\":\"fish_hook\"}", server.WaitLine(l => l.StartsWith("{\"t\":\"fish_")));
+        }
+
+        [Fact]
+        public void DogBringsTheTossedBallToItsOwner()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            // alone on the plot with a dog, at 60 facing right; the ball lies beside the hut, at about 13
+            server.Send(Plot.TrimEnd('}') + ",\"heroes\":[{\"id\":1,\"name\":\"Игрок 1\",\"anim\":\"idle\",\"x\":60,\"to\":60,\"dir\":1,"
+                + "\"pet\":{\"pkind\":\"dog\",\"pname\":\"Бим\",\"pmood\":80}}]}");
+            game.ClickAt("click", "texture 7x7 ");   // a simple click tosses it up; the dog runs for it
+            string drop = server.WaitLine(l => l.StartsWith("{\"t\":\"ball_throw\"") && l.Contains("\"pet\":true"), 30);
+            float x = float.Parse(drop.Split(new[] { "\"x\":" }, 0)[1].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(x, 57f, 68f);   // at the owner's side (62.5), not where it was picked up
+        }
     }
 }
