@@ -1,11 +1,17 @@
 // Stand-in for the Unity player (not Unity's code): the scripted input. Standard input is read on a
 // background thread, one step a line; the frame loop applies at most one step at the start of a
 // frame, and the next step waits until that frame's OnGUI passes are done (a click or key also takes
-// the following frame for its release). EOF changes nothing: the player keeps running.
+// the following frame for its release, a drag the following seven). EOF changes nothing: the player
+// keeps running.
 //   click TEXT       left click at the centre of the first button, toggle, label or field of the last
 //                    frame whose text contains TEXT, else `error: no control «TEXT»`
 //   click X Y        left click at a screen point (MouseDown this frame, MouseUp the next)
 //   rclick X Y       the same with the right button
+//   drag X1 Y1 X2 Y2 left press at the first point (MouseDown), the mouse moved to the second over the
+//                    next 6 frames (a MouseDrag each), released there on the frame after
+//   scroll X Y N     the mouse moves to the point and the wheel turns N notches (a ScrollWheel, delta
+//                    y 3 a notch; N > 0 scrolls down)
+//   move X Y         the mouse moves to the point with no button (hover), no event
 //   key NAME         KeyDown with KeyCode NAME (character set for printable keys), KeyUp the next frame
 //   type TEXT        one KeyDown per character, for the focused text field (`error: no focused field`)
 //   wait N           let N seconds of frames pass
@@ -80,6 +86,19 @@ namespace Player
                     else if (button == 0 && rest.Length > 0 && GuiState.Find(rest, out p)) Click(p, 0, events);
                     else Error(button == 0 ? "no control «" + rest + "»" : "bad point «" + rest + "»");
                     break;
+                case "drag":
+                    if (Numbers(rest, 4, out float[] d)) Click(new Vector2(d[0], d[1]), 0, events, new Vector2(d[2], d[3]));
+                    else Error("bad drag «" + rest + "»");
+                    break;
+                case "scroll":
+                    if (!Numbers(rest, 3, out float[] w)) { Error("bad scroll «" + rest + "»"); break; }
+                    Input.guiMouse = new Vector2(w[0], w[1]);
+                    events.Add(new Event(EventType.ScrollWheel, Input.guiMouse) { delta = new Vector2(0, 3 * w[2]) });
+                    break;
+                case "move":
+                    if (Point(rest, out Vector2 m)) Input.guiMouse = m;
+                    else Error("bad point «" + rest + "»");
+                    break;
                 case "key":
                     if (!Key(rest.Trim(), out KeyCode k)) { Error("no key «" + rest.Trim() + "»"); break; }
                     events.Add(new Event(EventType.KeyDown, Input.guiMouse) { keyCode = k, character = Character(k) });
@@ -109,22 +128,36 @@ namespace Player
 
         static bool Point(string s, out Vector2 p)
         {
-            p = default;
+            bool ok = Numbers(s, 2, out float[] v);
+            p = ok ? new Vector2(v[0], v[1]) : default;
+            return ok;
+        }
+
+        static bool Numbers(string s, int n, out float[] v)
+        {
             string[] parts = s.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 2
-                || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) return false;
-            p = new Vector2(x, y);
+            v = new float[n];
+            if (parts.Length != n) return false;
+            for (int i = 0; i < n; i++)
+                if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
             return true;
         }
 
-        /// The mouse moves to the point and is pressed now, released on the next frame.
-        void Click(Vector2 p, int button, List<Event> events)
+        /// The mouse moves to the point and is pressed now, released on the next frame; with `to`, it is
+        /// first dragged there over 6 frames and released there.
+        void Click(Vector2 p, int button, List<Event> events, Vector2? to = null)
         {
             Input.guiMouse = p;
             Input.buttons[button] = true;
             events.Add(new Event(EventType.MouseDown, p) { button = button });
-            _followUps.Enqueue((() => Input.buttons[button] = false, new List<Event> { new Event(EventType.MouseUp, p) { button = button } }));
+            Vector2 end = to ?? p, last = p;
+            for (int i = 1; to != null && i <= 6; i++)
+            {
+                Vector2 at = Vector2.Lerp(p, end, i / 6f), from = last;
+                _followUps.Enqueue((() => Input.guiMouse = at, new List<Event> { new Event(EventType.MouseDrag, at) { button = button, delta = at - from } }));
+                last = at;
+            }
+            _followUps.Enqueue((() => Input.buttons[button] = false, new List<Event> { new Event(EventType.MouseUp, end) { button = button } }));
         }
 
         static bool Key(string name, out KeyCode k) =>

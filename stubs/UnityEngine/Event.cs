@@ -9,6 +9,7 @@ namespace UnityEngine
         MouseDrag = 3,
         KeyDown = 4,
         KeyUp = 5,
+        ScrollWheel = 6,
         Repaint = 7,
         Layout = 8,
         Used = 12,
@@ -48,6 +49,9 @@ namespace UnityEngine
 
         /// The mouse in the coordinates of the current GUI group (clips, areas, scroll views, GUI.matrix).
         public Vector2 mousePosition => GuiState.ToLocal(screenMouse);
+
+        /// The mouse's move of a MouseDrag; the wheel's turn of a ScrollWheel (y > 0 scrolls down, 3 a notch).
+        internal Vector2 delta;
 
         public int button { get; internal set; }
         public KeyCode keyCode { get; internal set; }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not Unity's code): Input, the polled mouse state that the player's
-// scripted clicks set. Only the members a non-native window layer reads.
+// scripted clicks, drags and moves set. Only the members a non-native window layer reads.
 namespace UnityEngine
 {
     public static class Input

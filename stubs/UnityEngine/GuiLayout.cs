@@ -80,11 +80,15 @@ namespace UnityEngine
             BeginScrollView(scrollPosition, alwaysShowHorizontal, alwaysShowVertical, horizontalScrollbar, verticalScrollbar, GUI.skin.scrollView, options);
 
         /// A scroll view: its content is laid out from 0,0 and shown moved by -scrollPosition, which is
-        /// kept between 0 and the content's overflow. The scroll bars are not drawn.
+        /// kept between 0 and the content's overflow. As in the engine, the wheel over it moves it 20 px
+        /// per unit of delta at EndScrollView (so an inner view takes the wheel first), and the next
+        /// BeginScrollView of the same view returns the new position. The scroll bars are not drawn.
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical,
             GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options)
         {
             var g = (LScroll)Cache.BeginGroup(() => new LScroll(background ?? GUIStyle.none, options), true);
+            g.id = Cache.scrolls++;
+            if (Cache.wheel.TryGetValue(g.id, out Vector2 by)) { scrollPosition += by; Cache.wheel.Remove(g.id); }
             Rect view = LayoutCache.Dummy;
             if (!Cache.layoutPass)
             {
@@ -99,7 +103,8 @@ namespace UnityEngine
         public static void EndScrollView()
         {
             GuiState.PopClip();
-            Cache.EndGroup();
+            Event e = Event.current;
+            if (Cache.EndGroup() is LScroll g && e.type == EventType.ScrollWheel && GuiState.Hit(g.rect)) { Cache.wheel[g.id] = e.delta * 20f; e.Use(); }
         }
 
         public static GUILayoutOption Width(float width) => new GUILayoutOption(GUILayoutOption.Kind.Width, width);

@@ -267,6 +267,7 @@ namespace UnityEngine
     {
         internal float contentMinW, contentMinH;
         internal Vector2 contentSize;
+        internal int id;                   // its place among the pass's scroll views
 
         internal LScroll(GUIStyle style, GUILayoutOption[] options) : base(true, style, options) { }
 
@@ -328,6 +329,8 @@ namespace UnityEngine
         internal readonly Stack<LGroup> stack = new Stack<LGroup>();
         internal bool layoutPass;
         internal Rect last = Dummy;
+        internal int scrolls;              // scroll views begun in this pass
+        internal readonly Dictionary<int, Vector2> wheel = new Dictionary<int, Vector2>();   // by id: a wheel's move not yet returned
 
         internal LGroup Current => stack.Count > 0 ? stack.Peek() : top;
 
@@ -337,6 +340,7 @@ namespace UnityEngine
             stack.Clear();
             last = Dummy;
             areaCursor = 0;
+            scrolls = 0;
             if (isLayout)
             {
                 top = new LGroup(true, null, null);
