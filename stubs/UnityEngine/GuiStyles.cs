@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not Unity's code): the IMGUI style types — GUIContent, GUIStyle,
 // GUIStyleState, GUISkin, GUILayoutOption and their enums. Nothing is drawn: a style only sizes text
-// (CalcSize: 0.55 × fontSize per character, 1.3 × fontSize per line; fontSize 0 means 13).
+// (CalcSize: 0.55 × fontSize per character, a fifth of that for a thin or hair space and none for a
+// zero-width one, 1.3 × fontSize per line; fontSize 0 means 13).
 using System;
 using System.Text.RegularExpressions;
 
@@ -86,11 +87,19 @@ namespace UnityEngine
             return richText ? s_tags.Replace(t, "") : t;
         }
 
+        /// The width of a text in characters: narrow spaces count as a fraction of one, as a font draws them.
+        static float Chars(string s)
+        {
+            float n = s.Length;
+            foreach (char c in s) if (c == '\u2009' || c == '\u200A' || c == '\u202F') n -= 0.8f; else if (c == '\u200B') n--;
+            return n;
+        }
+
         public Vector2 CalcSize(GUIContent content)
         {
             string[] lines = Shown(content).Split('\n');
-            int longest = 0;
-            foreach (string l in lines) longest = Math.Max(longest, l.Length);
+            float longest = 0;
+            foreach (string l in lines) longest = Math.Max(longest, Chars(l));
             float w = fixedWidth > 0 ? fixedWidth : longest * CharWidth + padding.left + padding.right;
             float h = fixedHeight > 0 ? fixedHeight : lines.Length * 1.3f * Size + padding.top + padding.bottom;
             return new Vector2(w, h);
@@ -124,8 +133,8 @@ namespace UnityEngine
         {
             max = CalcSize(content).x;
             if (!wordWrap || fixedWidth > 0) { min = max; return; }
-            int longest = 0;
-            foreach (string word in Shown(content).Split(' ', '\n')) longest = Math.Max(longest, word.Length);
+            float longest = 0;
+            foreach (string word in Shown(content).Split(' ', '\n')) longest = Math.Max(longest, Chars(word));
             min = Math.Min(max, longest * CharWidth + padding.left + padding.right);
         }
     }
