@@ -84,6 +84,17 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void DraggingTheOwnHeroOntoTheHutOpensTheHouse()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send(Plot.Insert(Plot.Length - 1, ",\"heroes\":[{\"id\":1,\"name\":\"Игрок 1\",\"x\":50,\"anim\":\"idle\"}]"));
+            game.WaitFor("texture 22x36 938,");   // the own hero (id 1, as welcomed) at x 50 of 100
+            game.Send("drag 960 1030 192 1024");
+            server.WaitLine(l => l == "{\"t\":\"house_open\",\"plot\":1}");
+        }
+
+        [Fact]
         public void LookTabSavesAChangedHairstyle()
         {
             using var server = new ServerProcess();
