@@ -150,12 +150,11 @@ namespace Player
             Input.guiMouse = p;
             Input.buttons[button] = true;
             events.Add(new Event(EventType.MouseDown, p) { button = button });
-            Vector2 end = to ?? p, last = p;
+            Vector2 end = to ?? p;
             for (int i = 1; to != null && i <= 6; i++)
             {
-                Vector2 at = Vector2.Lerp(p, end, i / 6f), from = last;
-                _followUps.Enqueue((() => Input.guiMouse = at, new List<Event> { new Event(EventType.MouseDrag, at) { button = button, delta = at - from } }));
-                last = at;
+                Vector2 at = Vector2.Lerp(p, end, i / 6f);
+                _followUps.Enqueue((() => Input.guiMouse = at, new List<Event> { new Event(EventType.MouseDrag, at) { button = button } }));
             }
             _followUps.Enqueue((() => Input.buttons[button] = false, new List<Event> { new Event(EventType.MouseUp, end) { button = button } }));
         }

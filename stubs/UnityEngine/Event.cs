@@ -50,7 +50,7 @@ namespace UnityEngine
         /// The mouse in the coordinates of the current GUI group (clips, areas, scroll views, GUI.matrix).
         public Vector2 mousePosition => GuiState.ToLocal(screenMouse);
 
-        /// The mouse's move of a MouseDrag; the wheel's turn of a ScrollWheel (y > 0 scrolls down, 3 a notch).
+        /// The wheel's turn of a ScrollWheel (y > 0 scrolls down, 3 a notch).
         internal Vector2 delta;
 
         public int button { get; internal set; }

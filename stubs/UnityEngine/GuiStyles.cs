@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not Unity's code): the IMGUI style types — GUIContent, GUIStyle,
 // GUIStyleState, GUISkin, GUILayoutOption and their enums. Nothing is drawn: a style only sizes text
-// (CalcSize: 0.55 × fontSize per character, a fifth of that for a thin or hair space and none for a
-// zero-width one, 1.3 × fontSize per line; fontSize 0 means 13).
+// (CalcSize: 0.55 × fontSize per character, a fifth of that for a hair space, 1.3 × fontSize per line;
+// fontSize 0 means 13).
 using System;
 using System.Text.RegularExpressions;
 
@@ -87,11 +87,11 @@ namespace UnityEngine
             return richText ? s_tags.Replace(t, "") : t;
         }
 
-        /// The width of a text in characters: narrow spaces count as a fraction of one, as a font draws them.
+        /// The width of a text in characters: a hair space counts as a fifth of one, as a font draws it.
         static float Chars(string s)
         {
             float n = s.Length;
-            foreach (char c in s) if (c == '\u2009' || c == '\u200A' || c == '\u202F') n -= 0.8f; else if (c == '\u200B') n--;
+            foreach (char c in s) if (c == '\u200A') n -= 0.8f;
             return n;
         }
 
