@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace GarriTec.Tests
@@ -40,6 +41,22 @@ namespace GarriTec.Tests
             server.WaitLine(l => l == "{\"t\":\"sell_npc\",\"item\":\"wood\",\"n\":2}");
             game.ClickAt("click", "button \"Выставить\" ");   // wood at its base price
             server.WaitLine(l => l == "{\"t\":\"shop_put\",\"item\":\"wood\",\"n\":1,\"price\":4}");
+        }
+
+        [Fact]
+        public void TheBuyersLastChipIsReachedSidewaysAndSold()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            var items = "wood stone plank block flax carrot pumpkin meat fish berry gem dye furniture garden painting fertilizer potion stew pie pettreat".Split(' ');
+            server.Send("{\"t\":\"inv\",\"items\":[" + string.Join(",", items.Select(i => "{\"item\":\"" + i + "\",\"n\":3}")) + "],\"cap\":100}");
+            server.Send("{\"t\":\"catalog\",\"prices\":[" + string.Join(",", items.Select(i => "{\"item\":\"" + i + "\",\"npc\":3,\"guild\":9}")) + "]}");
+            game.Send("key Alpha2");
+            int[] chip = GameProcess.Box(game.WaitFor("button \"stone 3\"").First(l => l.StartsWith("button \"stone 3\"")));
+            game.Send("hscroll " + chip[0] + " " + chip[1] + " 50");
+            game.Click("pettreat 3");
+            game.Click("Продать за 3 ◎");
+            server.WaitLine(l => l == "{\"t\":\"sell_npc\",\"item\":\"pettreat\",\"n\":1}");
         }
 
         [Fact]

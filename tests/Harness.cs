@@ -117,10 +117,24 @@ namespace GarriTec.Tests
             }
         }
 
-        /// Clicks the first control that holds the text, once it is drawn.
+        /// Waits until the first control that holds the text is drawn and stays in place (a card that opens
+        /// slides in first; what keeps moving is taken after 2 s); returns that frame.
+        List<string> Settled(string text)
+        {
+            var until = DateTime.Now.AddSeconds(2);
+            for (string was = null; ; Thread.Sleep(100))
+            {
+                var d = WaitFor(text);
+                string now = d.First(l => l.Contains(text));
+                if (now == was || DateTime.Now > until) return d;
+                was = now;
+            }
+        }
+
+        /// Clicks the first control that holds the text, once it is drawn and in place.
         public void Click(string text)
         {
-            WaitFor(text);
+            Settled(text);
             Send("click " + text);
             Send("wait 0.2");
         }
@@ -129,7 +143,7 @@ namespace GarriTec.Tests
         /// (`texture WxH x,y,w,h`, `button "text" `): a plain click takes the first control that holds the text.
         public void ClickAt(string step, string control)
         {
-            string line = WaitFor(control).Find(l => l.StartsWith(control));
+            string line = Settled(control).Find(l => l.StartsWith(control));
             var r = Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
             Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
             Send("wait 0.2");

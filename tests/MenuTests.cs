@@ -104,6 +104,20 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void AtASmallScreenTheSettingsTabScrollsDownToQuit()
+        {
+            using var server = new ServerProcess();
+            using var game = new GameProcess(server, ReturningHome(), "-screen-width 1280 -screen-height 720");
+            OpenMenu(game);
+            game.Send("key Alpha5");
+            int[] quieter = GameProcess.Box(game.WaitFor("label \"Потише\"").First(l => l.StartsWith("label \"Потише\"")));
+            game.Send("scroll " + quieter[0] + " " + quieter[1] + " 20");
+            game.Click("Выйти из игры");
+            game.Click("Точно выйти?");   // quitting is pressed twice
+            server.WaitLine(l => l == "disconnected");
+        }
+
+        [Fact]
         public void FirstClickOnTheGroundAfterStartIsNotTakenByPlacement()
         {
             using var server = new ServerProcess();

@@ -11,6 +11,7 @@
 //                    next 6 frames (a MouseDrag each), released there on the frame after
 //   scroll X Y N     the mouse moves to the point and the wheel turns N notches (a ScrollWheel, delta
 //                    y 3 a notch; N > 0 scrolls down)
+//   hscroll X Y N    the same sideways (delta x 3 a notch; N > 0 scrolls to the right)
 //   move X Y         the mouse moves to the point with no button (hover), no event
 //   key NAME         KeyDown with KeyCode NAME (character set for printable keys), KeyUp the next frame
 //   type TEXT        one KeyDown per character, for the focused text field (`error: no focused field`)
@@ -91,9 +92,10 @@ namespace Player
                     else Error("bad drag «" + rest + "»");
                     break;
                 case "scroll":
-                    if (!Numbers(rest, 3, out float[] w)) { Error("bad scroll «" + rest + "»"); break; }
+                case "hscroll":
+                    if (!Numbers(rest, 3, out float[] w)) { Error("bad " + cmd + " «" + rest + "»"); break; }
                     Input.guiMouse = new Vector2(w[0], w[1]);
-                    events.Add(new Event(EventType.ScrollWheel, Input.guiMouse) { delta = new Vector2(0, 3 * w[2]) });
+                    events.Add(new Event(EventType.ScrollWheel, Input.guiMouse) { delta = cmd == "scroll" ? new Vector2(0, 3 * w[2]) : new Vector2(3 * w[2], 0) });
                     break;
                 case "move":
                     if (Point(rest, out Vector2 m)) Input.guiMouse = m;

@@ -86,7 +86,7 @@ namespace UnityEngine
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical,
             GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options)
         {
-            var g = (LScroll)Cache.BeginGroup(() => new LScroll(background ?? GUIStyle.none, options), true);
+            var g = (LScroll)Cache.BeginGroup(() => new LScroll(background ?? GUIStyle.none, options) { sideways = alwaysShowHorizontal || horizontalScrollbar != GUIStyle.none }, true);
             g.id = Cache.scrolls++;
             if (Cache.wheel.TryGetValue(g.id, out Vector2 by)) { scrollPosition += by; Cache.wheel.Remove(g.id); }
             Rect view = LayoutCache.Dummy;

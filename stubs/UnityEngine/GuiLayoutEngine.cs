@@ -53,7 +53,7 @@ namespace UnityEngine
                 switch (o.kind)
                 {
                     case GUILayoutOption.Kind.Width: minW = maxW = o.value; stretchW = 0; break;
-                    case GUILayoutOption.Kind.MinWidth: minW = o.value; if (maxW < minW) maxW = minW; break;
+                    case GUILayoutOption.Kind.MinWidth: minW = this is LGroup ? Math.Max(minW, o.value) : o.value; if (maxW < minW) maxW = minW; break;
                     case GUILayoutOption.Kind.ExpandWidth: stretchW = o.value; break;
                 }
             }
@@ -68,7 +68,7 @@ namespace UnityEngine
                 switch (o.kind)
                 {
                     case GUILayoutOption.Kind.Height: minH = maxH = o.value; stretchH = 0; break;
-                    case GUILayoutOption.Kind.MinHeight: minH = o.value; if (maxH < minH) maxH = minH; break;
+                    case GUILayoutOption.Kind.MinHeight: minH = this is LGroup ? Math.Max(minH, o.value) : o.value; if (maxH < minH) maxH = minH; break;
                     case GUILayoutOption.Kind.ExpandHeight: stretchH = o.value; break;
                 }
             }
@@ -263,11 +263,13 @@ namespace UnityEngine
     }
 
     /// A scroll view: a fixed window in its parent over a vertical group of content laid out from 0,0.
+    /// One that may scroll sideways asks its parent for at most 32 px of width unless its options say more.
     internal class LScroll : LGroup
     {
         internal float contentMinW, contentMinH;
         internal Vector2 contentSize;
         internal int id;                   // its place among the pass's scroll views
+        internal bool sideways;
 
         internal LScroll(GUIStyle style, GUILayoutOption[] options) : base(true, style, options) { }
 
@@ -275,7 +277,7 @@ namespace UnityEngine
         {
             foreach (LEntry e in items) e.CalcWidth();
             Measure(true, out contentMinW, out maxW, out _);
-            minW = contentMinW;
+            minW = sideways ? Math.Min(contentMinW, 32) : contentMinW;
             stretchW = 1;
             ApplyW();
         }
