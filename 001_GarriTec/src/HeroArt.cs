@@ -375,7 +375,7 @@ namespace GarriTec
                 blush = ((s >> 17) & 1) == 0,
                 freckles = ((s >> EmblemRow) & 1) == 1,
                 lashes = ((s >> 19) & 1) == 1,
-                acc = (Acc)((s >> 20) & 7),
+                acc = ((s >> 20) & 7) < Accs ? (Acc)((s >> 20) & 7) : Acc.None,
             };
         }
 
