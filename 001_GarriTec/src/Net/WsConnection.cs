@@ -16,7 +16,7 @@ public sealed class WsConnection : IDisposable
 {
     readonly Uri _uri;
     volatile CancellationTokenSource _connCts;
-    public bool IsOpen => _socket != null && _socket.State == WebSocketState.Open;
+    public bool IsOpen => _socket?.State == WebSocketState.Open;
     public event Action Connected;
 
     public readonly ConcurrentQueue<string> Incoming = new();
@@ -116,7 +116,8 @@ public sealed class WsConnection : IDisposable
             // поэтому ожидание прерывается отменой.
             var receive = _socket.ReceiveAsync(new ArraySegment<byte>(buffer), token);
             // The endless delay only serves to wake on cancellation of the session token.
-            if (await Task.WhenAny(receive, Task.Delay(-1, token)) != receive)
+            using var wake = CancellationTokenSource.CreateLinkedTokenSource(token);
+            if (await Task.WhenAny(receive, Task.Delay(-1, wake.Token)) != receive)
             {
                 _ = receive.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
                 throw new OperationCanceledException(token);
