@@ -108,6 +108,18 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void OwnHeroCardOpensTheBuildPanel()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            // accessory 7: one this client has no art for
+            server.Send(Plot.Insert(Plot.Length - 1, ",\"heroes\":[{\"id\":1,\"name\":\"Игрок 1\",\"x\":50,\"anim\":\"idle\",\"look\":{\"shirt\":\"#4a8ad8\",\"acc\":7}}]"));
+            game.ClickAt("rclick", "texture 22x36 938,");
+            game.Click("Стройка");
+            game.WaitFor("Стройка · склад");
+        }
+
+        [Fact]
         public void LookTabSavesAChangedHairstyle()
         {
             using var server = new ServerProcess();

@@ -87,7 +87,8 @@ namespace GarriTec
             Plate(new Rect(ax - U(5f), _popRect.yMax - U(1f), U(10f), U(5f)), Pal.Panel, 0);
 
             // The shared panel drawers read these fields. They are swapped so the drawers render
-            // as popup content, and every one is restored below in the same frame.
+            // as popup content, and every one is restored below in the same frame, the panel unless a
+            // drawer switched it.
             GUIStyle ol = _label, os = _small;
             _label = _menuLabel; _small = _menuSmall;
             Panel ok = _panel; int oid = _panelId;
@@ -125,10 +126,11 @@ namespace GarriTec
             GUI.enabled = en;
             _guiBase = true;
             _inPopup = false;
-            // If a drawer switched to the plots panel, the popup is closed instead of staying over
-            // it.
-            if (_panel != _popPanel && _popOpen && _panel == Panel.Plots) _popOpen = false;
-            _panel = ok; _panelId = oid;
+            // A panel that a drawer switched to stays; if it is the plots panel, the popup is closed
+            // instead of staying over it.
+            bool moved = _panel != _popPanel;
+            if (moved && _popOpen && _panel == Panel.Plots) _popOpen = false;
+            if (!moved) { _panel = ok; _panelId = oid; }
             _label = ol; _small = os;
 
             // Drawn after the area closes and only on repaint, so the tooltip sits on top and in
