@@ -405,9 +405,10 @@ namespace GarriTec
             for (var i = 0; i < 8; i++)
             {
                 var at = YardAt(i);
-                // Assumes every placed kind appears in YardKinds; an unknown kind makes IndexOf
-                // return −1, which is an invalid index.
-                if (GUILayout.Button((i + 1) + (at != null ? " · " + L(YardNames[Array.IndexOf(YardKinds, at)]) : ""), _yardSpot == i ? _chipOn : _btn, GUILayout.ExpandWidth(false))) _yardSpot = i;
+                // A kind missing from YardKinds makes IndexOf return −1; such a kind is shown by
+                // its raw name.
+                var ni = at != null ? Array.IndexOf(YardKinds, at) : -1;
+                if (GUILayout.Button((i + 1) + (at != null ? " · " + (ni >= 0 ? L(YardNames[ni]) : at) : ""), _yardSpot == i ? _chipOn : _btn, GUILayout.ExpandWidth(false))) _yardSpot = i;
             }
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
