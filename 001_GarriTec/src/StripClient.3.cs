@@ -21,7 +21,7 @@ public partial class StripClient : MonoBehaviour
         GUILayout.BeginHorizontal();
         if (b.site)
         {
-            if (b.started) GUILayout.Label(L("Строится: {0}%. Герои рядом ускоряют стройку", Mathf.RoundToInt(b.progress * PlotW)), _small, GUILayout.ExpandWidth(false));
+            if (b.started) GUILayout.Label(L("Строится: {0}%. Герои рядом ускоряют стройку", Mathf.RoundToInt(b.progress * 100f)), _small, GUILayout.ExpandWidth(false));
             else
             {
                 GUILayout.Label(L("Нужно сдать: {0}", b.need), _small, GUILayout.ExpandWidth(false));
