@@ -88,12 +88,15 @@ namespace GarriTec.Tests
             server.Send("{\"t\":\"inv\",\"items\":[{\"item\":\"furniture\",\"n\":2}],\"cap\":50}");
             game.ClickAt("click", Hut);
             server.WaitLine(l => l == "{\"t\":\"house_open\",\"plot\":1}");
+            server.Send("{\"t\":\"interior\",\"house_of\":1,\"can_edit\":true,\"rooms\":[]}");   // a house with no rooms yet
+            game.WaitFor("Твой дом · уют 0");
             server.Send("{\"t\":\"interior\",\"house_of\":1,\"can_edit\":true,\"cozy\":3,\"cozy_bonus\":5,"
                 + "\"rooms\":[{\"name\":\"Кухня\",\"floor\":[{\"decor\":\"\"},{\"decor\":\"chair\"}],\"wall\":[{\"decor\":\"\"}]}]}");
             game.WaitFor("Твой дом · уют 3 · гость работает быстрее на 5%");
             game.ClickAt("click", "button \"\" 794,1023,175,32");   // the room's first floor cell (empty: no texture)
             game.Click("Стол 2");   // the «Поставить на пол» picker
             server.WaitLine(l => l == "{\"t\":\"decor_place\",\"room\":0,\"wall\":false,\"cell\":0,\"decor\":\"table\"}");
+            Assert.DoesNotContain(game.Errors, l => l.Contains("Exception"));
         }
 
         [Fact]

@@ -721,7 +721,7 @@ namespace GarriTec
             _houseTip = null;
             _petBedRect = Rect.zero;
             float baseH = Mathf.Max(U(5), px * 1.2f);
-            for (int i = 0; i < rooms; i++)
+            for (int i = 0; i < h.rooms.Length; i++)
             {
                 var room = h.rooms[i];
                 var far = new Rect(dx + plate + i * rw + U(3), dt + U(4), rw - U(6), gy - dt - U(4));
