@@ -31,7 +31,7 @@ namespace GarriTec.Tests
             string root = Path.Combine(Path.GetTempPath(), "setup-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
             string setup = Path.Combine(root, "GarriTec-Setup-ab23cd (2).exe");
-            File.Copy(Path.Combine(MonoProcess.Build, "..", "002_part", "bin", "Release", "Setup.exe"), setup);
+            File.Copy(Path.Combine(MonoProcess.Build, "..", "Setup", "bin", "Release", "Setup.exe"), setup);
             var psi = new ProcessStartInfo("mono", "\"" + setup + "\"") { UseShellExecute = false };
             psi.EnvironmentVariables["HOME"] = root;
             psi.EnvironmentVariables.Remove("XDG_DATA_HOME");
