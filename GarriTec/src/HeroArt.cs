@@ -351,9 +351,7 @@ namespace GarriTec
             // The blush bit is inverted so that style 0 unpacks with blush on. Unpack must invert
             // the same way.
             s |= (o.eyes & 7) << 14; s |= (o.blush ? 0 : 1) << 17;
-            // EmblemRow is 18, so this writes bit 18. Unpack reads the same constant, and the two
-            // must change together.
-            s |= (o.freckles ? 1 : 0) << EmblemRow;
+            s |= (o.freckles ? 1 : 0) << 18;
             s |= (o.lashes ? 1 : 0) << 19; s |= ((int)o.acc & 7) << 20;
             return s;
         }
@@ -373,7 +371,7 @@ namespace GarriTec
                 pattern = (s >> 11) & 7,
                 eyes = (s >> 14) & 7,
                 blush = ((s >> 17) & 1) == 0,
-                freckles = ((s >> EmblemRow) & 1) == 1,
+                freckles = ((s >> 18) & 1) == 1,
                 lashes = ((s >> 19) & 1) == 1,
                 acc = ((s >> 20) & 7) < Accs ? (Acc)((s >> 20) & 7) : Acc.None,
             };

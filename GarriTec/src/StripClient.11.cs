@@ -138,7 +138,7 @@ namespace GarriTec {
         if (u < 0) continue; // not started yet
         // The target is the item's icon, else the bar's right end, else the launch point when no
         // bar was drawn.
-        Vector2 end = _hudItemX.TryGetValue(f.item, out var ex) ? new Vector2(ex, _hudRect.center.y) : _hudRect.width > 0 ? new Vector2(_hudRect.xMax - PathFrom * _ui, _hudRect.center.y) : f.from;
+        Vector2 end = _hudItemX.TryGetValue(f.item, out var ex) ? new Vector2(ex, _hudRect.center.y) : _hudRect.width > 0 ? new Vector2(_hudRect.xMax - 20f * _ui, _hudRect.center.y) : f.from;
         // With no bar drawn, flyers land at once. This still releases their in-flight counts, so
         // the bar's numbers don't stay short.
         if (u >= 1 || _hudRect.width <= 0) {
@@ -147,7 +147,7 @@ namespace GarriTec {
           _inFlight[f.item] = Math.Max(0, InFlight(f.item) - f.n);
           _gains.Add(("+" + f.n, end, now));
           _hudPop[f.item] = now; // the item's own HUD mark jumps on landing
-          Specks(end, 3, "#ffe27a", CookSecs * _ui, 0.35f, 0.9f * sc);
+          Specks(end, 3, "#ffe27a", 40f * _ui, 0.35f, 0.9f * sc);
         } else {
           // At u=0.5, smoothstep gives 0.5 and u² gives 0.25, so t=0.375: slower at launch, faster
           // near the end.

@@ -23,9 +23,9 @@ namespace GarriTec
                     char c = s.tiles[y * s.w + x]; var r = new Rect(ox + x * T, oy + y * T, T + 0.5f, T + 0.5f); int hh = CellHash(x, y);
                     if (c == 'L') // шкаф с золотой накладкой
                     {
-                        Fill(r, "#3a2a3e"); var m = new Rect(r.x + T * PathRegrowPerDay, r.y + T * 0.08f, T * 0.8f, T * 0.84f); Fill(m, "#5a3a1a");
+                        Fill(r, "#3a2a3e"); var m = new Rect(r.x + T * 0.1f, r.y + T * 0.08f, T * 0.8f, T * 0.84f); Fill(m, "#5a3a1a");
                         Fill(new Rect(m.x, m.y + m.height * 0.45f, m.width, T * 0.08f), "#6a6a78");
-                        Fill(new Rect(m.center.x - T * PathRegrowPerDay, m.y + m.height * 0.38f, T * 0.2f, T * 0.24f), "#f2d04b");
+                        Fill(new Rect(m.center.x - T * 0.1f, m.y + m.height * 0.38f, T * 0.2f, T * 0.24f), "#f2d04b");
                         Fill(new Rect(m.center.x - T * 0.03f, m.y + m.height * 0.46f, T * 0.06f, T * 0.08f), "#3a2a1a");
                     }
                     else if (c == '#') // стена — тёмная каменная кладка
@@ -40,7 +40,7 @@ namespace GarriTec
                         Fill(new Rect(r.x, r.y + T * (hh % 2 == 0 ? 0.33f : 0.66f), r.width, Mathf.Max(1, T * 0.04f)), "#553a26");
                         if (c == 'e' || c == 'E') // дверь (e) / светящийся выход (E), без надписей
                         {
-                            var b = new Rect(r.x + T * 0.12f, r.y + T * PathRegrowPerDay, T * 0.76f, T * 0.85f);
+                            var b = new Rect(r.x + T * 0.12f, r.y + T * 0.1f, T * 0.76f, T * 0.85f);
                             if (c == 'E') // светящийся выход
                             {
                                 float pulse = 0.6f + 0.4f * Mathf.Sin(Time.time * 6);
@@ -65,16 +65,16 @@ namespace GarriTec
                         // in the darkness pass; the others use the static sprite.
                         if (!t.falling)
                         {
-                            DrawSprite(PixelArt.Refined(CandleSprite, CandlePal), cell.center.x, cell.yMax - T * PathRegrowPerDay, T / 24f);
+                            DrawSprite(PixelArt.Refined(CandleSprite, CandlePal), cell.center.x, cell.yMax - T * 0.1f, T / 24f);
                             continue;
                         }
                         DrawBurningCandle(t, cell, T); continue;
                     case "chest":
-                        DrawSprite(PixelArt.Refined(ChestSprite, ChestPal), cell.center.x, cell.yMax - T * 0.12f, T / BurnSecs); continue;
+                        DrawSprite(PixelArt.Refined(ChestSprite, ChestPal), cell.center.x, cell.yMax - T * 0.12f, T / 30f); continue;
                     case "key":
                         // A key is drawn on top of a chest sprite; the chest's returned rect
                         // anchors the key, which bobs by up to 0.08 of a tile.
-                        var chestR = DrawSprite(PixelArt.Refined(ChestSprite, ChestPal), cell.center.x, cell.yMax - T * 0.12f, T / BurnSecs);
+                        var chestR = DrawSprite(PixelArt.Refined(ChestSprite, ChestPal), cell.center.x, cell.yMax - T * 0.12f, T / 30f);
                         float bob = Mathf.Abs(Mathf.Sin(Time.time * 2.5f + t.id)) * T * 0.08f;
                         DrawSprite(PixelArt.Refined(KeySprite, KeyPal), cell.center.x, chestR.y + T * 0.05f - bob, T / 36f); continue;
                     // Ghosts are collected here and drawn after the darkness pass, not in this
@@ -95,7 +95,7 @@ namespace GarriTec
                 if (!p.alive) GUI.color = new Color(1, 1, 1, 0.35f);
                 var hr = DrawSprite(HeroArt.Get(p.body, p.hair, HeroFrame(GlideKey(0, p.id), p.id), Blink(p.id)), px, py, RaidHeroPx(T), p.dir < 0);
                 GUI.color = Color.white;
-                var rtx = p.id == _me ? new Color32(47, 111, 196, 230) : new Color32((byte)GiftMaxItems, 24, 30, 210); // свой — синий, чужой — тёмно-красный
+                var rtx = p.id == _me ? new Color32(47, 111, 196, 230) : new Color32(20, 24, 30, 210); // свой — синий, чужой — тёмно-красный
                 Pill(p.alive ? p.name : L("{0} · призрак", p.name), px, hr.y - 16 * _ui, rtx, _small);
             }
             // Order matters: heroes and items are drawn under the darkness, ghosts above it, so
@@ -115,12 +115,12 @@ namespace GarriTec
                 var pal0 = t.falling ? CreatureSprites.GhostStunPal : (t.k == "ghost_blow" ? GhostBlowPal : t.k == "ghost_lady" ? GhostLadyPal : CreatureSprites.GhostPal);
                 var gr = DrawSprite(PixelArt.Outlined(CreatureSprites.Ghost[0], pal0), cx, cy, RaidHeroPx(T), fl);
                 GUI.color = Color.white;
-                if (t.id == _me) Pill(L("ты — призрак"), cx, gr.y - 16 * _ui, new Color32(90, 70, (byte)BaseHeight, 230), _small);
+                if (t.id == _me) Pill(L("ты — призрак"), cx, gr.y - 16 * _ui, new Color32(90, 70, 140, 230), _small);
             }
             DrawParticles(ox, oy, T);
             float y0 = oy + gh + 8 * _ui;
             if (_log.Count > 0 && Time.time - _log[_log.Count - 1].at < 6)
-                Pill(_log[_log.Count - 1].text, W / 2, y0, new Color32((byte)GiftMaxItems, 24, 30, 220), _small);
+                Pill(_log[_log.Count - 1].text, W / 2, y0, new Color32(20, 24, 30, 220), _small);
             else if (ghost) Pill(L("Ты — призрак: WASD — ход, лови героев касанием · Пробел — задуть свечу рядом · к горящей свече не подойти · Esc — свернуть"), W / 2, y0, new Color32(0, 0, 0, 0), _small);
             else Pill(L("WASD — ход · свечи догорают: наступи — зажжёшь или подновишь, дверь — когда горит норма разом · белый гонится, голубой задувает, сиреневая ходит сквозь стены · Пробел — вспышка · Esc — свернуть"), W / 2, y0, new Color32(0, 0, 0, 0), _small);
             if (_raidEndText != null)
@@ -129,27 +129,27 @@ namespace GarriTec
                 GUI.DrawTexture(box, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, _raidWin ? new Color32(46, 125, 79, 240) : new Color32(120, 30, 30, 240), 0, 12 * _ui);
                 GUI.Label(box, (_raidWin ? L("ПОБЕДА!") + "\n" : "") + _raidEndText,
                     S("raid-big", () => new GUIStyle(_label) { fontSize = Mathf.RoundToInt(22 * _ui), wordWrap = true }));
-                Button(L("Закрыть · Esc"), box.center.x, box.yMax + 6 * _ui, new Color32((byte)GiftMaxItems, 24, 30, 230), FinishRaid);
+                Button(L("Закрыть · Esc"), box.center.x, box.yMax + 6 * _ui, new Color32(20, 24, 30, 230), FinishRaid);
             }
         }
 
         void DrawBurningCandle(RThing t, Rect cell, float T)
         {
-            // Burn is clamped to 0..1. Below the FadedAlpha threshold the candle flickers faster
+            // Burn is clamped to 0..1. Below 0.25 the candle flickers faster
             // and harder and its glow pulses.
-            float burn = Mathf.Clamp01(t.burn); bool flick = burn < FadedAlpha;
+            float burn = Mathf.Clamp01(t.burn); bool flick = burn < 0.25f;
             // The id offset desynchronises neighbouring candles. With flick, k swings between 0.7
             // and 1.3; otherwise between 0.88 and 1.12.
             float k = 1 + (flick ? 0.30f : 0.12f) * Mathf.Sin(Time.time * (flick ? 19f : 11f) + t.id * 1.7f);
-            float gA = flick ? PathRegrowPerDay + 0.08f * Mathf.Sin(Time.time * LeavesX) : 0.18f;
+            float gA = flick ? 0.1f + 0.08f * Mathf.Sin(Time.time * 13f) : 0.18f;
             GUI.DrawTexture(new Rect(cell.center.x - T * 0.70f * k, cell.center.y - T * 0.8f * k, T * 1.4f * k, T * 1.4f * k),
                 Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1, 0.8f, 0.4f, gA), 0, T * 0.7f);
-            float baseY = cell.yMax - T * PathRegrowPerDay;
+            float baseY = cell.yMax - T * 0.1f;
             Fill(new Rect(cell.center.x - T * 0.22f, baseY - T * 0.06f, T * 0.44f, T * 0.06f), "#8a6a3a");
             // The wax stub shrinks linearly with burn, from 0.52 of a tile when full down to the
             // lower bound when spent.
-            float stubH = Mathf.Lerp(T * PathRegrowPerDay, T * 0.52f, burn);
-            var stub = new Rect(cell.center.x - T * PathRegrowPerDay, baseY - T * 0.06f - stubH, T * 0.20f, stubH);
+            float stubH = Mathf.Lerp(T * 0.1f, T * 0.52f, burn);
+            var stub = new Rect(cell.center.x - T * 0.1f, baseY - T * 0.06f - stubH, T * 0.20f, stubH);
             Fill(stub, "#e8dcc0"); Fill(new Rect(stub.x + T * 0.04f, stub.y, T * 0.06f, stub.height), "#fff6e0");
             if (burn < 0.8f) Fill(new Rect(stub.xMax - T * 0.03f, stub.y + T * 0.04f, T * 0.04f, T * 0.08f), "#fff6e0"); // капля воска
             float flameH = T * (flick ? 0.13f : 0.20f) * k;
@@ -172,7 +172,7 @@ namespace GarriTec
                 if (p.alive) lights.Add((_raidShown.TryGetValue(key, out var sh) ? sh : tgt, 3.6f));
             }
             foreach (var t in s.things ?? Array.Empty<RThing>())
-                if (t.k == "candle" && t.falling) lights.Add((new Vector2(t.x + 0.5f, t.y + 0.5f), 2.8f + PathRegrowPerDay * Mathf.Sin(Time.time * 9 + t.id)));
+                if (t.k == "candle" && t.falling) lights.Add((new Vector2(t.x + 0.5f, t.y + 0.5f), 2.8f + 0.1f * Mathf.Sin(Time.time * 9 + t.id)));
             // A ghost player sees the manor at half the darkness of a living hero.
             float maxDark = ghost ? 0.45f : 0.9f;
             for (int y = 0; y < s.h; y++)
@@ -280,9 +280,9 @@ namespace GarriTec
 
         void DrawMenu(float W, float top)
         {
-            float mw = Mathf.Min(W - PathFrom * _ui, 1040 * _ui);
+            float mw = Mathf.Min(W - 20f * _ui, 1040 * _ui);
             // The menu is skipped entirely when the space above is too short.
-            float mh = top - 10 * _ui; if (mh < PlotW * _ui) return;
+            float mh = top - 10 * _ui; if (mh < 100f * _ui) return;
             _menuRect = new Rect(Mathf.Round((W - mw) / 2), top - 6 * _ui - mh, mw, mh);
             // Keys are handled before any panel button is drawn, so shortcuts win over the panel's
             // own controls.
@@ -294,7 +294,7 @@ namespace GarriTec
                 Plate(new Rect(_menuRect.x - e, _menuRect.y - e + 4 * _ui, _menuRect.width + 2 * e, _menuRect.height + 2 * e), new Color(0, 0, 0, 0.12f), r + e);
             }
             Plate(_menuRect, Pal.Panel, r);
-            var head = new Rect(_menuRect.x, _menuRect.y, _menuRect.width, U(CookSecs));
+            var head = new Rect(_menuRect.x, _menuRect.y, _menuRect.width, U(40f));
             var foot = new Rect(_menuRect.x, _menuRect.yMax - U(44), _menuRect.width, U(44));
             if (Event.current.type == EventType.Repaint) // шапка и ножка скруглены по углам панели
             {
@@ -348,7 +348,7 @@ namespace GarriTec
             // The tooltip pill is drawn last so it lies above the panel; the build and raid panels
             // get none.
             if (!string.IsNullOrEmpty(GUI.tooltip) && _panel != Panel.Build && _panel != Panel.Raid && Event.current.type == EventType.Repaint) // подсказка — сразу, в пилюле над курсором
-            { var mp = Event.current.mousePosition; Pill(GUI.tooltip, mp.x, mp.y - 26 * _ui, new Color32((byte)GiftMaxItems, 24, 30, 240), _small); }
+            { var mp = Event.current.mousePosition; Pill(GUI.tooltip, mp.x, mp.y - 26 * _ui, new Color32(20, 24, 30, 240), _small); }
         }
 
         /// <summary>Шапка меню: вкладки текстом с номером, активная — плашка с золотой нижней
@@ -386,7 +386,7 @@ namespace GarriTec
                 if (GUI.Button(cell, GUIContent.none, GUIStyle.none)) OpenTab(i);
                 x = cell.xMax;
             }
-            float xs = U(BurnSecs); // × — закрыть меню; Esc тоже
+            float xs = U(30f); // × — закрыть меню; Esc тоже
             var xr = new Rect(head.xMax - U(10) - xs, head.center.y - xs / 2, xs, xs);
             if (GUI.Button(xr, "×", _iconBtn)) SetMenu(false);
             // The resource area spans from the last tab's right edge to just before ×, so its

@@ -24,7 +24,7 @@ namespace GarriTec
             // Имя героя.
             GUILayout.BeginHorizontal();
             GUILayout.Label(L("Имя героя"), _text, GUILayout.Width(U(170)));
-            _nameDraft = GUILayout.TextField(_nameDraft ?? "", PeoplePerPage, _field, GUILayout.Width(U(200)));
+            _nameDraft = GUILayout.TextField(_nameDraft ?? "", 16, _field, GUILayout.Width(U(200)));
             var nameOk = !string.IsNullOrWhiteSpace(_nameDraft) && _nameDraft.Trim() != _myName;
             // &= keeps any outer disable. _guiBase restores the base state afterwards.
             GUI.enabled &= nameOk;
@@ -66,7 +66,7 @@ namespace GarriTec
             int music = SettingRow(L("Музыка"), L("тихая мелодия улицы; ♪ на полоске выключает весь звук"), musicStep, L("Выкл"), L("Тихо"), L("Громко"));
             if (music != musicStep)
             {
-                _musicVolume = music switch { 1 => FadedAlpha, 0 => 0f, _ => 0.55f };
+                _musicVolume = music switch { 1 => 0.25f, 0 => 0f, _ => 0.55f };
                 SaveSettings();
             }
 
@@ -176,7 +176,7 @@ namespace GarriTec
             // Arm gates the quit, so the first press only arms it and the labelled second press
             // quits.
             if (GUILayout.Button(IsArmed("quit") ? L("Точно выйти?") : L("Выйти из игры"), quitBtn,
-                    GUILayout.ExpandWidth(false), GUILayout.Height(U(BurnSecs))) && Arm("quit"))
+                    GUILayout.ExpandWidth(false), GUILayout.Height(U(30f))) && Arm("quit"))
                 Application.Quit();
             GUILayout.EndHorizontal();
         }
@@ -241,9 +241,9 @@ namespace GarriTec
                 PlayerPrefs.Save();
             }
             catch { }
-            // Tuple layout: start is now plus delay, and expire is PathFrom seconds after start.
+            // Tuple layout: start is now plus delay, and expire is 20 seconds after start.
             // The entry is dropped if it has not been taken by then.
-            _momentQueue.Add((key, text, x, span, Time.time + delay, Time.time + delay + PathFrom));
+            _momentQueue.Add((key, text, x, span, Time.time + delay, Time.time + delay + 20f));
         }
 
         // Снимок — отдельная короткая корутина, одна за раз.
@@ -434,7 +434,7 @@ namespace GarriTec
                 // sin(t·π) fades each note in and out.
                 float t = Mathf.Repeat(Time.time * 0.6f + i * 0.5f + h.id * 0.13f, 1f);
                 float nx = x + (6 + i * 4) * fp * (h.dir < 0 ? -1 : 1) + Mathf.Sin(t * 6 + i) * 2f * fp;
-                float ny = spriteTop + GroundRows * fp - t * 14f * fp;
+                float ny = spriteTop + 10 * fp - t * 14f * fp;
                 var prev = GUI.color;
                 GUI.color = new Color(1, 1, 1, prev.a * Mathf.Sin(t * Mathf.PI));
                 DrawSprite(art, nx, ny, Mathf.Max(1, fp * 0.8f), false);
@@ -538,10 +538,10 @@ namespace GarriTec
                 var mid = new Vector2((ax + bx) / 2f, gy - 23 * fp);
                 // The specks fire once, in the single frame where age crosses 0.5 s.
                 if (Event.current.type == EventType.Repaint && age >= 0.5f && age - Time.deltaTime < 0.5f)
-                    Specks(mid, GroundRows, "#ffd23f", 90 * _ui, 0.5f, fp);
+                    Specks(mid, 10, "#ffd23f", 90 * _ui, 0.5f, fp);
                 if (age < 0.5f || age >= 1.3f) continue;
                 // The label shows from 0.5 s up to 1.3 s.
-                Pill(L("хлоп!"), mid.x, mid.y - PeoplePerPage * fp, new Color32((byte)GiftMaxItems, 24, 30, 200), _small, TextAnchor.UpperCenter);
+                Pill(L("хлоп!"), mid.x, mid.y - 16 * fp, new Color32(20, 24, 30, 200), _small, TextAnchor.UpperCenter);
             }
         }
 

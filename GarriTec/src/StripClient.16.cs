@@ -94,7 +94,7 @@ namespace GarriTec
                 string before = _todoDraft[i];
                 // The ?? "" is there because TextField needs a non-null string. The value captured
                 // in before on 87 is what lets line 89 detect a user edit.
-                _todoDraft[i] = GUILayout.TextField(_todoDraft[i] ?? "", MaxMoments, _field, GUILayout.Width(U(PathFull)));
+                _todoDraft[i] = GUILayout.TextField(_todoDraft[i] ?? "", 60, _field, GUILayout.Width(U(240f)));
                 if (_todoDraft[i] != before) _todoEditing = true;
                 if (done) GUILayout.Label(L("✔ сделано"), _text, GUILayout.ExpandWidth(false));
                 else if (saved && GUILayout.Button(L("Сделано"), _btn, GUILayout.ExpandWidth(false))) Send(Cmd.TodoDone(i));
@@ -133,7 +133,7 @@ namespace GarriTec
                     int seed = CellHash(x, y);
                     if (ch == '#') { GUI.DrawTexture(r, RaidArt.Tile("hedge", seed)); continue; }
                     Fill(r, "#2a2320");
-                    if (seed % 7 == 0) Fill(new Rect(r.x + T * 0.3f, r.y + T * 0.6f, T * PathRegrowPerDay, T * 0.08f), "#3a302a");
+                    if (seed % 7 == 0) Fill(new Rect(r.x + T * 0.3f, r.y + T * 0.6f, T * 0.1f, T * 0.08f), "#3a302a");
                     if (ch == '.')
                     {
                         float sz = T * 0.2f;
@@ -144,15 +144,15 @@ namespace GarriTec
                     if (ch == 'P')
                     {
                         float p = 1 + 0.08f * Mathf.Sin(Time.time * 5 + x);
-                        GUI.DrawTexture(new Rect(r.x - T * PathRegrowPerDay, r.y - T * PathRegrowPerDay, T * 1.2f, T * 1.2f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1f, 0.6f, 0.2f, 0.12f), 0, T * 0.6f);
-                        DrawSprite(PixelArt.Refined(PumpkinSprite, PumpkinPal), r.center.x, r.yMax - T * PathRegrowPerDay, T / 27f * p, false);
+                        GUI.DrawTexture(new Rect(r.x - T * 0.1f, r.y - T * 0.1f, T * 1.2f, T * 1.2f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1f, 0.6f, 0.2f, 0.12f), 0, T * 0.6f);
+                        DrawSprite(PixelArt.Refined(PumpkinSprite, PumpkinPal), r.center.x, r.yMax - T * 0.1f, T / 27f * p, false);
                         continue;
                     }
                     // Only E (buried, shimmering) and e (exit mound) are drawn past this point.
                     // Any other character stays plain ground.
                     if (ch != 'E' && ch != 'e') continue;
                     Fill(r, "#1f4a2a");   // нора — зелёный квадрат
-                    Rect h = new Rect(r.x + T * PathRegrowPerDay, r.y + T * 0.15f, T * 0.8f, T * 0.8f);
+                    Rect h = new Rect(r.x + T * 0.1f, r.y + T * 0.15f, T * 0.8f, T * 0.8f);
                     if (ch == 'E')   // зарыт: мерцает
                     {
                         float g = 0.6f + 0.4f * Mathf.Sin(Time.time * 6);
@@ -204,21 +204,21 @@ namespace GarriTec
                 if (!h.alive) GUI.color = new Color(1, 1, 1, 0.35f);
                 Rect r = DrawSprite(HeroArt.Get(h.body, h.hair, HeroFrame(GlideKey(0, h.id), h.id), Blink(h.id)), cx, cy, RaidHeroPx(T), h.dir < 0);
                 GUI.color = Color.white;
-                Color32 badge = h.id == _me ? new Color32(47, 111, 196, 230) : new Color32((byte)GiftMaxItems, 24, 30, 210);
+                Color32 badge = h.id == _me ? new Color32(47, 111, 196, 230) : new Color32(20, 24, 30, 210);
                 Pill(h.alive ? h.name : L("{0} · призрак", h.name), cx, r.y - 16 * _ui, badge, _small, TextAnchor.UpperCenter);
             }
-            GUI.DrawTexture(new Rect(ox, oy, s.w * T, gh), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(PathRegrowPerDay, 0.15f, 0.4f, 0.12f), 0, 0);
+            GUI.DrawTexture(new Rect(ox, oy, s.w * T, gh), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(0.1f, 0.15f, 0.4f, 0.12f), 0, 0);
             DrawParticles(ox, oy, T);
             float py = oy + gh + 8 * _ui;
             // The latest log line replaces the controls hint for 6 s after its timestamp (Item3).
-            if (_log.Count > 0 && Time.time - _log[_log.Count - 1].Item3 < 6) Pill(_log[_log.Count - 1].Item1, W / 2, py, new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+            if (_log.Count > 0 && Time.time - _log[_log.Count - 1].Item3 < 6) Pill(_log[_log.Count - 1].Item1, W / 2, py, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
             else Pill(L("WASD — ход · Пробел — пугало (кроты не пройдут) · тыква пугает кротов — прогони их в нору · урожай — в мешок · Esc — свернуть"), W / 2, py, new Color32(0, 0, 0, 0), _small, TextAnchor.UpperCenter);
             if (_raidEndText != null)
             {
                 Rect er = new Rect(ox + s.w * T * 0.15f, oy + gh * 0.35f, s.w * T * 0.7f, gh * 0.3f);
                 GUI.DrawTexture(er, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, (Color)(_raidWin ? new Color32(46, 125, 79, 240) : new Color32(120, 30, 30, 240)), 0, 12 * _ui);
                 GUI.Label(er, (_raidWin ? L("ПОБЕДА!") + "\n" : "") + _raidEndText, S("raid-big", () => new GUIStyle(_label) { fontSize = Mathf.RoundToInt(22 * _ui), wordWrap = true }));
-                Button(L("Закрыть · Esc"), er.center.x, er.yMax + 6 * _ui, new Color32((byte)GiftMaxItems, 24, 30, 230), () => FinishRaid(), TextAnchor.UpperCenter);
+                Button(L("Закрыть · Esc"), er.center.x, er.yMax + 6 * _ui, new Color32(20, 24, 30, 230), () => FinishRaid(), TextAnchor.UpperCenter);
             }
         }
     #endregion
@@ -255,7 +255,7 @@ namespace GarriTec
             // goal without walking in.
             if (!_petShown.TryGetValue(h.id, out float petX))
                 petX = away ? 108f : petGoal;                                          // первое появление — прямо на месте
-            else if (!away && petX < PlotW && Mathf.Abs(petX - petGoal) > BurnSecs)    // отстал далеко — сразу к хозяину
+            else if (!away && petX < PlotW && Mathf.Abs(petX - petGoal) > 30f)    // отстал далеко — сразу к хозяину
             {
                 // The snap to the owner is skipped while your own pet is fetching or within 25 s
                 // after a fetch, and for a dog or cat that chased recently, so those animations
@@ -271,7 +271,7 @@ namespace GarriTec
                 if (petX >= 107.5f) return;
             }
             // Спит хозяин или питомец не в духе — питомец спит.
-            bool sleep = !away && (h.anim == "sleep" || pet.pmood < GiftMaxItems);
+            bool sleep = !away && (h.anim == "sleep" || pet.pmood < 20);
             bool moving = h.anim == "walk" || away;
             float petTarget = away ? 108f : petGoal;
             float speed = away ? 7f : 9f;
@@ -313,7 +313,7 @@ namespace GarriTec
             if (fetching || chasing || hunt != Hunt.None) moving = false;
             float old = petX;
             if (repaint && !away) _petShown[h.id] = petX = Mathf.MoveTowards(petX, petTarget, speed * Time.deltaTime);
-            bool run = Mathf.Abs(petX - petTarget) > PathRegrowPerDay || moving;
+            bool run = Mathf.Abs(petX - petTarget) > 0.1f || moving;
             if (run) sitPose = PetPose.Walk;          // бежит — не сидит
             if (hunt == Hunt.Groom) sitPose = PetPose.Sit;   // лизнуть лапу — сидя
             bool left = !away && (hunt != Hunt.None && hunt != Hunt.Groom ? _huntBirdX < petX
@@ -327,7 +327,7 @@ namespace GarriTec
             float petCx = petX * k;
             // The hover box is 24 art pixels wide, centred on the pet, and stands on the ground
             // line. Pets that are running or sleeping ignore hover.
-            bool over = !run && !sleep && new Rect(petCx - 24 * pix / 2f, gy - PeoplePerPage * pix, 24 * pix, PeoplePerPage * pix).Contains(StripWindow.CursorInWindow());
+            bool over = !run && !sleep && new Rect(petCx - 24 * pix / 2f, gy - 16 * pix, 24 * pix, 16 * pix).Contains(StripWindow.CursorInWindow());
             float belly = 0;   // под курсором — на спине, покачивается
             if (over && pet.pkind != "hedgehog")      // ёж на спину не ложится
             {
@@ -335,7 +335,7 @@ namespace GarriTec
                 frame = Mathf.FloorToInt(Time.time * 5 + h.id) % 2;
                 belly = Mathf.Round(Mathf.Sin(Time.time * 3 + h.id)) * pix * 0.8f;
                 // Hovering adds at most one heart per pet every 1.4 s.
-                if (repaint && (!_bellyHeart.TryGetValue(h.id, out float hb) || Time.time > hb)) { _bellyHeart[h.id] = Time.time + 1.4f; _hearts.Add((new Vector2(petCx, gy - PeoplePerPage * pix), Time.time)); }
+                if (repaint && (!_bellyHeart.TryGetValue(h.id, out float hb) || Time.time > hb)) { _bellyHeart[h.id] = Time.time + 1.4f; _hearts.Add((new Vector2(petCx, gy - 16 * pix), Time.time)); }
             }
             if (pose == PetArt.Pose.Sit || pose == PetArt.Pose.Lie)
                 // довольный пёс сидя машет хвостом; остальные изредка моргают
@@ -354,7 +354,7 @@ namespace GarriTec
             if (hunt == Hunt.Pounce) bob = Mathf.Sin(PounceProgress(petX) * Mathf.PI) * px * 4;        // выпрыг — дуга (3.4)
             else if (hunt == Hunt.Stalk || hunt == Hunt.Wiggle) bob = 0;                               // смотрит — без подскоков
             float wag = hunt == Hunt.Wiggle ? Mathf.Round(Mathf.Sin(Time.time * 26)) * HeroPx(px) * 0.6f : 0;
-            float drunkBob = !run && !sleep && sitPose == PetPose.Walk ? Mathf.Max(0, Mathf.Sin(Time.time * 5 + h.id)) * px * FadedAlpha : 0;
+            float drunkBob = !run && !sleep && sitPose == PetPose.Walk ? Mathf.Max(0, Mathf.Sin(Time.time * 5 + h.id)) * px * 0.25f : 0;
             Shadow(petCx + (pose == PetArt.Pose.Belly ? belly : 0), gy, 15 * HeroPx(px), bob / (6f * px));
             // BeginScale must be paired with EndScale on 306, or the scale leaks into everything
             // drawn after it.
@@ -374,14 +374,14 @@ namespace GarriTec
                 _buttons.Add((area, () => { _hearts.Add((new Vector2(area.center.x, area.y), Time.time)); Send(Cmd.PetPat(owner)); }));
                 _petRects.Add((area, owner));
                 if (area.Contains(StripWindow.CursorInWindow()) && !string.IsNullOrEmpty(pet.pname))
-                    Pill(L("{0} · {1} · погладить", pet.pname, MoodWord(pet.pmood)), r.center.x, r.y - PathFrom * _ui, new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                    Pill(L("{0} · {1} · погладить", pet.pname, MoodWord(pet.pmood)), r.center.x, r.y - 20f * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
             }
         }
         /// <summary>
         /// Mood 80 and above is happy and 50 to 79 is content. Below 50, the split between bored
         /// and sulking is at the same threshold that makes the pet sleep on 234.
         /// </summary>
-        static string MoodWord(int mood) => mood >= 80 ? L("счастлив") : mood >= 50 ? L("доволен") : mood >= GiftMaxItems ? L("скучает") : L("дуется");
+        static string MoodWord(int mood) => mood >= 80 ? L("счастлив") : mood >= 50 ? L("доволен") : mood >= 20 ? L("скучает") : L("дуется");
 
         /// <summary>Сердечки над поглаженным питомцем.</summary>
         void DrawHearts()
@@ -399,7 +399,7 @@ namespace GarriTec
                 // The previous GUI.color is saved and restored so the heart tint does not affect
                 // later drawing.
                 var oldC = GUI.color; GUI.color = hc;
-                GUI.Label(new Rect(p.x - PathFrom * _ui + Mathf.Sin(t * 6) * 4 * _ui, p.y - t * BurnSecs * _ui - 10 * _ui, CookSecs * _ui, PathFrom * _ui), "♥", hs);
+                GUI.Label(new Rect(p.x - 20f * _ui + Mathf.Sin(t * 6) * 4 * _ui, p.y - t * 30f * _ui - 10 * _ui, 40f * _ui, 20f * _ui), "♥", hs);
                 GUI.color = oldC;
             }
         }

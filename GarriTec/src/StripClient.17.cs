@@ -64,7 +64,7 @@ namespace GarriTec
 
             bool compact = (_popPanel == Panel.Hero && _popId != _me) || _popPanel == Panel.Pet;
 
-            float pw = Mathf.Min(W - U(PathFrom), U(compact ? 420f : 580f));
+            float pw = Mathf.Min(W - U(20f), U(compact ? 420f : 580f));
             // Uses the content height measured on the previous repaint plus padding. Until the
             // first measurement, it falls back to a fixed guess.
             float h = _popContentH > 0 ? _popContentH + U(22f) : U(compact ? 200 : 320);
@@ -105,7 +105,7 @@ namespace GarriTec
 
             GUILayout.BeginArea(new Rect(_popRect.x + U(12f), _popRect.y + U(8f), pw - U(24f) - beg - U(4f), ph - U(16f)));
             _popScroll = GUILayout.BeginScrollView(_popScroll, false, false, GUIStyle.none, GUI.skin.verticalScrollbar, GUIStyle.none);
-            float bw = _bodyW; _bodyW = pw - U(CookSecs) - beg;
+            float bw = _bodyW; _bodyW = pw - U(40f) - beg;
             GUILayout.BeginVertical();
             switch (_popPanel)
             {
@@ -136,7 +136,7 @@ namespace GarriTec
             // Drawn after the area closes and only on repaint, so the tooltip sits on top and in
             // screen coordinates.
             if (!string.IsNullOrEmpty(GUI.tooltip) && e.type == EventType.Repaint)
-                Pill(GUI.tooltip, e.mousePosition.x, e.mousePosition.y - U(26f), new Color32((byte)GiftMaxItems, 24, 30, 240), _small, TextAnchor.MiddleCenter);
+                Pill(GUI.tooltip, e.mousePosition.x, e.mousePosition.y - U(26f), new Color32(20, 24, 30, 240), _small, TextAnchor.MiddleCenter);
         }
 
         bool PopupHeader(string title)
@@ -223,7 +223,7 @@ namespace GarriTec
                 actions.Add((L("Рыбачить"), _btn, () => { ClosePopup(); Send(Cmd.FishCast()); }));
                 actions.Add((L("Альбом"), _btn, () => { ClosePopup(); OpenAlbum(); }));
                 actions.Add((L("Меню"), _btn, () => { ClosePopup(); SetMenu(true); }));
-                Flow(actions, _popRect.width - U(CookSecs));
+                Flow(actions, _popRect.width - U(40f));
                 List<OutfitData> outfits = _myLook?.look?.wardrobe;
                 if (outfits != null && outfits.Count > 0)
                 {
@@ -245,7 +245,7 @@ namespace GarriTec
                     GUILayout.EndHorizontal();
                 }
                 GUILayout.BeginHorizontal();
-                EmojiRow(U(BurnSecs), (code) => { _localBubbles[_me] = (code, Time.time + 3f); Send(Cmd.Emote(code)); });
+                EmojiRow(U(30f), (code) => { _localBubbles[_me] = (code, Time.time + 3f); Send(Cmd.Emote(code)); });
                 GUILayout.FlexibleSpace();
                 GUILayout.EndHorizontal();
                 if (Array.Exists(HeroFoods, f => Have(f) > 0))
@@ -370,7 +370,7 @@ namespace GarriTec
                     float bob = Mathf.Sin(Time.time * 3f + b.id) > 0 ? 0 : h;
                     PropSprite(FlagArt, FlagPal, r.x + r.width * 0.82f, r.y + bob * 0.3f, h);
                     Rect at = PropSprite(HangLampArt, HangLampPal, r.x + r.width * 0.06f, r.y + r.height * 0.55f, h);
-                    if (IsNight()) Glow(at.center.x, at.center.y, 6 * h, new Color(1f, 0.85f, 0.4f, FadedAlpha));
+                    if (IsNight()) Glow(at.center.x, at.center.y, 6 * h, new Color(1f, 0.85f, 0.4f, 0.25f));
                 }
 
                 // Свежая работа оставляет след: пень с кубок в рощице, кучу в каменоломне. Со временем
@@ -379,8 +379,8 @@ namespace GarriTec
                 if (left <= 0) continue;
                 if (b.kind == "grove")
                 {
-                    // At most three stumps, one per BurnSecs of trace left, rounded up.
-                    int stumps = Mathf.Min(3, Mathf.CeilToInt(left / BurnSecs));
+                    // At most three stumps, one per 30 s of trace left, rounded up.
+                    int stumps = Mathf.Min(3, Mathf.CeilToInt(left / 30f));
                     for (int s = 0; s < stumps; s++)
                         PropSprite(StumpArt, StumpPal, r.x + r.width * (0.18f + 0.32f * s), gy, Mathf.Max(1, h * 2 / 3));
                 }
@@ -390,7 +390,7 @@ namespace GarriTec
                     // 2.
                     int piles = Mathf.Min(2, Mathf.CeilToInt(left / 45f));
                     for (int s = 0; s < piles; s++)
-                        PropSprite(RubbleArt, RubblePal, r.x + r.width * (FadedAlpha + 0.5f * s), gy, h);
+                        PropSprite(RubbleArt, RubblePal, r.x + r.width * (0.25f + 0.5f * s), gy, h);
                 }
             }
         }
@@ -410,7 +410,7 @@ namespace GarriTec
             {
                 // Сменилась цель пути (пришёл другой снимок): старый отрезок больше не идёт от нашего места.
                 if (!_raccoonLeg.TryGetValue(r.rid, out var leg) || leg.a != r.rx || leg.b != r.rto || leg.speed != r.rspeed)
-                    leg = _raccoonLeg[r.rid] = (r.rx, r.rto, r.rspeed, UnityEngine.Time.time - PathRegrowPerDay);
+                    leg = _raccoonLeg[r.rid] = (r.rx, r.rto, r.rspeed, UnityEngine.Time.time - 0.1f);
                 // Куда завёл бы его бег про запас сейчас — свежие снимки почти не отстают от этого.
                 float predict = Mathf.MoveTowards(leg.a, leg.b, leg.speed * (Time.time - leg.start));
                 // Drift over 25 means the shown position is stale, so it snaps to the prediction
@@ -461,7 +461,7 @@ namespace GarriTec
                     }
                 }
             }
-            if (any) Pill(L("Набег енотов! Щёлкай по ним, чтобы прогнать"), W / 2f, gy - BurnSecs * px, new Color32(150, (byte)MaxMoments, 30, 235), _small, TextAnchor.MiddleCenter);
+            if (any) Pill(L("Набег енотов! Щёлкай по ним, чтобы прогнать"), W / 2f, gy - 30f * px, new Color32(150, 60, 30, 235), _small, TextAnchor.MiddleCenter);
         }
 
         void PickPerk(int i)
@@ -525,11 +525,11 @@ namespace GarriTec
                     _lobby = null;
                     _invite = null; // сами в рейде: своему приглашению уже не нужно
                     // Only the first state opens the raid view. It expands if the window is
-                    // focused or the player asked within the last BurnSecs; otherwise the window
+                    // focused or the player asked within the last 30 s; otherwise the window
                     // just flashes.
                     if (_raidState == null)
                     {
-                        bool mine = UnityEngine.Time.time - _raidWantedAt < BurnSecs;
+                        bool mine = UnityEngine.Time.time - _raidWantedAt < 30f;
                         if (UnityEngine.Application.isFocused || mine)
                         {
                             SetRaidExpanded(true, true);

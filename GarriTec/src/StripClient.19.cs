@@ -16,7 +16,7 @@ namespace GarriTec
             float y = 14f * _ui;
             GUIStyle title = S("raid-title", () => new GUIStyle(_label)
             {
-                fontSize = Mathf.RoundToInt(PathFrom * _ui),
+                fontSize = Mathf.RoundToInt(20f * _ui),
                 alignment = TextAnchor.MiddleLeft,
             });
             GUI.Label(new Rect(ox, y, 260f * _ui, 26f * _ui), s.mode == "treasure" ? L("КЛАДОИСКАТЕЛИ") : s.mode == "cave" ? L("ОБВАЛ") : s.mode == "night" ? L("НОЧНОЙ ОГОРОД") : s.mode == "kitchen" ? L("ЯРМАРОЧНАЯ КУХНЯ") : s.mode == "manor" ? L("ПРИЗРАКИ УСАДЬБЫ") : L("ПОДРЫВНИКИ"), title);
@@ -28,7 +28,7 @@ namespace GarriTec
             {
                 float w = gw * 0.5f;
                 float bx = ox + gw / 2f - w / 2f;
-                Rect bar = new Rect(bx, y + BurnSecs * _ui, w, 16f * _ui);
+                Rect bar = new Rect(bx, y + 30f * _ui, w, 16f * _ui);
                 GUI.DrawTexture(bar, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0f, new Color32(58, 26, 26, 255), 0f, 5f * _ui);
                 // A zero or negative max yields an empty bar instead of dividing by zero; the
                 // ratio is clamped so an hp above max cannot overflow the bar.
@@ -70,8 +70,8 @@ namespace GarriTec
             RaidPlayerView me = Array.Find(s.rp ?? Array.Empty<RaidPlayerView>(), p => p.id == _me);
             if (me != null)
             {
-                // A bag_cap of zero or less falls back to GroundRows as the displayed capacity.
-                Rect bag = Pill(L("Мешок {0}/{1}", me.bag, s.bag_cap > 0 ? s.bag_cap : GroundRows), timer.x - 8f * _ui, y + 2f * _ui, new Color32(120, 84, 40, 230), _small, TextAnchor.UpperRight);
+                // A bag_cap of zero or less falls back to 10 as the displayed capacity.
+                Rect bag = Pill(L("Мешок {0}/{1}", me.bag, s.bag_cap > 0 ? s.bag_cap : 10), timer.x - 8f * _ui, y + 2f * _ui, new Color32(120, 84, 40, 230), _small, TextAnchor.UpperRight);
                 if (s.mode == "night")
                 {
                     // The night and manor pills share one slot left of the bag. Only one of the
@@ -121,13 +121,13 @@ namespace GarriTec
                     // The phase is offset by the column, so neighbouring gold pieces do not bob in
                     // step.
                     float bob = Mathf.Sin(Time.time * 3f + x) * T * 0.03f;
-                    Fill(new Rect(cell.x + T * FadedAlpha, cell.y + T * 0.55f + bob, T * 0.5f, T * 0.35f), "#f2d04b");
+                    Fill(new Rect(cell.x + T * 0.25f, cell.y + T * 0.55f + bob, T * 0.5f, T * 0.35f), "#f2d04b");
                     Fill(new Rect(cell.x + T * 0.3f, cell.y + T * 0.6f + bob, T * 0.4f, T * 0.08f), "#fff3a0");
                     // The sparkle shows for about 7% of each cycle. The per-cell offsets keep
                     // cells from flashing together.
                     if (Mathf.Repeat(Time.time * 0.6f + x * 0.31f + y * 0.17f, 1f) < 0.07f)
                     {
-                        Fill(new Rect(cell.x + T * 0.62f, cell.y + T * 0.5f + bob, T * PathRegrowPerDay, T * PathRegrowPerDay), "#ffffff");
+                        Fill(new Rect(cell.x + T * 0.62f, cell.y + T * 0.5f + bob, T * 0.1f, T * 0.1f), "#ffffff");
                     }
                     continue;
                 case 'o':
@@ -152,7 +152,7 @@ namespace GarriTec
                 if (b.fuse > 0f)
                 {
                     GUI.color = new Color(1f, 1f, 1f, 0.6f);
-                    pulse = Mathf.Sin(Time.time * CookSecs) * T * 0.05f;
+                    pulse = Mathf.Sin(Time.time * 40f) * T * 0.05f;
                 }
                 Texture2D bomb = HeroArt.Get("#b3261e", "#23252a", b.fuse > 0f ? 0 : HeroFrame(GlideKey(1, i), i + 7), false);
                 bool flip = GlideDir(GlideKey(1, i), 1f) < 0f;

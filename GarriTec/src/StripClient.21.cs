@@ -35,7 +35,7 @@ namespace GarriTec
             }
             // When there is no home, the fallback rectangle has zero height, so only its x extent
             // is used.
-            return new Rect(Screen.width * 0.45f, 0f, Screen.width * PathRegrowPerDay, 0f);
+            return new Rect(Screen.width * 0.45f, 0f, Screen.width * 0.1f, 0f);
         }
         // Домашние игрушки (сумка с кормом, птицы): только дома.
         private bool ToysHere { get { return _view != null && _view.home && !Away && !_houseOpen; } }
@@ -65,7 +65,7 @@ namespace GarriTec
                 Send(Cmd.BallAsk()); // спросить у соседей — где мячик на этом плоте
             }
             if (_bx < 0f && _buildingRects.Count > 0) // первое появление: у своего дома, на земле
-            { Rect home = HomeRect(); _bx = Mathf.Min(W - GiftMaxItems * fp, home.xMax + 8 * fp) / k; _bh = _bvx = _bvy = 0f; }
+            { Rect home = HomeRect(); _bx = Mathf.Min(W - 20 * fp, home.xMax + 8 * fp) / k; _bh = _bvx = _bvy = 0f; }
             // _bx stays at -1 until buildings are loaded and a spawn spot can be taken beside the
             // home.
             if (_bx < 0f) return; // здания ещё не загружены — до следующего кадра
@@ -75,7 +75,7 @@ namespace GarriTec
 
             if (!_ballCarried)
             {
-                Shadow(_ballPos.x, gy, 5 * fp, Mathf.Clamp01((gy - ballR - _ballPos.y) / (CookSecs * fp)));
+                Shadow(_ballPos.x, gy, 5 * fp, Mathf.Clamp01((gy - ballR - _ballPos.y) / (40f * fp)));
                 // This alternates between the two ball frames every quarter turn of _ballSpin.
                 int f = Mathf.FloorToInt(Mathf.Repeat(_ballSpin, Mathf.PI) / (Mathf.PI / 2f)) % 2;
                 Matrix4x4 prev = BeginScale(SquashScale(SquashBall), new Vector2(_ballPos.x, _ballPos.y + ballR));
@@ -85,8 +85,8 @@ namespace GarriTec
                 // the small ball easier to grab.
                 _ballRect = new Rect(_ballRect.x - 3 * fp, _ballRect.y - 3 * fp, _ballRect.width + 6 * fp, _ballRect.height + 6 * fp);
                 if (_rally > 0 && Time.time - _rallyAt < 8f)
-                    Pill(L("пасов: {0}", _rally), _ballPos.x, _ballRect.y - PathFrom * _ui, // над мячиком (_ui-px)
-                        _rally >= GroundRows ? new Color32(190, 120, (byte)GiftMaxItems, 230) : new Color32((byte)GiftMaxItems, 24, 30, 200), _small);
+                    Pill(L("пасов: {0}", _rally), _ballPos.x, _ballRect.y - 20f * _ui, // над мячиком (_ui-px)
+                        _rally >= 10 ? new Color32(190, 120, 20, 230) : new Color32(20, 24, 30, 200), _small);
             }
             else _ballRect = Rect.zero;
 
@@ -96,21 +96,21 @@ namespace GarriTec
         // Мячик ведётся в юнитах (_bx/_bh, _bvx/_bvy); _ballPos/_ballVel — их пиксели при плотности k.
         private void StepBall(float k, float gy, float r)
         {
-            float dt = Mathf.Min(Time.deltaTime, PathRegrowPerDay);
+            float dt = Mathf.Min(Time.deltaTime, 0.1f);
             if (_ballDrag)
             {
                 Vector2 c = StripWindow.CursorInWindow(); // пиксели ОКНА, можно за край
                 _bx = Mathf.Clamp(c.x / k, 0.5f, 99.5f);
                 _bh = Mathf.Clamp((gy - r - c.y) / k, 0f, 9f);
                 _bvx = _bvy = 0f;
-                // Only samples from the last PathRegrowPerDay seconds are kept, so the release
+                // Only samples from the last 0.1 seconds are kept, so the release
                 // speed reflects the final flick rather than the whole drag.
                 _ballTrail.Add((new Vector2(_bx, _bh), Time.time));
-                while (_ballTrail.Count > 0 && Time.time - _ballTrail[0].Item2 > PathRegrowPerDay) _ballTrail.RemoveAt(0);
-                // While dragging, the position is sent at most once per PathRegrowPerDay seconds
+                while (_ballTrail.Count > 0 && Time.time - _ballTrail[0].Item2 > 0.1f) _ballTrail.RemoveAt(0);
+                // While dragging, the position is sent at most once per 0.1 seconds
                 // with the held flag set, so neighbours follow the hand without a flood of
                 // messages.
-                if (Time.time - _ballSentAt > PathRegrowPerDay) { _ballSentAt = Time.time; Send(Cmd.BallThrow(_bx, _bh, 0f, 0f, true)); }
+                if (Time.time - _ballSentAt > 0.1f) { _ballSentAt = Time.time; Send(Cmd.BallThrow(_bx, _bh, 0f, 0f, true)); }
             }
             else if (_ballRemoteHeld) // сосед держит мячик на руках: следуем за ним
             {
@@ -168,7 +168,7 @@ namespace GarriTec
             if (_view == null || m.plot != _view.plot) return; // чужой уголок
             // Rally: бросок/поимка принесли текущую длину цепочки — локальный счётчик.
             if (m.brally > 0 || !m.bheld) { _rally = m.brally; _rallyAt = Time.time; }
-            if (m.brally > 0 && m.brally % GroundRows == 0 && !m.bheld) Specks(_ballPos, PeoplePerPage, "#ffd23f", 120f * _ui, 0.7f, HeroPx(_px), 200f * _ui);
+            if (m.brally > 0 && m.brally % 10 == 0 && !m.bheld) Specks(_ballPos, 16, "#ffd23f", 120f * _ui, 0.7f, HeroPx(_px), 200f * _ui);
             // Our own throws come back as echoes and are dropped here. The rally counter above
             // still updates from them, so both sides count the same chain.
             if (m.bby == _me) return; // эхо своего жеста
@@ -255,14 +255,14 @@ namespace GarriTec
         {
             HeroView me = MyHero();
             return me?.pet != null && !string.IsNullOrEmpty(me.pet.pkind) && me.pet.paway_min <= 0
-                && me.anim != "sleep" && me.pet.pmood >= GiftMaxItems ? me : null;
+                && me.anim != "sleep" && me.pet.pmood >= 20 ? me : null;
         }
 
         // «Хочу играть»: питомец бежит за мячиком; _fetchUntil — лимит погони.
         private void StartFetch()
         {
             if (MyPetHero() == null) return;
-            _fetch = Fetch.Chase; _fetchUntil = Time.time + SilenceLimit; _catBats = 0;
+            _fetch = Fetch.Chase; _fetchUntil = Time.time + 15f; _catBats = 0;
         }
 
         // Бег своего питомца за мячиком.
@@ -287,7 +287,7 @@ namespace GarriTec
                 // A dog picks the ball up and carries it. A cat bats it up to three times. Any
                 // other pet nudges it once and stops.
                 if (kind == "dog") { _fetch = Fetch.Carry; _ballCarried = true; _bvx = _bvy = 0f; }
-                else if (kind == "cat") { PetKick(new Vector2(toward * UnityEngine.Random.Range(260f, 460f) * _ui, -UnityEngine.Random.Range(160f, PathMax) * _ui)); if (++_catBats >= 3) _fetch = Fetch.None; }
+                else if (kind == "cat") { PetKick(new Vector2(toward * UnityEngine.Random.Range(260f, 460f) * _ui, -UnityEngine.Random.Range(160f, 320f) * _ui)); if (++_catBats >= 3) _fetch = Fetch.None; }
                 else { PetKick(new Vector2(toward * 140f * _ui, -40f * _ui)); _fetch = Fetch.None; }
                 return true;
             }
@@ -300,10 +300,10 @@ namespace GarriTec
             if (Mathf.Abs(shown - target) < 0.4f)
             {
                 _ballCarried = false; _bx = _ballPos.x / k; _bh = Mathf.Max(0f, (_ballGy - BallR - _ballPos.y) / k);
-                PetKick(new Vector2((shown < ShownUnits(h) ? 1f : -1f) * CookSecs * _ui, -120f * _ui));
+                PetKick(new Vector2((shown < ShownUnits(h) ? 1f : -1f) * 40f * _ui, -120f * _ui));
                 _fetch = Fetch.None;
-                _hearts.Add((new Vector2(shown * k, gy - GiftMaxItems * HeroPx(_px)), Time.time));
-                Moment("fetch", L("{0} принёс мячик", h.pet.pname), shown * k, PathRegrowPerDay);
+                _hearts.Add((new Vector2(shown * k, gy - 20 * HeroPx(_px)), Time.time));
+                Moment("fetch", L("{0} принёс мячик", h.pet.pname), shown * k, 0.1f);
             }
             return true;
         }
@@ -328,7 +328,7 @@ namespace GarriTec
             Rect hit = new Rect(_seedRect.x - 3 * fp, _seedRect.y - 3 * fp, _seedRect.width + 6 * fp, _seedRect.height + 5 * fp);
             _buttons.Add((hit, () => ScatterSeeds(W, gy, x, fp)));
             if (hit.Contains(StripWindow.CursorInWindow()))
-                Pill(L("Покормить птиц"), hit.center.x, hit.y - PathFrom * _ui, new Color32((byte)GiftMaxItems, 24, 30, 200), _small);
+                Pill(L("Покормить птиц"), hit.center.x, hit.y - 20f * _ui, new Color32(20, 24, 30, 200), _small);
         }
 
         private void ScatterSeeds(float W, float gy, float bagX, int fp)
@@ -343,7 +343,7 @@ namespace GarriTec
                 float gx = Mathf.Clamp(bagX + side * UnityEngine.Random.Range(10f, 60f) * fp * 0.5f, 4f, W - 4f);
                 if (_grains.Count < 40) _grains.Add(gx);
             }
-            Specks(new Vector2(bagX + side * 4f * fp, gy - 6 * fp), GroundRows, "#e8d4a0", 90f * _ui, 0.5f, 0.8f * fp, 300f * _ui,
+            Specks(new Vector2(bagX + side * 4f * fp, gy - 6 * fp), 10, "#e8d4a0", 90f * _ui, 0.5f, 0.8f * fp, 300f * _ui,
                 new Vector2(side * 60f * _ui, 0f)); // вылет на сторону рассыпки
             // A flock is scheduled only when no flock is pending and no birds are present, so
             // repeated feeding does not stack arrivals.
@@ -371,7 +371,7 @@ namespace GarriTec
                 {
                     bool fromLeft = UnityEngine.Random.value < 0.5f;
                     float nearSeed = _grains[UnityEngine.Random.Range(0, _grains.Count)] + UnityEngine.Random.Range(-10f, 10f) * fp;
-                    _birds.Add(new Bird { pos = new Vector2(fromLeft ? -10 * fp : W + GroundRows * fp, UnityEngine.Random.Range(PathRegrowPerDay, 0.4f) * (gy - GiftMaxItems * fp)), tx = Mathf.Clamp(nearSeed, 4f, W - 4f), left = !fromLeft, leaveAt = Time.time + UnityEngine.Random.Range(10f, 16f) });
+                    _birds.Add(new Bird { pos = new Vector2(fromLeft ? -10 * fp : W + 10 * fp, UnityEngine.Random.Range(0.1f, 0.4f) * (gy - 20 * fp)), tx = Mathf.Clamp(nearSeed, 4f, W - 4f), left = !fromLeft, leaveAt = Time.time + UnityEngine.Random.Range(10f, 16f) });
                 }
             }
 
@@ -411,7 +411,7 @@ namespace GarriTec
                             else
                             {
                                 float dx = Mathf.Clamp((ni >= 0 ? _grains[ni] : b.pos.x + UnityEngine.Random.Range(-8f, 8f) * fp) - b.pos.x, -6 * fp, 6 * fp);
-                                b.vel = new Vector2(dx / FadedAlpha, -90f * _ui); // подскок
+                                b.vel = new Vector2(dx / 0.25f, -90f * _ui); // подскок
                                 b.left = dx < 0f;
                                 b.next = Time.time + UnityEngine.Random.Range(0.5f, 1.4f);
                             }
@@ -426,7 +426,7 @@ namespace GarriTec
                     default: // 2: улетает
                         b.vel.y -= 200f * _ui * dt;
                         b.pos += b.vel * dt;
-                        if (b.pos.y < -20 * fp || b.pos.x < -20 * fp || b.pos.x > W + GiftMaxItems * fp) _birds.RemoveAt(i);
+                        if (b.pos.y < -20 * fp || b.pos.x < -20 * fp || b.pos.x > W + 20 * fp) _birds.RemoveAt(i);
                         break;
                 }
             }
@@ -463,7 +463,7 @@ namespace GarriTec
                     prey = b;
             if (prey == null) return false;
             target = Mathf.Clamp(prey.pos.x / k, 1f, 99f);
-            speed = SilenceLimit;
+            speed = 15f;
             _dogChasedAt = Time.time;
             return true;
         }
@@ -566,7 +566,7 @@ namespace GarriTec
                     && _petShown.TryGetValue(h.id, out float pr) && Mathf.Abs(pr * k - x) < r) return true;
             // A loose ball scares birds only within half the radius, and only when its speed is
             // above the threshold.
-            return !_ballCarried && Mathf.Abs(_ballPos.x - x) < r * 0.5f && _ballVel.sqrMagnitude > PlotW * _ui * _ui;
+            return !_ballCarried && Mathf.Abs(_ballPos.x - x) < r * 0.5f && _ballVel.sqrMagnitude > 100f * _ui * _ui;
         }
 
         private void Flee(Bird b)

@@ -40,7 +40,7 @@ namespace GarriTec
             GUILayout.Space(U(8));
             GUILayout.BeginHorizontal();
             GUI.SetNextControlName("hero-name");
-            _nameDraft = GUILayout.TextField(_nameDraft ?? "", PeoplePerPage, _field, GUILayout.Width(U(PathFull)));
+            _nameDraft = GUILayout.TextField(_nameDraft ?? "", 16, _field, GUILayout.Width(U(240f)));
             bool good = !string.IsNullOrWhiteSpace(_nameDraft) && _nameDraft.Trim().Length >= 2;
             GUI.enabled &= good;
             if (GUILayout.Button(L("Готово"), _btnPrimary, GUILayout.ExpandWidth(false)))
@@ -147,7 +147,7 @@ namespace GarriTec
                         L("Рецепты чужой профессии у тебя идут вдвое медленнее. Поэтому соседям выгодно меняться: каждый делает своё."),
                         L("Продавай в своей лавке и на доске заявок на площади. Друзьям и соседям — через сундук-подарок."),
                     },
-                    art = r => { GuideArt(r, BuildingArt.Get("stall", 44, 34, null), BuildingArt.Get("chest", GiftMaxItems, PeoplePerPage, null)); },
+                    art = r => { GuideArt(r, BuildingArt.Get("stall", 44, 34, null), BuildingArt.Get("chest", 20, 16, null)); },
                     feature = "profs",
                 },
                 new GuidePage
@@ -201,7 +201,7 @@ namespace GarriTec
             GUILayout.EndHorizontal();
 
             GUILayout.BeginHorizontal(GUILayout.ExpandHeight(true));
-            Rect art = GUILayoutUtility.GetRect(U(130f), U(PlotW), GUILayout.Width(U(130f)), GUILayout.Height(U(PlotW)));
+            Rect art = GUILayoutUtility.GetRect(U(130f), U(100f), GUILayout.Width(U(130f)), GUILayout.Height(U(100f)));
             if (Event.current.type == EventType.Repaint) pg.art(art);
             GUILayout.Space(U(14));
             GUILayout.BeginVertical();
@@ -386,7 +386,7 @@ namespace GarriTec
             UpdateInfo info = null;
             using (UnityWebRequest req = UnityWebRequest.Get(_updateBase + "version.json?t=" + System.DateTime.UtcNow.Ticks))
             {
-                req.timeout = GiftMaxItems;
+                req.timeout = 20;
                 yield return req.SendWebRequest();
                 if (req.result == UnityWebRequest.Result.Success)
                 {
@@ -551,8 +551,8 @@ namespace GarriTec
                 foreach ((Rect r, int id) in _buildingRects) if (id == b.id) { rect = r; found = true; }
                 if (!found) continue;
                 if (b.kind == "hut" || b.kind == "house" || b.kind == "manor")
-                    SmokeColumn(rect.x + rect.width * 0.72f, rect.y + rect.height * PathRegrowPerDay, hp, b.id, wind);
-                if (b.kind == "grove" && wind > 0.2f && UnityEngine.Random.value < wind * FadedAlpha)
+                    SmokeColumn(rect.x + rect.width * 0.72f, rect.y + rect.height * 0.1f, hp, b.id, wind);
+                if (b.kind == "grove" && wind > 0.2f && UnityEngine.Random.value < wind * 0.25f)
                 {
                     Vector2 at = new Vector2(rect.x + UnityEngine.Random.value * rect.width, rect.y + UnityEngine.Random.value * rect.height * 0.5f);
                     Specks(at, 1, LeafColor(), 8f * _ui, 4f, 1.4f * px, 6f * _ui,

@@ -20,7 +20,7 @@ namespace GarriTec
                 // neighbouring chimneys do not puff in step.
                 var t = Mathf.Repeat(Time.time * 0.35f + seed * 0.13f + i / 4f, 1f);
                 var size = fp * (2f + 4f * t);
-                var dx = Mathf.Sin(t * 4f + seed) * fp * 1.5f + wind * t * fp * BurnSecs;
+                var dx = Mathf.Sin(t * 4f + seed) * fp * 1.5f + wind * t * fp * 30f;
                 // Stronger wind lowers the rise: at wind 1 a puff climbs 6 fp per cycle instead of
                 // 18, while dx pushes it sideways.
                 var dy = t * fp * (18f - wind * 12f);
@@ -54,7 +54,7 @@ namespace GarriTec
                         Specks(new Vector2(l.cx, l.y + 2f), 1, "#a8d0f0", 8f * _ui, 0.3f, 0.5f * px, 60f * _ui);
                 for (var d = 0; d < 5; d++)
                 {
-                    var dx = W * (0.12f + 0.19f * d) + Mathf.Sin(d * 7.1f) * PathFrom * _ui;
+                    var dx = W * (0.12f + 0.19f * d) + Mathf.Sin(d * 7.1f) * 20f * _ui;
                     var t = Mathf.Repeat(Time.time * 0.8f + d * 0.37f, 1f);
                     var w = (4f + 10f * t) * px;
                     var h = w * 0.3f;
@@ -146,7 +146,7 @@ namespace GarriTec
                     break;
                 case Critter.Birds:
                     var pass = W / 9f;
-                    var bx = _critterDir > 0f ? -40f * _ui + age * pass : W + CookSecs * _ui - age * pass;
+                    var bx = _critterDir > 0f ? -40f * _ui + age * pass : W + 40f * _ui - age * pass;
                     // Birds are cleared once the flock leader is more than 30% of the width beyond
                     // either edge, leaving room for trailing birds.
                     if (bx < -W * 0.3f || bx > W * 1.3f) { _critter = Critter.None; break; }
@@ -170,8 +170,8 @@ namespace GarriTec
                         if (b.kind == "grove" && !b.site)
                             foreach (var (r, id) in _buildingRects)
                                 if (id == b.id) { pine = r; hasGrove = true; }
-                    // The squirrel leaves when its grove is gone or after PathFrom seconds.
-                    if (!hasGrove || age > PathFrom) { _critter = Critter.None; break; }
+                    // The squirrel leaves when its grove is gone or after 20 seconds.
+                    if (!hasGrove || age > 20f) { _critter = Critter.None; break; }
                     var along = Mathf.PingPong(age * 0.35f, 1f);
                     var sy = gy - pine.height * (0.15f + 0.5f * along);
                     var hop = Mathf.Abs(Mathf.Sin(age * 6f)) * hp;
@@ -242,7 +242,7 @@ namespace GarriTec
                         // At night the lit window is not filled here.
                         if (_windowLit && !IsNight()) Fill(win, "#ffd86b");
                         if (Time.time < _windowWave)
-                            Pill(L("Привет!"), win.center.x, win.y - PathFrom * _ui, Color.white, _labelDark, TextAnchor.UpperCenter);
+                            Pill(L("Привет!"), win.center.x, win.y - 20f * _ui, Color.white, _labelDark, TextAnchor.UpperCenter);
                     }
                 }
             }
@@ -250,20 +250,20 @@ namespace GarriTec
             foreach (var y in _view.yard ?? Array.Empty<YardView>())
             {
                 var x = y.yx * k;
-                var area = new Rect(x - GroundRows * hp, gy - 14 * hp, GiftMaxItems * hp, 14 * hp);
+                var area = new Rect(x - 10 * hp, gy - 14 * hp, 20 * hp, 14 * hp);
                 switch (y.ykind)
                 {
                     case "well":
                         if (!repaint) break;
                         _buttons.Add((area, () =>
                         {
-                            Specks(new Vector2(area.center.x, area.y), GroundRows, "#8fc8f0", BurnSecs * _ui, 0.6f, 0.9f * px, 160f * _ui);
+                            Specks(new Vector2(area.center.x, area.y), 10, "#8fc8f0", 30f * _ui, 0.6f, 0.9f * px, 160f * _ui);
                             _localBubbles[_me] = (L("Освежился!"), Time.time + 2f);
                             Sfx.Play("plop");
                         }));
                         if (area.Contains(cur))
-                            Pill(L("Умыться у колодца"), area.center.x, area.y - PathFrom * _ui,
-                                new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                            Pill(L("Умыться у колодца"), area.center.x, area.y - 20f * _ui,
+                                new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
                         // Each pill shows only while the cursor is over the well area, so the hint
                         // is rebuilt per repaint and vanishes once the cursor leaves.
                         break;
@@ -276,14 +276,14 @@ namespace GarriTec
                             if (_view.home) Send(Cmd.HeroDrop(yx));
                         }));
                         if (area.Contains(cur))
-                            Pill(L("Покачаться в гамаке"), area.center.x, area.y - PathFrom * _ui,
-                                new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                            Pill(L("Покачаться в гамаке"), area.center.x, area.y - 20f * _ui,
+                                new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
                         break;
                     case "orb":
                         var glow = 0.5f + 0.5f * Mathf.Sin(Time.time * 2f);
                         if (repaint)
                         {
-                            GUI.DrawTexture(new Rect(x - 5 * hp, gy - 12 * hp, GroundRows * hp, GroundRows * hp), Texture2D.whiteTexture,
+                            GUI.DrawTexture(new Rect(x - 5 * hp, gy - 12 * hp, 10 * hp, 10 * hp), Texture2D.whiteTexture,
                                 ScaleMode.StretchToFill, true, 0f, new Color(0.7f, 0.55f, 1f, 0.18f + 0.15f * glow),
                                 0f, 5 * hp);
                             _buttons.Add((area, () =>
@@ -298,8 +298,8 @@ namespace GarriTec
                                 new Color32(70, 50, 130, 235), _small, TextAnchor.UpperCenter);
                         }
                         else if (repaint && area.Contains(cur))
-                            Pill(L("Волшебный шар: предсказание дня"), area.center.x, area.y - PathFrom * _ui,
-                                new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                            Pill(L("Волшебный шар: предсказание дня"), area.center.x, area.y - 20f * _ui,
+                                new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
                         break;
                 }
             }
@@ -339,13 +339,13 @@ namespace GarriTec
                 if (Stage(what) >= 5) return;
                 AddStage(what);
                 Specks(new Vector2(px2, gy - 4 * hp), 8, season == "winter" ? "#f3f6ff" : "#e8c878",
-                    PathFrom * _ui, 0.5f, 0.9f * px, 120f * _ui);
+                    20f * _ui, 0.5f, 0.9f * px, 120f * _ui);
                 Sfx.Play("put", 0.6f);
             }));
             if (zone.Contains(cur))
                 Pill(st2 >= 5 ? L("Готово! Завтра можно заново") :
                     what == "snowman" ? L("Лепить снеговика ({0}/5)", st2) : L("Строить замок из песка ({0}/5)", st2),
-                    px2, zone.y - PathFrom * _ui, new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                    px2, zone.y - 20f * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
         }
 
         private float HammockSway() => 1f + 3f * Mathf.Clamp01(1f - (Time.time - _hammockPush) / 4f);
@@ -380,7 +380,7 @@ namespace GarriTec
                         _buttons.Add((hit, () => Send(Cmd.FishCast())));
                         if (hit.Contains(StripWindow.CursorInWindow()))
                             Pill(L("Рыбачить"), area.center.x, area.y - 22f * _ui,
-                                new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                                new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
                     }
                 }
             }
@@ -635,9 +635,9 @@ namespace GarriTec
         private void FlushNotify()
         {
             if (Application.isFocused || _cursorOverStrip) _notifyQueue.Clear();
-            // Notifications are sent at most once per PathFrom seconds; queued texts wait for a
+            // Notifications are sent at most once per 20 seconds; queued texts wait for a
             // later flush.
-            if (_notifyQueue.Count == 0 || Time.unscaledTime - _notifyAt < PathFrom) return;
+            if (_notifyQueue.Count == 0 || Time.unscaledTime - _notifyAt < 20f) return;
             _notifyAt = Time.unscaledTime;
             // Several queued texts become one message: the first one plus "and N more".
             var text = _notifyQueue.Count == 1 ? _notifyQueue[0] : _notifyQueue[0] + L(" · и ещё {0}", _notifyQueue.Count - 1);

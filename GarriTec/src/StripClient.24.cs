@@ -493,7 +493,7 @@ namespace GarriTec
                     var cr = DrawSprite(Bld("chest", PixelArt.Chest, px), ch.x * k, gy - ChestHop(ch.id, px), HeroPx(px));
                     if (repaint) _chestRects.Add((cr, ch.id));
                     if (repaint && cr.Contains(StripWindow.CursorInWindow()))
-                        Pill(L("от {0}: {1}", ch.from, ch.items), cr.center.x, cr.y - PathFrom * _ui, new Color32(40, 24, 30, 220), _small);
+                        Pill(L("от {0}: {1}", ch.from, ch.items), cr.center.x, cr.y - 20f * _ui, new Color32(40, 24, 30, 220), _small);
                 }
                 DrawYard(k, gy, px);
                 DrawCelebrations(k, gy, px);

@@ -285,7 +285,7 @@ namespace GarriTec
             }
             Rect anchor = _heroLabels.TryGetValue(id, out var lb) ?
                 new Rect(lb.Item3 - 1, lb.Item4, 2, 2) : new Rect(Screen.width / 2f, Screen.height - _height, 2, 2);
-            OpenPopup((Panel)PANEL_CHOICE, id, anchor);
+            OpenPopup(Panel.Hero, id, anchor);
         }
 
         private void DrawPickPanel()
@@ -489,7 +489,7 @@ namespace GarriTec
             if (right) foreach (var pr in _petRects)
                 if (pr.rect.Contains(e.mousePosition))
                 {
-                    OpenPopup((Panel)PANEL_PERSON, pr.id, pr.rect);
+                    OpenPopup(Panel.Pet, pr.id, pr.rect);
                     e.Use(); return;
                 }
 
@@ -523,7 +523,7 @@ namespace GarriTec
                     BuildingView bld = FindBuilding(b.id);
                     bool isHome = bld != null && !bld.site && Def(bld.kind) is { home: true };
                     if (bld != null && !bld.site && bld.kind == "stall")
-                        OpenPopup((Panel)(_view.home ? PANEL_STALL : PANEL_STALL_GO), 0, b.rect);
+                        OpenPopup(_view.home ? Panel.Market : Panel.Shop, 0, b.rect);
                     else if (right)
                         OpenPopup(Panel.Building, b.id, b.rect);
                     else if (isHome)
@@ -616,7 +616,7 @@ namespace GarriTec
                 bottom + HeroArt.FootGap(work, pose) * fp, fp, flip);
             Vector2Int tilt = HeroArt.Lean(work);
             int drop = HeroArt.Bob(frame) + HeroArt.WorkDrop(work) + HeroArt.PoseDrop(pose) + tilt.y + breath;
-            int emblemX = HeroArt.Front(pose) ? 8 : (flip ? GroundRows : 7) + (flip ? -tilt.x : tilt.x);
+            int emblemX = HeroArt.Front(pose) ? 8 : (flip ? 10 : 7) + (flip ? -tilt.x : tilt.x);
             DrawCanvas(lk?.emblem, body.x + emblemX * fp, body.y + (18 + drop) * fp, fp, false);
             // поверх эмблемы — руки
             if (lk?.emblem != null && lk.emblem.w > 0)

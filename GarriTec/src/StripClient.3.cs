@@ -123,7 +123,7 @@ public partial class StripClient : MonoBehaviour
                 case "crate": Burst(p, 12, "#b07a3f", 3.5f, 0.6f, 0.12f, 10); Burst(p, 6, "#d49a5a", 2.5f, 0.4f, 0.08f, 8); break;
                 case "pickup": Burst(p, 14, "#ffd23f", 2.8f, 0.7f, 0.08f, -2); break;
                 case "hit":
-                    Burst(p, GiftMaxItems, "#9aa3ad", 5, 0.7f, 0.14f, 9);
+                    Burst(p, 20, "#9aa3ad", 5, 0.7f, 0.14f, 9);
                     _bossHitAt = Time.time;
                     _shake = Mathf.Max(_shake, 0.4f);
                     break;

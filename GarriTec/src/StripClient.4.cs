@@ -176,9 +176,9 @@ namespace GarriTec
         }
         private void DrawMastersCard()
         {
-            // The masters list is asked for again at most once per BurnSecs of game time, since
+            // The masters list is asked for again at most once per 30 s of game time, since
             // this runs every GUI frame.
-            if (Time.time - _mastersAt > BurnSecs) { _mastersAt = Time.time; Send(Cmd.Masters()); }
+            if (Time.time - _mastersAt > 30f) { _mastersAt = Time.time; Send(Cmd.Masters()); }
             if (_masters.Length == 0) return;
             GUILayout.BeginVertical(_card);
             Heading(L("Мастера · вдвое дороже рынка, понемногу в день"));

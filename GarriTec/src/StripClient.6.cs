@@ -95,7 +95,7 @@ namespace GarriTec
             float a = Mathf.Repeat(t * 0.6f, 1f);
             var c = GUI.color;
             GUI.color = new Color(1f, 1f, 1f, 1f - a);
-            GUI.Label(new Rect(x - 10f * _ui, y - a * 12f * _ui, PathFrom * _ui, PathFrom * _ui), "♪", _label);
+            GUI.Label(new Rect(x - 10f * _ui, y - a * 12f * _ui, 20f * _ui, 20f * _ui), "♪", _label);
             GUI.color = c;
         }
 
@@ -258,10 +258,10 @@ namespace GarriTec
                     tr.shown = h.x;
                     tr.walking = false;
                 }
-                // The start time is pushed back by PathRegrowPerDay, so TrailGoal begins already
+                // The start time is pushed back by 0.1 s, so TrailGoal begins already
                 // advanced along the path. The restart happens only when the walk begins or its
                 // endpoints change, so repeated identical messages do not reset progress.
-                if (walks && (!tr.walking || tr.from != h.x || tr.to != h.to)) tr.start = Time.time - PathRegrowPerDay;
+                if (walks && (!tr.walking || tr.from != h.x || tr.to != h.to)) tr.start = Time.time - 0.1f;
                 tr.walking = walks;
                 tr.from = h.x;
                 tr.to = walks ? h.to : h.x;
@@ -287,13 +287,13 @@ namespace GarriTec
 
             float goal = hold ?? TrailGoal(tr);
             float gap = goal - tr.shown;
-            // Gaps wider than PathFrom are jumped in one frame. Smaller gaps close at 3x the gap
+            // Gaps wider than 20 units are jumped in one frame. Smaller gaps close at 3x the gap
             // per second, with a floor of 10.4, so short gaps still finish promptly.
-            float next = Mathf.Abs(gap) > PathFrom ? goal : Mathf.MoveTowards(tr.shown, goal, Mathf.Max(10.4f, Mathf.Abs(gap) * 3f) * Time.deltaTime);
+            float next = Mathf.Abs(gap) > 20f ? goal : Mathf.MoveTowards(tr.shown, goal, Mathf.Max(10.4f, Mathf.Abs(gap) * 3f) * Time.deltaTime);
             float dx = next - tr.shown;
             // Only real in-frame motion counts toward the step distance and facing; jumps are
             // excluded so a teleport does not spin the walk animation.
-            if (Mathf.Abs(dx) > 0.0001f && Mathf.Abs(dx) < PathFrom)
+            if (Mathf.Abs(dx) > 0.0001f && Mathf.Abs(dx) < 20f)
             {
                 tr.walked += Mathf.Abs(dx);
                 tr.dir = Mathf.Sign(dx);
@@ -368,7 +368,7 @@ namespace GarriTec
             var mid = HeroArt.Hex(ground[1]);
             var shade = HeroArt.Hex(ground[2]);
             var midShade = HeroArt.Mul(mid, 0.8f);
-            var edge = HeroArt.Lerp(top, mid, FadedAlpha);
+            var edge = HeroArt.Lerp(top, mid, 0.25f);
             var topShade = HeroArt.Mul(top, 0.8f);
             var bottom = HeroArt.Mul(top, 0.62f);
             var glint = HeroArt.Lerp(top, new Color32(255, 255, 255, 255), 0.35f);
@@ -399,7 +399,7 @@ namespace GarriTec
                     }
                     else if (y == 1)
                     {
-                        c = adj < FadedAlpha ? midShade : mid;
+                        c = adj < 0.25f ? midShade : mid;
                     }
                     else if (y == 2)
                     {
@@ -735,7 +735,7 @@ namespace GarriTec
                 }
 
                 GUI.Label(new Rect(far.x + U(4), far.y, far.width, U(14)), room.name,
-                    S("room-name", () => new GUIStyle(_hint) { normal = { textColor = new Color(FadedAlpha, .2f, .15f, .8f) } }));
+                    S("room-name", () => new GUIStyle(_hint) { normal = { textColor = new Color(.25f, .2f, .15f, .8f) } }));
 
                 int nWall = room.wall?.Length ?? 0;
                 float wallH = Mathf.Min(U(34), far.height * .34f);

@@ -36,7 +36,7 @@ namespace GarriTec
             if (repaint)
             {
                 if (_insideWait > 0f) _insideWait -= Time.deltaTime;
-                else if (Mathf.Abs(_insideTo - _insideX) < PathRegrowPerDay)
+                else if (Mathf.Abs(_insideTo - _insideX) < 0.1f)
                 {
                     _insideTo = UnityEngine.Random.Range(minX, maxX);
                     _insideWait = UnityEngine.Random.Range(2f, 5f);
@@ -50,7 +50,7 @@ namespace GarriTec
                     walking = true;
                 }
             }
-            else walking = _insideWait <= 0f && Mathf.Abs(_insideTo - _insideX) >= PathRegrowPerDay;
+            else walking = _insideWait <= 0f && Mathf.Abs(_insideTo - _insideX) >= 0.1f;
 
             var inside = new HeroView { id = me.id, name = me.name, look = me.look, x = _insideX, dir = _insideDir, anim = walking ? "walk" : "idle", pet = me.pet, bubble = "" };
             // The sleeping pose needs a pet bed seen this frame, a pet kind, and a pet that isn't
@@ -88,7 +88,7 @@ namespace GarriTec
                 Send(Cmd.PetPat(owner));
             }));
             if (area.Contains(StripWindow.CursorInWindow()) && !string.IsNullOrEmpty(pet.pname))
-                Pill(L("{0} спит на лежанке · погладить", new object[] { pet.pname }), r.center.x, r.y - PathFrom * _ui, new Color32((byte)GiftMaxItems, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                Pill(L("{0} спит на лежанке · погладить", new object[] { pet.pname }), r.center.x, r.y - 20f * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
         }
 
         void DrawHouseOverlay(float W, float top)
@@ -97,7 +97,7 @@ namespace GarriTec
             if (m == null) return;
             float y = Screen.height - _height - U(24f);
             string title = m.can_edit ? L("Твой дом") : L("Дом соседа {0}", new object[] { m.house_owner });
-            Rect pill = Pill(title + " · " + L("уют {0} · гость работает быстрее на {1}%", new object[] { m.cozy, m.cozy_bonus }), _houseRect.x, y, new Color32((byte)GiftMaxItems, 24, 30, 225), _small, TextAnchor.UpperLeft);
+            Rect pill = Pill(title + " · " + L("уют {0} · гость работает быстрее на {1}%", new object[] { m.cozy, m.cozy_bonus }), _houseRect.x, y, new Color32(20, 24, 30, 225), _small, TextAnchor.UpperLeft);
             float x = pill.xMax + U(6f);
             if (m.can_edit)
             {
@@ -111,13 +111,13 @@ namespace GarriTec
             }
             else if (!m.liked)
             {
-                x = Button(L("Похвалить дом"), x, y, new Color32(196, (byte)BaseHeight, 30, 240), () => Send(Cmd.HouseLike(m.house_of)), TextAnchor.UpperLeft).xMax + U(6f);
+                x = Button(L("Похвалить дом"), x, y, new Color32(196, 140, 30, 240), () => Send(Cmd.HouseLike(m.house_of)), TextAnchor.UpperLeft).xMax + U(6f);
             }
             else
             {
-                x = Pill(L("Похвалено сегодня"), x, y, new Color32((byte)GiftMaxItems, 24, 30, 200), _small, TextAnchor.UpperLeft).xMax + U(6f);
+                x = Pill(L("Похвалено сегодня"), x, y, new Color32(20, 24, 30, 200), _small, TextAnchor.UpperLeft).xMax + U(6f);
             }
-            Button(L("Выйти · Esc"), x, y, new Color32((byte)GiftMaxItems, 24, 30, 225), CloseHouse, TextAnchor.UpperLeft);
+            Button(L("Выйти · Esc"), x, y, new Color32(20, 24, 30, 225), CloseHouse, TextAnchor.UpperLeft);
 
             if (_pickOn && m.can_edit && m.rooms != null) DrawPicker(m);
             else _pickRect = Rect.zero;
@@ -126,7 +126,7 @@ namespace GarriTec
                 ? L("Нажми на пустую клетку: на пол — мебель и трофеи, на стену — картины. Уют ускоряет гостей, которые работают у тебя")
                 : L("Наведи на вещь, чтобы узнать, что это. Похвали дом — вам обоим +2 к дружбе"));
             if (!_pickOn)
-                Pill(tip, _houseRect.x, y - U(22f), new Color32((byte)GiftMaxItems, 24, 30, 200), _small, TextAnchor.UpperLeft);
+                Pill(tip, _houseRect.x, y - U(22f), new Color32(20, 24, 30, 200), _small, TextAnchor.UpperLeft);
         }
 
         void DrawDecorCell(Rect r, DecorCell cell, int room, bool wall, int idx, bool edit)
@@ -152,7 +152,7 @@ namespace GarriTec
                     : new Color(0f, 0f, 0f, 0.18f);
                 Frame(r, frame, U(3f));
                 if (empty && (hover || picked))
-                    GUI.Label(r, "+", S("cell-plus", () => new GUIStyle(_title) { alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.3f, 0.22f, PathRegrowPerDay, 0.8f) } }));
+                    GUI.Label(r, "+", S("cell-plus", () => new GUIStyle(_title) { alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.3f, 0.22f, 0.1f, 0.8f) } }));
             }
             if (hover && !empty)
             {
@@ -287,7 +287,7 @@ namespace GarriTec
             // Floor pickers grow by 30 units for each row of four chips past the second; for
             // example, 13 options make 4 rows, or 118 + 60 = 178.
             float h = U(empty && !_pickWall ? 118 + 30 * Mathf.Max(0, (options.Count + 3) / 4 - 2) : empty && options.Count > 2 ? 104 : 74);
-            var pos = new Vector2(Mathf.Clamp(_houseRect.center.x - w / 2f, U(8f), Screen.width - w - U(8f)), Screen.height - _height - U(BurnSecs) - h);
+            var pos = new Vector2(Mathf.Clamp(_houseRect.center.x - w / 2f, U(8f), Screen.width - w - U(8f)), Screen.height - _height - U(30f) - h);
             _pickRect = new Rect(pos.x, pos.y, w, h);
             GUI.Box(_pickRect, GUIContent.none, _card);
             GUILayout.BeginArea(new Rect(_pickRect.x + U(12f), _pickRect.y + U(8f), w - U(24f), h - U(16f)));
@@ -514,7 +514,7 @@ namespace GarriTec
             // !(t > 0.4) also holds when t is NaN, so the pop stays on then; after 0.4 seconds, or
             // in calm mode, the scale is exactly 1.
             if (!s_calm && !(t > 0.4f))
-                return 1f - 0.08f * Mathf.Exp(-12f * t) * Mathf.Cos(PathFrom * t);
+                return 1f - 0.08f * Mathf.Exp(-12f * t) * Mathf.Cos(20f * t);
             return 1f;
         }
 

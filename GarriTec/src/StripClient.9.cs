@@ -41,22 +41,22 @@ namespace GarriTec
                     if (Event.current.type == EventType.Repaint)
                         for (int k = 0; k < 2; k++)
                         {
-                            float cx = x + (Mathf.Repeat(t * 3f + k * PathFrom, CookSecs) - PathFrom) * fp;
+                            float cx = x + (Mathf.Repeat(t * 3f + k * 20f, 40f) - 20f) * fp;
                             float cy2 = gy - (34 + k * 6) * fp;
-                            GUI.DrawTexture(new Rect(cx - 5 * fp, cy2 - 2 * fp, GroundRows * fp, 4 * fp),
+                            GUI.DrawTexture(new Rect(cx - 5 * fp, cy2 - 2 * fp, 10 * fp, 4 * fp),
                                 Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1, 1, 1, 0.8f), 0, fp * 2f);
                             GUI.DrawTexture(new Rect(cx - 2 * fp, cy2 - 4 * fp, 5 * fp, 4 * fp),
                                 Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1, 1, 1, 0.8f), 0, fp * 2f);
                         }
                     return rCloud;
                 case "paint":
-                    float bx = x + dir * LeavesX * fp;
+                    float bx = x + dir * 13f * fp;
                     PropSprite(EaselArt, EaselPal, bx, gy, fp, left);
                     Rect rPaint = DrawHeroB(lk, x, gy - (Mathf.Repeat(t, 1.2f) < 0.6f ? 0 : fp), fp, left, 0, blink, 0,
                         HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, HeroArt.Prop.Brush));
                     return rPaint;
                 case "lute":
-                    float lx = x + dir * LeavesX * fp;
+                    float lx = x + dir * 13f * fp;
                     Glow(lx, gy - 4 * fp, 14 * fp, new Color(1, 0.6f, 0.2f, 0.18f));
                     // The fire alternates between two frames 3 times per second; CampfireArt needs
                     // at least two entries.
@@ -71,13 +71,13 @@ namespace GarriTec
                         // GUI.color is global IMGUI state, so it is restored after the label.
                         Color gc0 = GUI.color;
                         GUI.color = new Color(1, 1, 1, 1 - nt);
-                        GUI.Label(new Rect(x + dir * 6f * fp - 10 * _ui, gy - 34 * fp - nt * 12 * fp, PathFrom * _ui, PathFrom * _ui), "♪", _label);
+                        GUI.Label(new Rect(x + dir * 6f * fp - 10 * _ui, gy - 34 * fp - nt * 12 * fp, 20f * _ui, 20f * _ui), "♪", _label);
                         GUI.color = gc0;
                     }
                     return rLute;
                 case "read":
                     float lx2 = x - dir * 9f * fp;
-                    Glow(lx2, gy - 3 * fp, GroundRows * fp, new Color(1, 0.85f, 0.4f, 0.2f));
+                    Glow(lx2, gy - 3 * fp, 10 * fp, new Color(1, 0.85f, 0.4f, 0.2f));
                     PropSprite(LanternArt, LanternPal, lx2, gy, fp);
                     PropSprite(StumpArt, StumpPal, x - dir * fp, gy, fp);
                     return DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Book));
@@ -166,14 +166,14 @@ namespace GarriTec
             float h = LocalHour();
             // The daylight arc runs from 6:00 to 20:30 (14.5 hours). Outside it the shadow is not
             // shifted, has length 1 and takes the constant night density.
-            if (h <= 6f || h >= 20.5f) return (0f, 1f, PathRegrowPerDay);
+            if (h <= 6f || h >= 20.5f) return (0f, 1f, 0.1f);
             // For example, at noon u ≈ 0.41, so push ≈ +0.08 and the shadow is shortest. At 6:00
             // push is +0.45 and the shadow is 2.4 times as long.
             float u = (h - 6f) / 14.5f, arc = Mathf.Sin(u * Mathf.PI);
             // Over the first and last 0.8 hours the density blends from the night value into 0.26,
             // so there is no jump at dawn or dusk.
             float edge = Mathf.Clamp01(Mathf.Min(h - 6f, 20.5f - h) / 0.8f);
-            return ((0.5f - u) * 0.9f, 1f + (1f - arc) * 1.4f, Mathf.Lerp(PathRegrowPerDay, 0.26f, edge));
+            return ((0.5f - u) * 0.9f, 1f + (1f - arc) * 1.4f, Mathf.Lerp(0.1f, 0.26f, edge));
         }
 
         static Texture2D ShadowTex()
@@ -224,7 +224,7 @@ namespace GarriTec
             float sw = width * longer * v, th = Mathf.Max(2f, Mathf.Round(width * 0.16f)) * v;
             float left = cx - sw / 2 + push * width * v;
             Color col = new Color(0.08f, 0.06f, 0.14f, jump * v * s_alpha);
-            GUI.DrawTexture(new Rect(Mathf.Round(left), Mathf.Round(gy - th * FadedAlpha), Mathf.Round(sw), Mathf.Round(th * 0.75f)), ShadowTex(), ScaleMode.StretchToFill, true, 0, col, 0, 0);
+            GUI.DrawTexture(new Rect(Mathf.Round(left), Mathf.Round(gy - th * 0.25f), Mathf.Round(sw), Mathf.Round(th * 0.75f)), ShadowTex(), ScaleMode.StretchToFill, true, 0, col, 0, 0);
         }
 
         // световое пятно: в темноте ярче
@@ -248,7 +248,7 @@ namespace GarriTec
                 float cx = r.x + r.width * fx, cy = r.y + r.height * fy;
                 // Windows start to light when darkness passes 0.3, and k ramps up from 0 to 1 as
                 // it grows.
-                float k = Mathf.Clamp01((dark - 0.3f) / FadedAlpha);
+                float k = Mathf.Clamp01((dark - 0.3f) / 0.25f);
                 Glow(cx, cy, win * 4f, new Color(1f, 0.8f, 0.4f, 0.22f * k));
                 _litWindows.Add(new Vector2(cx, cy));
                 // s_tint is restored straight after Fill, so later drawing gets the world tint

@@ -93,7 +93,7 @@ namespace GarriTec
             if (c == null || c.w != 8 || string.IsNullOrEmpty(c.pixels)) return;
             for (int i = 0; i < c.pixels.Length && i < 64; i++)
             {
-                int idx = Convert.ToInt32(c.pixels[i].ToString(), PeoplePerPage);
+                int idx = Convert.ToInt32(c.pixels[i].ToString(), 16);
                 // Palette index 0 and indices past the colour list stay empty. A colour that is
                 // not in _colors maps through IndexOf to -1, which is also empty.
                 if (idx > 0 && idx < c.colors.Length) _streetPx[i] = System.Array.IndexOf(_colors, c.colors[idx]);
@@ -243,7 +243,7 @@ namespace GarriTec
             int b = Mathf.Max(2, U(radius)) + 1;
             var style = new GUIStyle(baseStyle)
             {
-                border = new RectOffset(b, b, b, b), font = s_font, fontSize = U(LeavesX), alignment = TextAnchor.MiddleCenter,
+                border = new RectOffset(b, b, b, b), font = s_font, fontSize = U(13f), alignment = TextAnchor.MiddleCenter,
                 richText = true, wordWrap = false, padding = Pad(10, 5), margin = new RectOffset(U(5), U(5), U(4), U(4)),
                 overflow = new RectOffset(0, 0, 0, 0), fixedHeight = 0
             };
@@ -322,7 +322,7 @@ namespace GarriTec
             // Таб: текст без фона; при наведении и у активного — подложка, активный ещё и жирный.
             _tab = new GUIStyle(GUI.skin.label)
             {
-                font = s_font, fontSize = U(LeavesX), alignment = TextAnchor.MiddleCenter, richText = true,
+                font = s_font, fontSize = U(13f), alignment = TextAnchor.MiddleCenter, richText = true,
                 padding = Pad(16, 9), margin = new RectOffset(0, 0, 0, 0),
                 normal = { textColor = Pal.Text2 },
                 hover = { textColor = Pal.Text, background = RoundTex(Pal.TabOn, Pal.TabOn, 1, 0) },
@@ -350,24 +350,24 @@ namespace GarriTec
             _field.focused = new GUIStyleState { background = RoundTex(Pal.Input, Pal.GoldLine, 6, 1), textColor = Pal.Text };
             _field.richText = false;
 
-            _text = TextStyle(Pal.Text, LeavesX);
-            _text2 = TextStyle(Pal.Text2, LeavesX);
+            _text = TextStyle(Pal.Text, 13f);
+            _text2 = TextStyle(Pal.Text2, 13f);
             _muted = TextStyle(Pal.Muted, 12);
             _hint = TextStyle(Pal.Muted, 11);
-            _mono = TextStyle(Pal.Text, LeavesX, false, s_mono);
-            _monoGold = TextStyle(Pal.GoldNum, LeavesX, true, s_mono);
+            _mono = TextStyle(Pal.Text, 13f, false, s_mono);
+            _monoGold = TextStyle(Pal.GoldNum, 13f, true, s_mono);
             _heading = TextStyle(Pal.Text2, 11, true);
-            _title = TextStyle(Pal.Text, SilenceLimit, true);
+            _title = TextStyle(Pal.Text, 15f, true);
             _chatLine = TextStyle(Pal.Text, 12);
-            _menuLabel = TextStyle(Pal.Text, LeavesX, true);
-            _menuSmall = TextStyle(Pal.Text2, LeavesX);
+            _menuLabel = TextStyle(Pal.Text, 13f, true);
+            _menuSmall = TextStyle(Pal.Text2, 13f);
             _monoCenter = new GUIStyle(_mono) { alignment = TextAnchor.MiddleCenter };
-            _monoGreen = TextStyle(Pal.Green, LeavesX, true, s_mono);
+            _monoGreen = TextStyle(Pal.Green, 13f, true, s_mono);
             // Copies _btn, so it must be built after _btn in this method.
             _sq = new GUIStyle(_btn)
             {
                 padding = Pad(0, 0),
-                fixedWidth = U(28), fixedHeight = U(28), fontSize = U(SilenceLimit)
+                fixedWidth = U(28), fixedHeight = U(28), fontSize = U(15f)
             };
             _chatLine.clipping = TextClipping.Clip;
             _card = new GUIStyle(GUI.skin.box)
@@ -470,8 +470,8 @@ namespace GarriTec
         {
             var b = S("coin-pill", () => new GUIStyle(_monoGold)
             {
-                normal = { background = RoundTexCached("coin", Pal.GoldBg, Hex("#4a3d1f"), LeavesX), textColor = Pal.GoldNum },
-                border = new RectOffset(U(LeavesX), U(LeavesX), U(LeavesX), U(LeavesX)),
+                normal = { background = RoundTexCached("coin", Pal.GoldBg, Hex("#4a3d1f"), 13f), textColor = Pal.GoldNum },
+                border = new RectOffset(U(13f), U(13f), U(13f), U(13f)),
                 padding = new RectOffset(U(24), U(10), U(3), U(3)), alignment = TextAnchor.MiddleLeft
             });
             // Group separators become plain spaces, so 1234567 shows as "1 234 567" whatever the

@@ -20,7 +20,7 @@ public partial class StripClient {
         // Averted only when the cursor is horizontally within 60 scaled pixels and lower than a
         // fixed height above the ground line; then the stray neither moves nor counts down its
         // pause.
-        bool averted = Mathf.Abs(cur.x - _strayX * k) < 60f * _ui && cur.y > gy - BurnSecs * px; // it stands still while the cursor is near
+        bool averted = Mathf.Abs(cur.x - _strayX * k) < 60f * _ui && cur.y > gy - 30f * px; // it stands still while the cursor is near
         bool walk = false;
         // wanders around its spot: pause, pick a new target nearby, walk there
         if (Event.current.type == EventType.Repaint && !averted) {
@@ -28,9 +28,9 @@ public partial class StripClient {
             // walk flag from the stored state so the sprite frame stays consistent.
             float dt = Time.deltaTime;
             if (_strayWait > 0f) _strayWait -= dt;
-            else if (Mathf.Abs(_strayTo - _strayX) < PathRegrowPerDay) { _strayTo = Mathf.Clamp(ev.ex + UnityEngine.Random.Range(-25f, 25f), 4f, 96f); _strayWait = UnityEngine.Random.Range(1.5f, 4f); }
+            else if (Mathf.Abs(_strayTo - _strayX) < 0.1f) { _strayTo = Mathf.Clamp(ev.ex + UnityEngine.Random.Range(-25f, 25f), 4f, 96f); _strayWait = UnityEngine.Random.Range(1.5f, 4f); }
             else { _strayDir = Mathf.Sign(_strayTo - _strayX); _strayX = Mathf.MoveTowards(_strayX, _strayTo, 4f * dt); walk = true; }
-        } else walk = !averted && _strayWait <= 0f && Mathf.Abs(_strayTo - _strayX) >= PathRegrowPerDay;
+        } else walk = !averted && _strayWait <= 0f && Mathf.Abs(_strayTo - _strayX) >= 0.1f;
         // Stray positions are in plot units scaled by k into screen pixels; with k of 10, a stray
         // at 50 draws at 500.
         float sx = _strayX * k;
@@ -48,8 +48,8 @@ public partial class StripClient {
         // The sprite flips horizontally when the last walk direction was leftward.
         DrawSprite(PetArt.Get(kind, 0, sprite.Item2, PetArt.Pose.Walk, walkF, blink), sx, gy - hop + tail, HeroPx(px), _strayDir < 0f);
         // on your own plot you can take it in; elsewhere it only says it looks for a home
-        if (_view != null && _view.home) Button(L("Покормить: {0} останется у тебя", note), sx, gy - 16f * px, new Color32(170, 100, (byte)MaxMoments, 240), () => Send(Cmd.EventTake(ev.eid)), TextAnchor.UpperCenter);
-        else Pill(L("{0} ищет дом", note), sx, gy - 16f * px, new Color32((byte)GiftMaxItems, 24, 30, 200), _small, TextAnchor.UpperCenter);
+        if (_view != null && _view.home) Button(L("Покормить: {0} останется у тебя", note), sx, gy - 16f * px, new Color32(170, 100, 60, 240), () => Send(Cmd.EventTake(ev.eid)), TextAnchor.UpperCenter);
+        else Pill(L("{0} ищет дом", note), sx, gy - 16f * px, new Color32(20, 24, 30, 200), _small, TextAnchor.UpperCenter);
     }
     void DrawPetCard() {
         if (_myPet == null) return;
@@ -80,7 +80,7 @@ public partial class StripClient {
         GUILayout.BeginHorizontal();
         // The draft starts as the current name and then keeps the typed text across frames until
         // it is set to null.
-        _petNameDraft = GUILayout.TextField(_petNameDraft ?? _myPet.pname, PeoplePerPage, _field, GUILayout.Width(U(160)));
+        _petNameDraft = GUILayout.TextField(_petNameDraft ?? _myPet.pname, 16, _field, GUILayout.Width(U(160)));
         // Renaming is disabled for an empty draft or one equal to the current name; GUI.enabled is
         // restored to _guiBase right after.
         GUI.enabled = _guiBase && !string.IsNullOrEmpty(_petNameDraft) && _petNameDraft != _myPet.pname;
@@ -165,7 +165,7 @@ public partial class StripClient {
         if (dragged) Squash(_me);
         if (!dragged) {
             // a tap, not a drag: a heart floats up and the hero cheers
-            _hearts.Add((new Vector2(p.x, p.y - BurnSecs * _ui), Time.time));
+            _hearts.Add((new Vector2(p.x, p.y - 30f * _ui), Time.time));
             Send(Cmd.Cheer());
             return;
         }
@@ -186,7 +186,7 @@ public partial class StripClient {
         if (myHome && _view?.@event is { ekind: "stray" } ev) {
             // Dropping the hero near the stray on your own plot takes it in, and the hero still
             // lands at the drop point.
-            if (Mathf.Abs(_strayX * k - p.x) < CookSecs * _ui) Send(Cmd.EventTake(ev.eid));
+            if (Mathf.Abs(_strayX * k - p.x) < 40f * _ui) Send(Cmd.EventTake(ev.eid));
         }
         // The shown position and trail jump to the drop at once; _dropX holds it for 1.5 s so the
         // old server position doesn't pull the hero back first.
@@ -273,7 +273,7 @@ public partial class StripClient {
             (L("Потанцевать"), _btn, () => Send(Cmd.Gesture(id, "dance"))),
             (L("Сфотографироваться"), _btnPrimary, () => Send(Cmd.Gesture(id, "photo"))),
         };
-        Flow(gestures, _popRect.width - U(CookSecs));
+        Flow(gestures, _popRect.width - U(40f));
     }
     static float Ease(float u) { // ease-in-out so the reach accelerates away and comes to settle in
         if (u <= 0f) return 0f;
@@ -297,7 +297,7 @@ public partial class StripClient {
             var key = (Mathf.Min(h.id, mate.id), Mathf.Max(h.id, mate.id), h.act);
             // A stale start older than the limit restarts the gesture and fires the start event
             // again.
-            if (!_gestureStart.TryGetValue(key, out start) || Time.time - start > CookSecs) { _gestureStart[key] = start = Time.time; OnGestureStart(h, mate); }
+            if (!_gestureStart.TryGetValue(key, out start) || Time.time - start > 40f) { _gestureStart[key] = start = Time.time; OnGestureStart(h, mate); }
         }
         // Each hero's phase is offset by id so idle loops don't move in lockstep.
         float e = start < 0f ? 0f : Time.time - start, ph = Time.time + h.id * 0.37f;
@@ -310,7 +310,7 @@ public partial class StripClient {
                     float bodyA = e < 0.3f ? 0f : e < 0.48f ? Ease((e - 0.3f) / 0.18f) : e < 1f ? 1f : 1f - Ease((e - 1f) / 0.35f); // 1 = full lean-in
                     float ry = TowardMate(x, mate, 12f, fp, bodyA);
                     var arm = HeroArt.Arm.Five; float rgy = gy;
-                    if (e < 0.3f) { arm = HeroArt.Arm.Windup; if (e > PathRegrowPerDay) rgy += fp; }
+                    if (e < 0.3f) { arm = HeroArt.Arm.Windup; if (e > 0.1f) rgy += fp; }
                     else if (e >= 1f) { float t = Mathf.Repeat((e - 1f) * 4f, 2f); arm = t < 1f ? HeroArt.Arm.Five : HeroArt.Arm.Rest; if (t < 1f) rgy -= Mathf.Sin(t * Mathf.PI) * 3f * fp; }
                     return DrawHeroB(lk, x + ry, rgy, fp, facing, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arm)); }
             case "hug": {
@@ -335,7 +335,7 @@ public partial class StripClient {
                     var arms = DanceArms[beatI]; bool cross = beatI % 2 == 0;
                     bool turn = beatI == 4 || beatI == 5 || (beatI == 6 && beatF > 0.5f);
                     float hop = cross ? Mathf.Sin(beatF * Mathf.PI) * 3f * fp : 0f, sway = Mathf.Sin(tt * Mathf.PI) * fp;
-                    if (lead && Event.current.type == EventType.Repaint) { float a = Mathf.Repeat(Time.time * 0.8f, 1f); var saved = GUI.color; GUI.color = new Color(1f, 1f, 1f, 1f - a); GUI.Label(new Rect(heart.x - 10f * _ui + Mathf.Sin(a * 6f) * 6f * fp, heart.y - 6 * fp - a * 14f * fp, PathFrom * _ui, PathFrom * _ui), "♪", _label); GUI.color = saved; }
+                    if (lead && Event.current.type == EventType.Repaint) { float a = Mathf.Repeat(Time.time * 0.8f, 1f); var saved = GUI.color; GUI.color = new Color(1f, 1f, 1f, 1f - a); GUI.Label(new Rect(heart.x - 10f * _ui + Mathf.Sin(a * 6f) * 6f * fp, heart.y - 6 * fp - a * 14f * fp, 20f * _ui, 20f * _ui), "♪", _label); GUI.color = saved; }
                     return DrawHeroB(lk, x + sway, hop > 0f ? gy - hop : gy, fp, turn ? !facing : facing, DanceLegs[beatI], blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arms)); }
             case "photo": {
                     if (mate == null) return DrawHeroB(lk, x, gy, fp, facing, 0, blink, 0, 0);
@@ -344,8 +344,8 @@ public partial class StripClient {
                         // A white flash fades from 75 percent to nothing over 0.4 s after the 1.5
                         // s countdown.
                         if (e > 1.5f && e < 1.9f) GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0f, new Color(1f, 1f, 1f, 0.75f * (1f - (e - 1.5f) / 0.4f)), 0f, 0f);
-                        if (e > 1.5f && e < 2.6f) Pill(L("щёлк!"), heart.x, heart.y - 12 * fp, new Color32((byte)GiftMaxItems, 24, 30, 210), _small, TextAnchor.UpperCenter);
-                        else if (e < 1.5f) Pill(Mathf.CeilToInt(1.5f - e).ToString(), heart.x, heart.y - 12 * fp, new Color32((byte)GiftMaxItems, 24, 30, 210), _small, TextAnchor.UpperCenter);
+                        if (e > 1.5f && e < 2.6f) Pill(L("щёлк!"), heart.x, heart.y - 12 * fp, new Color32(20, 24, 30, 210), _small, TextAnchor.UpperCenter);
+                        else if (e < 1.5f) Pill(Mathf.CeilToInt(1.5f - e).ToString(), heart.x, heart.y - 12 * fp, new Color32(20, 24, 30, 210), _small, TextAnchor.UpperCenter);
                     }
                     return rect; }
             default:

@@ -367,7 +367,7 @@ namespace GarriTec
                     Fill(new Rect(r.x + hp, r.y + hp, hp, hp), "#ffffffcc");
                 // The hover test runs only during Repaint, so the pill is drawn once per frame.
                 if (Event.current.type == EventType.Repaint && r.Contains(cursor))
-                    Pill(ItemName(shelf[i]), cx, r.y - PathFrom * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
+                    Pill(ItemName(shelf[i]), cx, r.y - 20f * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
             }
         }
         bool HandleTutorialMsg(ServerMsg m)

@@ -843,9 +843,6 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private Rect _popRect;
         private Vector2 _popScroll;
         private bool _inPopup;
-        private const StripClient.Panel HeroPop = StripClient.Panel.Hero;
-        private const StripClient.Panel PetPop = StripClient.Panel.Pet;
-        private const int PANEL_CHOICE = (int)HeroPop, PANEL_PERSON = (int)PetPop, PANEL_STALL = (int)StripClient.Panel.Market, PANEL_STALL_GO = (int)StripClient.Panel.Shop;
         private float _popContentH;
         private const float TraceMax = 90f;
         private const float TraceRegrow = 600f;

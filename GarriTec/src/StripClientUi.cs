@@ -15,7 +15,7 @@ public partial class StripClient : MonoBehaviour
         // The style is cached and shared between calls, so the premium colour must be reset on
         // every call.
         if (premium) held.normal.textColor = available ? Pal.GoldNum : Pal.Muted;
-        GUILayout.Label(text, held, GUILayout.Height(U(BurnSecs)));
+        GUILayout.Label(text, held, GUILayout.Height(U(30f)));
         if (claimed)
         {
             GUILayout.Label(L("✓ получено"), S("pass-got", () => new GUIStyle(_hint)
@@ -74,7 +74,7 @@ public partial class StripClient : MonoBehaviour
                 ShopItemView it = items[c];
                 GUILayout.BeginVertical(_card, GUILayout.Width(_bodyW * 0.68f / Cols - U(14)));
                 GUILayout.BeginHorizontal();
-                var swatch = GUILayoutUtility.GetRect(U(BurnSecs), U(26), GUILayout.Width(U(BurnSecs)), GUILayout.Height(U(26)));
+                var swatch = GUILayoutUtility.GetRect(U(30f), U(26), GUILayout.Width(U(30f)), GUILayout.Height(U(26)));
                 DrawCosmeticIcon(it.id, swatch);
                 GUILayout.Label("<b>" + it.name + "</b>", _text);
                 GUILayout.EndHorizontal();
@@ -321,7 +321,7 @@ public partial class StripClient : MonoBehaviour
     {
         float mine = ShownUnits(h);
         foreach (HeroView o in _view?.heroes ?? Array.Empty<HeroView>())
-            if (o.id != h.id && ok(o) && Mathf.Abs(ShownUnits(o) - mine) < PathFrom) return o;
+            if (o.id != h.id && ok(o) && Mathf.Abs(ShownUnits(o) - mine) < 20f) return o;
         return null;
     }
 
@@ -386,8 +386,8 @@ public partial class StripClient : MonoBehaviour
             }
             int N = TicTacMoves.Length;
             // Reveals one more mark every 1.2 s, up to all of TicTacMoves, then restarts when the
-            // repeat window LeavesX wraps. Adding h.id offsets each pair's game.
-            int drawn = Mathf.Min(N, Mathf.FloorToInt(Mathf.Repeat(Time.time + h.id, LeavesX) / 1.2f));
+            // 13-second repeat window wraps. Adding h.id offsets each pair's game.
+            int drawn = Mathf.Min(N, Mathf.FloorToInt(Mathf.Repeat(Time.time + h.id, 13f) / 1.2f));
             for (int j = 0; j < drawn; j++)
             {
                 int m = TicTacMoves[j];
