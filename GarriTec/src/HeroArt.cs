@@ -81,7 +81,7 @@ namespace GarriTec
         }
 
         /// <summary>
-        /// Pose = legs|arm|prop digits; 0 keeps the old row. One shared <see cref="T:GarriTec.HeroArt.Arm" /> so the
+        /// Pose = legs|arm|prop digits; 0 keeps the old row. One shared <see cref="Arm"/> so the
         /// figure never carries two gestures that fight at the shoulder.
         /// </summary>
         public enum Prop

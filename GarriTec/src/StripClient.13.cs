@@ -416,7 +416,7 @@ namespace GarriTec
                     string id = have[col];
                     GUILayout.Label(ItemName(id), _text2, GUILayout.Width(U(62)));
                     // This item may use whatever the chest has left plus what it already holds.
-                    // With a cap of 10, 7 given and 3 of them this item, room is 6.
+                    // With a cap of 20, 7 given and 3 of them this item, room is 16.
                     int room = GiftMaxItems - given + _gift[id];
                     // The upper bound is also limited by stock, so the stepper can never exceed
                     // either the chest cap or what is held.

@@ -28,7 +28,7 @@ namespace GarriTec
             return L("Добрый день!");
         }
 
-        /// Полоска 6.3e: разворот→зевок→машет→приветствие с репликой и сердечками.
+        /// разворот→зевок→машет→приветствие с репликой и сердечками.
         private UnityEngine.Rect DrawGreeting(HeroView h, HeroLook lk, float x, float gy, int fp, float t)
         {
             bool left = h.dir < 0f;
@@ -89,7 +89,7 @@ namespace GarriTec
                 : Mathf.Abs(Mathf.Sin((t - 2.7f) * 7f)) * px * 1.6f;
         }
 
-        // 12.4: шрамы на земле. Сериализатор: unix|100 плотностей, запятые.
+        // шрамы на земле. Сериализатор: unix|100 плотностей, запятые.
         private void LoadPath()
         {
             // One slot per world unit, 100 units wide. TrackPath clamps hero positions into this
@@ -173,7 +173,7 @@ namespace GarriTec
             return Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(PathFrom, PathFull, v));
         }
 
-        // 12.5: вытоптанная тропа на земле, в тех же юнитах, что и мир.
+        // вытоптанная тропа на земле, в тех же юнитах, что и мир.
         private void DrawPath(float W, float gy, int px, string[] ground)
         {
             if (Event.current.type != EventType.Repaint || _path == null || _view == null || !_view.home) return;
@@ -191,18 +191,18 @@ namespace GarriTec
                 float x = i * unit, units = x / k;
                 float d = PathDensity(units);
                 if (d <= 0f) continue;
-                // 14.7: чем плотнее тропа, тем чаще светлые штрихи.
+                // чем плотнее тропа, тем чаще светлые штрихи.
                 if (Hash01(i + 5000) < d * 0.95f)
                 {
                     Fill(new Rect(x, gy, unit, 1.2f * px), sel);
                 }
-                // выжженное: колея темнее — отдельный тон (34.6)
+                // выжженное: колея темнее — отдельный тон
                 if (d > 0.6f && Hash01(i + 7000) < 0.07f)
                     Fill(new Rect(x, gy + 0.3f * px, unit, unit), ground[0]);
             }
         }
 
-        // 20.4: качание от ветра — поворотом GUI.matrix вокруг основания.
+        // качание от ветра — поворотом GUI.matrix вокруг основания.
         private static Rect DrawSwaying(Texture2D tex, float cx, float bottom,
                                         float px, bool flip, float angle)
         {
@@ -218,7 +218,7 @@ namespace GarriTec
             return r;
         }
 
-        /// 29.4: дыхание — растяжение по вертикали вокруг основания.
+        /// дыхание — растяжение по вертикали вокруг основания.
         private static Rect DrawBreathing(Texture2D tex, float cx, float bottom,
                                           float px, bool flip, float stretch)
         {
@@ -239,19 +239,19 @@ namespace GarriTec
             return false;
         }
 
-        // 31.5: ветер — общий знаменатель (Wind), крона колеблется чуть иначе.
+        // ветер — общий знаменатель (Wind), крона колеблется чуть иначе.
         private float TreeSway(int seed, bool chopped)
         {
             if (s_calm) return 0f;
             float t = Time.time;
             float v = Mathf.Sin(t * 0.9f + seed * 1.7f) * 1.2f + Mathf.Sin(t * 2.3f + seed) * 0.3f;
             v += Wind() * (5f + Mathf.Sin(t * 3f + seed) * 2f);
-            if (chopped) // 13.5: мелкая дрожь от удара
+            if (chopped) // мелкая дрожь от удара
                 v += Mathf.Sin(t * 38f + seed) * 1.4f * Mathf.Max(0f, Mathf.Sin(t * 3.6f * Mathf.PI));
             return v;
         }
 
-        // 14.5: роща вместо одного дерева; когда рубят — листья падают чаще.
+        // роща вместо одного дерева; когда рубят — листья падают чаще.
         private Rect DrawGrove(BuildingView b, string theme, float cx, float w, float gy, int px)
         {
             var pal = SeasonTreePal(theme);
@@ -287,7 +287,7 @@ namespace GarriTec
             return all;
         }
 
-        // 15.6: редкая белая искра раз в ~4с, место — от времени и хеша.
+        // редкая белая искра раз в ~4с, место — от времени и хеша.
         private void RockGlint(Rect r, int px, int seed)
         {
             if (Event.current.type != EventType.Repaint) return;
@@ -306,7 +306,7 @@ namespace GarriTec
             Fill(new Rect(x - cell / 2f, y - l / 2f, cell, l), "#ffffff");
         }
 
-        // 14.6: курятник — две курицы, каждая по своей траектории.
+        // курятник — две курицы, каждая по своей траектории.
         private void DrawPenLife(BuildingView b, Rect r, int px)
         {
             if (Event.current.type != EventType.Repaint) return;
@@ -324,7 +324,7 @@ namespace GarriTec
             }
         }
 
-        // 15.7: бабочка у цветника.
+        // бабочка у цветника.
         private void DrawButterfly(Rect r, int px, int seed)
         {
             if (s_calm || Event.current.type != EventType.Repaint) return;
@@ -336,7 +336,7 @@ namespace GarriTec
             DrawSprite(PixelArt.Get(BugFramesStrip[frame], pal), x, y, Mathf.Max(1f, px * 0.5f), false);
         }
 
-        // 16.5: жизнь у зданий — мастерская дымит, когда в ней работают;
+        // жизнь у зданий — мастерская дымит, когда в ней работают;
         // шахта светится изнутри; курятник, цветник и карьер — свои мелочи.
         private void BuildingLife(BuildingView b, Rect r, int px)
         {
@@ -366,7 +366,7 @@ namespace GarriTec
             }
         }
 
-        // 33.7: крошки на ударе — раз на фазу анимации.
+        // крошки на ударе — раз на фазу анимации.
         private void WorkHit(HeroView h, float x, float gy, int fp, HeroArt.Tool tool, float pace)
         {
             if (Event.current.type != EventType.Repaint) return;
@@ -398,7 +398,7 @@ namespace GarriTec
             }
         }
 
-        // 15.5: травка вдоль нижней грани; ветер шевелит верхний стебелёк.
+        // травка вдоль нижней грани; ветер шевелит верхний стебелёк.
         private void DrawGrass(float W, float gy, int px, string[] ground)
         {
             if (Event.current.type != EventType.Repaint) return;
@@ -409,7 +409,7 @@ namespace GarriTec
             {
                 float x = i * 2 * unit;
                 int h = (int)(Hash01(i) * 3.2f); // 0..3 стебелька
-                // вытоптанное не зеленеет (34.6)
+                // вытоптанное не зеленеет
                 if (PathDensity(x / (W / PlotW)) > Hash01(i + 11000) * 0.8f + 0.2f) h = 0;
                 if (h <= 0) continue;
                 if (h > 1) Fill(new Rect(x, gy - (h - 1) * unit, unit, (h - 1) * unit), ground[2]);
@@ -419,7 +419,7 @@ namespace GarriTec
             }
         }
 
-        /// 27.5: флаг на ветру.
+        /// флаг на ветру.
         private void DrawWavingFlag(CanvasView flag, float x0, float y0, float p)
         {
             if (flag == null || flag.w <= 0 || string.IsNullOrEmpty(flag.pixels)
@@ -440,7 +440,7 @@ namespace GarriTec
             GUI.color = prev;
         }
 
-        // 15.8: чучело качается; горшок — дыхание; фонарь — мерцание
+        // чучело качается; горшок — дыхание; фонарь — мерцание
         // и маленькое свечение; пруд — серебряные блики.
         private Rect DrawYardItem(YardView y, Texture2D tex, float x, float gy, int fp, int px)
         {
@@ -478,7 +478,7 @@ namespace GarriTec
             }
         }
 
-        // 15.9: сундук изредка подпрыгивает.
+        // сундук изредка подпрыгивает.
         private float ChestHop(int id, int px)
         {
             if (s_calm) return 0f;
@@ -486,7 +486,7 @@ namespace GarriTec
             return u < 0.4f ? Mathf.Sin(u / 0.4f * Mathf.PI) * HeroPx(px) * 3f : 0f;
         }
 
-        // 15.1: рыбалка — укус; плюс разовые сообщения альбома, дня, просьб, достижений и дел.
+        // рыбалка — укус; плюс разовые сообщения альбома, дня, просьб, достижений и дел.
         private bool HandleNatureMsg(ServerMsg m)
         {
             switch (m.t)
@@ -539,7 +539,7 @@ namespace GarriTec
             }
             // Only the local hero's float reacts to bites; the others always bob idly.
             bool biting = h.id == _me && Time.time < _biteUntil;
-            // 33.2: при поклёвке поплавок дёргается, в покое — мелко качается.
+            // при поклёвке поплавок дёргается, в покое — мелко качается.
             float bob = biting ? Mathf.Sin(Time.time * 30f) * px * 0.8f
                                : Mathf.Sin(Time.time * 2f) * px * 0.3f;
             Vector2 fl = new Vector2(holder.x + left * 2f * px, gy - 2 * px + bob);
@@ -551,7 +551,7 @@ namespace GarriTec
                     new Color32(214, 60, 40, 245), () => { _biteUntil = 0f; Send(Cmd.FishHook()); });
         }
 
-        // 16.4: жуки на обоях (Repaint), ловятся дотыком с GUI-прохода.
+        // жуки на обоях (Repaint), ловятся дотыком с GUI-прохода.
         private void DrawBugs(float k, float gy, int px, bool repaint)
         {
             foreach (BugView b in _view?.bugs ?? System.Array.Empty<BugView>())
@@ -599,7 +599,7 @@ namespace GarriTec
             }
         }
 
-        // 22.7: «Сегодня» — плашка справа, текст дня по наведению.
+        // «Сегодня» — плашка справа, текст дня по наведению.
         private void DrawToday(float right, float y)
         {
             if (string.IsNullOrEmpty(_dayTitle)) return;

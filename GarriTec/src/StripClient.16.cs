@@ -7,7 +7,7 @@ namespace GarriTec
 {
     public partial class StripClient : MonoBehaviour
     {
-    #region Альбом и набор (этап 5)
+    #region Альбом и набор
         void DrawAlbumPanel()
         {
             int got = 0;
@@ -19,7 +19,7 @@ namespace GarriTec
             if (_album.Length == 0) { GUILayout.Label(L("Открываю альбом…"), _muted); return; }
             foreach (var group in new[] { "fish", "bug", "find" })
             {
-                // The heading, and the pond hint on 29, depend on the group key, so a new key
+                // The heading, and the pond hint below, depend on the group key, so a new key
                 // added to the array needs its own branch here. Otherwise it falls through to the
                 // "finds" heading.
                 Heading(group == "fish" ? L("Рыбы — у пруда во дворе")
@@ -63,7 +63,7 @@ namespace GarriTec
                 GUILayout.FlexibleSpace(); GUILayout.EndHorizontal();
             }
         }
-        // Просьба жителя (этап 5 §3.5).
+        // Просьба жителя.
         void DrawRequest(int bot)
         {
             ReqView rq = null;
@@ -80,7 +80,7 @@ namespace GarriTec
             }
             GUILayout.FlexibleSpace(); GUILayout.EndHorizontal();
         }
-        // Список дел на сегодня (этап 5 §5): три строки, отметил — вдохновение.
+        // Список дел на сегодня: три строки, отметил — вдохновение.
         void DrawTodo()
         {
             GUILayout.Space(U(6));
@@ -93,7 +93,7 @@ namespace GarriTec
                 bool done = saved && _todos[i].tdone;
                 string before = _todoDraft[i];
                 // The ?? "" is there because TextField needs a non-null string. The value captured
-                // in before on 87 is what lets line 89 detect a user edit.
+                // in before is what lets the check below detect a user edit.
                 _todoDraft[i] = GUILayout.TextField(_todoDraft[i] ?? "", 60, _field, GUILayout.Width(U(240f)));
                 if (_todoDraft[i] != before) _todoEditing = true;
                 if (done) GUILayout.Label(L("✔ сделано"), _text, GUILayout.ExpandWidth(false));
@@ -111,10 +111,10 @@ namespace GarriTec
         void OpenAlbum()
         {
             Send(Cmd.AlbumOpen());
-            OpenPanel(Panel.Album, 0);   // этап 7: рыба и жуки — на первой вкладке
+            OpenPanel(Panel.Album, 0);   // рыба и жуки — на первой вкладке
         }
     #endregion
-    #region Ночной двор (этап 5)
+    #region Ночной двор
         void DrawNight(ServerMsg s, float ox, float oy, float T, float W, float gh)
         {
             // Throttles UpdateCave to at most once every 0.5 s instead of every GUI event.
@@ -198,7 +198,7 @@ namespace GarriTec
                 // Unlike things, hero coordinates are used without the +0.5 tile-centre shift.
                 Vector2 shown = _raidShown.TryGetValue(h.id, out pos) ? pos : new Vector2(h.x, h.y);
                 float cx = ox + shown.x * T, cy = oy + shown.y * T + T * 0.45f;
-                cy -= WalkBob(shown, new Vector2(h.x, h.y), T, h.id);   // этап 6 п.6.1
+                cy -= WalkBob(shown, new Vector2(h.x, h.y), T, h.id);
                 // Ghosts are drawn semi-transparent. GUI.color is reset right after so the tint
                 // does not leak into the name pill.
                 if (!h.alive) GUI.color = new Color(1, 1, 1, 0.35f);
@@ -222,7 +222,7 @@ namespace GarriTec
             }
         }
     #endregion
-    #region Живность (этап 7)
+    #region Живность
         /// <summary>Выбор кадра и палитры по виду, шубке и позе.</summary>
         static (string[] fr, Dictionary<char, string> pal) PetSprite(string kind, int coat, bool sleep, int frame, PetPose pose = PetPose.Walk)
         {
@@ -351,12 +351,12 @@ namespace GarriTec
             bob += GreetPetHop(h, px);
             // The pounce arc replaces the walking bob and the greet hop. Its height peaks at 4 px
             // in mid-jump.
-            if (hunt == Hunt.Pounce) bob = Mathf.Sin(PounceProgress(petX) * Mathf.PI) * px * 4;        // выпрыг — дуга (3.4)
+            if (hunt == Hunt.Pounce) bob = Mathf.Sin(PounceProgress(petX) * Mathf.PI) * px * 4;        // выпрыг — дуга
             else if (hunt == Hunt.Stalk || hunt == Hunt.Wiggle) bob = 0;                               // смотрит — без подскоков
             float wag = hunt == Hunt.Wiggle ? Mathf.Round(Mathf.Sin(Time.time * 26)) * HeroPx(px) * 0.6f : 0;
             float drunkBob = !run && !sleep && sitPose == PetPose.Walk ? Mathf.Max(0, Mathf.Sin(Time.time * 5 + h.id)) * px * 0.25f : 0;
             Shadow(petCx + (pose == PetArt.Pose.Belly ? belly : 0), gy, 15 * HeroPx(px), bob / (6f * px));
-            // BeginScale must be paired with EndScale on 306, or the scale leaks into everything
+            // BeginScale must be paired with the EndScale below, or the scale leaks into everything
             // drawn after it.
             var spiPet = BeginScale(SquashScale(SquashPet(h.id)), new Vector2(petCx, gy));
             Rect r = pose == PetArt.Pose.Belly ? DrawSprite(tex, petCx + belly, gy, HeroPx(px), left)
@@ -379,7 +379,7 @@ namespace GarriTec
         }
         /// <summary>
         /// Mood 80 and above is happy and 50 to 79 is content. Below 50, the split between bored
-        /// and sulking is at the same threshold that makes the pet sleep on 234.
+        /// and sulking is at the same threshold that makes the pet sleep in DrawPet.
         /// </summary>
         static string MoodWord(int mood) => mood >= 80 ? L("счастлив") : mood >= 50 ? L("доволен") : mood >= 20 ? L("скучает") : L("дуется");
 

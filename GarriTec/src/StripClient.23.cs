@@ -246,7 +246,7 @@ namespace GarriTec
                     }
                 }
             }
-            // колодец (README v13.3): плюх капли, кнопка у участка
+            // колодец: плюх капли, кнопка у участка
             foreach (var y in _view.yard ?? Array.Empty<YardView>())
             {
                 var x = y.yx * k;
@@ -372,7 +372,7 @@ namespace GarriTec
                         Mathf.RoundToInt(art[0].Length * 0.9f * px / hp),
                         Mathf.RoundToInt(art.Length * 0.9f * px / hp));
                     var area = DrawYardItem(it, tex, it.yx * k, gy, hp, Mathf.RoundToInt(px));
-                    // пруд (README): клик — я рыбачу; чужой пруд тоже ловится
+                    // пруд: клик — я рыбачу; чужой пруд тоже ловится
                     if (it.ykind == "pond" && Event.current.type == EventType.Repaint)
                     {
                         var hit = new Rect(area.x - px, area.y - 4f * px, area.width + 2f * px, area.height + 5f * px);

@@ -335,7 +335,7 @@ namespace GarriTec
             {
                 var (cook, burn) = SkewerNow(sk);
                 // Cooking holds the smallest remaining fraction; for example, 0.3 left with a
-                // CookSecs of 60 shows 18 s.
+                // CookSecs of 40 shows 12 s.
                 if (cook >= 1f) { done++; burnt |= burn > 0.5f; }
                 else cooking = Mathf.Min(cooking, 1f - cook);
                 anyTurning |= sk.turning;

@@ -49,7 +49,7 @@ namespace GarriTec
             "pebble","bone","glass","scrap","gold","berry","gem","cave-pass","torch","compass","pickaxe","drill",
             "fish","seaweed","wood","lamp",
             "manor-pass","manor-canvas","manor-lost-painting","manor-loose-leaf","manor-carved-key","manor-garden-key","manor-crest-painting","manor-piano-key","manor-lantern","manor-crest","manor-broken-frame",
-            // M11.0 — Crafting: flower items, soil, and the Bench products.
+            // Crafting: flower items, soil, and the Bench products.
             "flower-rose","flower-tulip","flower-daisy","flower-violet","flower-sunflower","flower-dandelion",
             "soil-clay","soil-moss","soil-ash",
             "lamp-paper","teapot","bouquet","flower-basket","memory-flower","dress","dress-flowered"
@@ -65,12 +65,12 @@ namespace GarriTec
             "flag-set", "flag-torn", "flag-painted", "flag-sunario", "flag-island",
             "resin", "fireball", "gold-dust", "leaf-charm", "sticker", "letter"
         };
-        // M2.7 — small screen shake when combat sparks.
+        // Small screen shake when combat sparks.
         private float _shake;
 
         private float _lastCaveUpdate;
 
-        // M2.7 Cave — rock formation emerging from the ground.
+        // Cave: rock formation emerging from the ground.
         private static readonly string[] RockSprite = new[] { // 24x20
           "...........aa...........", "..........atta...........", ".........attta..........",
           "........attrta..........", ".......attrrrta.........", ".......attrrwwarta........",
@@ -97,7 +97,7 @@ namespace GarriTec
             new Dictionary<char, string>{{'t',"#e8aa32"},{'r',"#996f1d"},{'a',"#f8c85b"},{'w',"#fff2b4"},{'o',"#5a3f0c"}},
         };
 
-        // Fridge panel: the chosen profession recipe and the profession names its rows show.
+        // Professions panel: the chosen profession recipe and the profession names its rows show.
         private string _recipeProf = "";
         private long _profChangeIn;
         private float _profsAt;
@@ -137,7 +137,7 @@ namespace GarriTec
         private int _focusToday;
 
         private int _forestId;              // the forest lot the menu was opened at
-        // M8.6 — Glade outdoor cooking.
+        // Glade outdoor cooking.
         private float _skewersAt;           // server snapshot moment (bar drains client-side)
         private float _feastUntil;          // client: let the feast table finish its drop
         private float _nextLeafFall;        // staggers the drop-rite's leaf scatter
@@ -157,7 +157,7 @@ namespace GarriTec
             "....c.h..l...c..r...l.....hc........",
             "..h......c.......h.....c......r.....",
         };
-        // M8.6.d: the drop target in the glade.
+        // The drop target in the glade.
         private float _forestDropX, _forestDropUntil;
         private const float ForestWalkSpeed = 9f;   // art px/s — grounded steps in the glade
 
@@ -195,20 +195,20 @@ namespace GarriTec
             { 'd', "#28240a" }, { 'y', "#55eda4" }, { 'c', "#2a1d13" }, { 'z', "#493424" },
         };
 
-        // M9.0 — Autumn recoloring for leaf-bearing tiles: remaps the foliage greens to
+        // Autumn recoloring for leaf-bearing tiles: remaps the foliage greens to
         // maple tones.
         private static readonly Dictionary<char, string> BackLeafPal = new Dictionary<char, string>
         {
             {'d',"#7a2020"},{'b',"#bf3b2e"},{'s',"#d2681d"},{'o',"#e6aa3e"},{'c',"#2a1c14"},{'z',"#4a3322"}
         };
 
-        // M12.10 — snow-dusted SPRUCE back drops only; branches, cones, trunk untouched.
+        // Snow-dusted SPRUCE back drops only; branches, cones, trunk untouched.
         private static readonly Dictionary<char, string> BackSprucePal = new Dictionary<char, string>
         {
             {'B',"#e9eef3"},{'E',"#f9fbfc"},{'S',"#cfdbe2"},{'O',"#f9fbfc"},{'y',"#e9f3ee"}
         };
 
-        // M12.5 — leaf pile crossing the path: far halves and near halves.
+        // Leaf pile crossing the path: far halves and near halves.
         private static readonly string[] LeafPileArt = new[] { // 17x10 — far halves
           ".....................", "..............o......", "............ocbo.....",
           "...........occo.....", "............ocbo.....", ".....bo....occo.....",
@@ -227,7 +227,7 @@ namespace GarriTec
             { 'z', "#59402a" },
         };
 
-        // M8.8 — forest foragables: Amanita and Boletus.
+        // Forest foragables: Amanita and Boletus.
         private static readonly string[] AmanitaArt = new[] { // 13x13
           "..zbbbbbbbbbb.", ".bbweewbbweewb", "bbweeewbbbbeewbb", "bbbweeewbeeewbb",
           "zbbbwwwwbbbzzzi", "ziiiizziizziiiziz", "ziiiizziizziiiziz", "zziziizziizzzziiz",
@@ -259,7 +259,7 @@ namespace GarriTec
             { 'y', "#a86030" }, { 'd', "#d9646a" }, { 'z', "#aee2ee" },
         };
 
-        // M8.6 — the tent, the lines, the logs behind it, the little fire inside.
+        // The tent, the lines, the logs behind it, the little fire inside.
         private static readonly string[] TentArt = new[] { // 46x17
           "....................sss.......................",
           ".................ssspbsss....lgggggggg.........",
@@ -393,7 +393,7 @@ namespace GarriTec
 
         private static readonly Dictionary<char, string> GhostLampPal = ArtData.GhostLampPal;
 
-        // M8.5.x: the painting alone is 24x20.
+        // The painting alone is 24x20.
         private static readonly string[] PaintingArt = ArtData.PaintingArt;
 
         private static readonly string[] GeodeArt = ArtData.GeodeArt;
@@ -437,7 +437,7 @@ namespace GarriTec
         private string _inviteCode;
         private const string LinkScheme = "garritec";
         /// <summary>
-        /// M15 #14 — only one copy of the client runs (named Mutex). Kept in a static
+        /// Only one copy of the client runs (named Mutex). Kept in a static
         /// so the process holds it until it exits.
         /// </summary>
         private static System.Threading.Mutex s_instance;
@@ -452,13 +452,13 @@ namespace GarriTec
         private float _menuAt, _popAt;
         private (StripClient.Panel panel, int id) _popKey;
 
-        // M8.7: the forest's three dishes.
+        // The forest's three dishes.
         private static readonly string[] DishNames = new[] { "carrot-soup", "bard-stew", "glade-mushroom-pie" };
 
-        // M8.7.1: the three recipes.
+        // The three recipes.
         private static readonly string[] DishRecipes = new[] { "carrot-soup-recipe", "bard-stew-recipe", "mushroom-pie-recipe" };
 
-        // M8.7.5: the cut vegetables and the cooking pot.
+        // The cut vegetables and the cooking pot.
         private static readonly string[] CarrotIcon = new[] { // 22x18
           "...............ee....", ".......abc.........bdb...", "......bbefe.........befb..",
           ".......ade.......hhha...", "........abcc.....coooc..", "..........bbcccd....cccca",
@@ -572,7 +572,7 @@ namespace GarriTec
         private static readonly Dictionary<char, string> SlopPal = new Dictionary<char, string> {
             {'j',"#c55c18"},{'k',"#ec7624"},{'l',"#c0eea8"}
         };
-        // M8.8.c: the wooden ladle over the cauldron rim (h/H wood roles).
+        // The wooden ladle over the cauldron rim (h/H wood roles).
         private static readonly string[] LadleArt = new[] { // 7x12
           ".ba.HH.", ".ba.HHh", ".ba..hh", "..ba.h.", ".ba.h..", ".ab.h..",
           "..ba.h.", "...ahh.", "...Hah.", "......h", "......h", "....HHh",
@@ -580,7 +580,7 @@ namespace GarriTec
         private static readonly Dictionary<char, string> LadlePal = new Dictionary<char, string>
         { {'a',"#3a3040"},{'b',"#664e38"},{'h',"#e4cba3"},{'H',"#b49d80"} };
 
-        // M8.8: rows of each strip's atlas layout.
+        // Strip height in art rows (times _px gives the strip height in pixels).
         private const float StripArtRows = 37f;
         private        const float FadedAlpha = 0.25f;   // what the sender sees after an intimate gift
 
@@ -592,12 +592,12 @@ namespace GarriTec
 
         private UnityEngine.GUIStyle _btn, _field;
 
-        // M15 #28 — nighttime.
+        // Nighttime.
         private static float s_alpha = 1f;
         private static Color s_tint = Color.white;
         private static bool s_calm;
 
-        // --- AppBar (M1.7) — set by StripHost after asset-load --------------------------
+        // --- AppBar — set by StripHost after asset-load --------------------------
         private bool _appBarMode;
         private bool? _autostartCached;
 
@@ -616,7 +616,7 @@ namespace GarriTec
         };
         private static readonly Dictionary<char, string> StumpPal =
             new Dictionary<char, string> { { 'l', "#633419" }, { 'k', "#33241a" }, { 'g', "#8a6038" }, { 'h', "#450b3c" } };
-        // --- M11.0 C9: easel ------------------------------------------------------
+        // --- Easel ------------------------------------------------------
         private static readonly string[] EaselArt = new[] { // 9x15
           "hhhhhhhhh", "hmmrmmmmh", "hmmrmzzmh", "hmmrmmzmh", "hmmrmmmmh", "hmmrmmmmh",
           "hhhhhhhhh", "..yyyyy..", "...yhy...", "....hs...", "...hh.h..", "...h...h.",
@@ -624,7 +624,7 @@ namespace GarriTec
         };
         private static readonly Dictionary<char, string> EaselPal = new Dictionary<char, string>
         { { 'h', "#533e1e" }, { 'm', "#ff5783" }, { 'r', "#efebe3" }, { 'z', "#ff2650" }, { 'y', "#b18f42" }, { 's', "#443011" } };
-        // M12.9 — Firepit at the Bourne, three frames: the main flame, a coal
+        // Firepit at the Bourne, three frames: the main flame, a coal
         // sputter, and a waning flame.
         private static readonly string[][] CampfireArt = new[] {
             new[] { // 13x21
@@ -649,7 +649,7 @@ namespace GarriTec
         private static readonly Dictionary<char, string> CampfirePal = new Dictionary<char, string>
         { { 'h', "#633419" }, { 'k', "#33241a" }, { 's', "#ec008c" }, { 'b', "#171212" }, { 'o', "#ff6428" } };
 
-        // M12.9.1 — Lantern: an iron hook, a paper top, a flame with a white flicker.
+        // Lantern: an iron hook, a paper top, a flame with a white flicker.
         private static readonly string[] LanternArt = new[] { // 9x17
           "....g....", "....g....", "....g....", "....g....", "...ggg...", "...gog...", "...gpog..",
           "...gaog..", "..gagog..", "..gbwbg..", "..gbmbg..", "..gbmbg..", "..hbmbh..", "..hbmbh..", ".hbbmbbh.", ".hhbbbhh.", "...hhh...",
@@ -657,7 +657,7 @@ namespace GarriTec
         private static readonly Dictionary<char, string> LanternPal = new Dictionary<char, string>
         { { 'g', "#5b5e5c" }, { 'o', "#353638" }, { 'p', "#f4efe7" }, { 'a', "#c3beb7" }, { 'b', "#e3eee9" }, { 'w', "#ffffff" }, { 'm', "#ec008c" }, { 'h', "#212d32" } };
 
-        // M12.9.9 — Iron Grill at the Bourne: a coal bed on legs.
+        // Iron Grill at the Bourne: a coal bed on legs.
         private static readonly string[] GrillArt = new[] { // 16x16
           "......k.........", "......k...k.....", ".....kwk.....", "....kkkkkkk....", "..wssssgsssswk..",
           "..xxxxxxxxxxxk..", ".wxxsggskxxxxxwk.", ".wxxgsskkkkkkkkwk", ".wxxgsskkkkkkkkwk", ".wxxsggskxxxxxwk.",
@@ -672,7 +672,7 @@ namespace GarriTec
         private static readonly Dictionary<char, string> LogPal = new Dictionary<char, string>
         { { 'k', "#36302a" }, { 'h', "#7a6a5c" }, { 'g', "#5b4f43" } }; // desaturated to match the day
 
-        // M11.0 — time of day follows the viewer's LOCAL clock on a night/day curve.
+        // Time of day follows the viewer's LOCAL clock on a night/day curve.
         // Night is deep navy through twilight to a clear hour; sky-light only —
         // the palette itself is untouched.
         private static readonly Color NightTint = new Color(0.55f, 0.65f, 1.05f);
@@ -683,31 +683,31 @@ namespace GarriTec
         };
         private static Texture2D s_shadowTex, s_glowTex;
 
-        // --- Wardrobe (M15 #25) — everything the Main hero wears ---------------------
+        // --- Wardrobe — everything the Main hero wears ---------------------
         private static readonly string[] LookTabNames = new[] { "Герой", "Одежда", "Эмблема", "Дом", "Эмблема дома", "Флаг", "Участок", "Картина" };
         private static readonly string[] ThemeIds = new[] { "meadow", "sky", "water", "cave", "fire", "mountain", "ice", "forest" };      // server fields
         private static readonly string[] ThemeNames = new[] { "🌷 " + L("Meadow"), "☁️ " + L("Sky"), "💧 " + L("Water"), "🦇 " + L("Cave"), "🌋 " + L("Fire"), "🗻 " + L("Mountain"), "❄️ " + L("Ice"), "🌲 " + L("Forest") };
         private static readonly string[] BodyNames = CharacterArt.BodyColors.Select(c => c.name).ToArray();
         private static readonly string[] HairNames = CharacterArt.HairColors.Select(c => c.name).ToArray();
         private static readonly string[] TopNames = CharacterArt.TopColors.Select(c => c.name).ToArray();
-/// <summary>M12.1: checked patterns — only these may be worn (server wardrobe.ts).</summary>
+/// <summary>Checked patterns — only these may be worn (server wardrobe.ts).</summary>
 private static readonly string[] PatternNames = CharacterArt.PatternColors.Select(c => c.name).ToArray();
         private static readonly string[] BottomNames = CharacterArt.BottomColors.Select(c => c.name).ToArray();
         private static readonly string[] EyeNames = CharacterArt.EyeColors.Select(c => c.name).ToArray();
         private static readonly string[] LashNames = CharacterArt.LashColors.Select(c => c.name).ToArray();
-        private static readonly string[] AccNames = CharacterArt.Accessories.Select(a => a.name).ToArray();      // index = server id (0 none..9)
-        // M15 #25.b — wardrobe slots.
+        private static readonly string[] AccNames = CharacterArt.Accessories.Select(a => a.name).ToArray();      // index = server id (0 none..6)
+        // Wardrobe slots.
         private const int WardrobeSize = 4;
-/// <summary>M12.3 — worn ON the face (server ids 100+i), beside slot 0 — isEyewear gates these.</summary>
+/// <summary>Worn ON the face (server ids 100+i), beside slot 0 — isEyewear gates these.</summary>
 private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArray();
-        private GarriTec.Net.ServerMsg _myLook;         // M15 #25.c — local display mirror
+        private GarriTec.Net.ServerMsg _myLook;         // local display mirror
         private GarriTec.Net.LookData _draft;             // the saved look being edited; null = closed
         private int[] _emblemPx;                          // the drawn composite, for the thumbnail
         private int[] _flagPx;                            // the flag art in colour, for its thumbnail
         private int[] _houseEmblemPx;                     // the home composite, sampled by the walls
         private LookTab _lookTab = LookTab.Draw;
 
-        private bool _dirtyCached;      // T15.21: wardrobe/emblem/flag caches COMPOSED since the last save
+        private bool _dirtyCached;      // wardrobe/emblem/flag caches COMPOSED since the last save
 
         private static readonly Dictionary<(int, int, int, bool), Texture2D> s_canvasCache = new Dictionary<(int, int, int, bool), Texture2D>();
         private Rect _hudRect;
@@ -1144,7 +1144,7 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private float _errorUntil;
 
         /// <summary>
-        /// M15.8 — HUD: store top-left, Home top-right, day top-center;
+        /// HUD: store top-left, Home top-right, day top-center;
         /// _menuOpen/_menuButton hold the sidebar's state.
         /// </summary>
         private Rect _menuRect;
@@ -1155,12 +1155,12 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
 
         private GUIStyle _label, _labelDark, _small, _smallDark;
 
-        /// <summary>M8.3: every narration/doodle fire snaps the music out of fade so the bridge wins.</summary>
+        /// <summary>Set once the window has been revealed (three frames at the target height, or after 3 s).</summary>
         private bool _revealed;
         private int _revealFrames;
 
         /// <summary>
-        /// M9.4 — film grain across the top of the strip, local only.
+        /// Recording mode: no menu chrome, building labels, prompts or notifications; the hour defaults to FilmHour.
         /// </summary>
         private bool _film;
 
