@@ -238,7 +238,7 @@ namespace GarriTec
                     {
                         // Flax height is 4, 5 or 6 px, depending on the column, so neighbouring
                         // spikes differ without any randomness.
-                        int ht = 4 + (int)((x * 7) % 3);
+                        int ht = 4 + (x * 7) % 3;
                         g.Rect(x, top - 1 - ht, 1, ht, stem);
                         g.Set(x, top - 2 - ht, x / 2 % 2 == 0 ? H("#6a9ae0") : H("#9ec0f0"));
                     }
@@ -268,7 +268,7 @@ namespace GarriTec
                     {
                         // Sunflower stems are 8 to 10 px, tall enough that the head clears the
                         // other two rows in the same plot.
-                        int ht = 8 + (int)((x * 3) % 3);
+                        int ht = 8 + (x * 3) % 3;
                         g.Rect(x, top - 1 - ht, 1, ht, stem);
                         g.Set(x - 1, top - 4, sprout); g.Set(x + 1, top - 6, sprout);
                         int hy = top - 2 - ht;

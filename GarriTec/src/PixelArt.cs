@@ -669,7 +669,6 @@ namespace GarriTec
             var tex = new Texture2D(w, h, TextureFormat.RGBA32, false);
             tex.filterMode = FilterMode.Point;
             tex.wrapMode = TextureWrapMode.Clamp;
-            var texture = tex;
             var colors = new Color32[w * h];
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
@@ -679,13 +678,13 @@ namespace GarriTec
                     colors[(h - 1 - y) * w + x] = c == '.' || !pal.TryGetValue(c, out var hex)
                         ? new Color32(0, 0, 0, 0) : Hex(hex);
                 }
-            texture.SetPixels32(colors);
-            texture.Apply();
-            map[key] = texture;
+            tex.SetPixels32(colors);
+            tex.Apply();
+            map[key] = tex;
             // Counts only textures made here, so the 1024 limit applies across all sprites and
             // palettes together.
             s_cached++;
-            return texture;
+            return tex;
         }
 
         static int s_cached;

@@ -80,9 +80,8 @@ namespace GarriTec
             for (int i = 0; i < count; i++)
             {
                 // Positions are fixed by i and seed alone, so a given variant always draws the
-                // same specks. The multiply can overflow int and wrap, and "^ 0" leaves the value
-                // unchanged.
-                int h = (i * 73 + seed * 151 + 17) * 2654435 ^ 0;
+                // same specks. The multiply can overflow int and wrap.
+                int h = (i * 73 + seed * 151 + 17) * 2654435;
                 // Masking to 8 bits keeps the value non-negative even when h is negative, so % N
                 // lands in 0..15. Different shifts decorrelate x from y.
                 int x = ((h >> 3) & 255) % N, y = ((h >> 11) & 255) % N;
@@ -183,7 +182,7 @@ namespace GarriTec
             {
                 // Same wrapping hash as Speckle, with different constants so leaf clumps don't
                 // line up with the specks.
-                int h = (i * 97 + v * 31) * 2654435 ^ 0;
+                int h = (i * 97 + v * 31) * 2654435;
                 float x = ((h >> 4) & 255) % N, y = ((h >> 12) & 255) % N;
                 g.Ellipse(x, y, 2.4f, 2.0f, i % 3 == 0 ? H("#2e6b3a") : (i % 3 == 1 ? H("#27593a") : H("#163820")));
             }

@@ -76,7 +76,7 @@ namespace GarriTec
                         "[stall] {0:HH:mm:ss} main thread stuck {1:0.0} s at «{2}»",
                         DateTime.Now, silent / 1000f, seen));
                 }
-                else if (reported != 0 && reported == at == false)
+                else if (reported != 0 && reported != at)
                 {
                     UnityEngine.Debug.LogWarning(string.Format(CultureInfo.InvariantCulture,
                         "[stall] {0:HH:mm:ss} main thread free after ~{1:0.0} s at «{2}»",

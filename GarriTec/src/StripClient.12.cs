@@ -85,10 +85,10 @@ namespace GarriTec
             // герои: последний кадр каждого известен, между кадрами — плавная ходьба
             foreach (var p in s.rp ?? Array.Empty<RaidPlayerView>())
             {
-                var key = p.id; var tgt = new Vector2(p.x, p.y);
+                var tgt = new Vector2(p.x, p.y);
                 // With no smoothed position stored yet, the hero is drawn straight at the server
                 // cell.
-                var shown = _raidShown.TryGetValue(key, out var sh) ? sh : tgt;
+                var shown = _raidShown.TryGetValue(p.id, out var sh) ? sh : tgt;
                 float px = ox + shown.x * T, py = oy + shown.y * T + T * 0.45f - WalkBob(shown, tgt, T, p.id);
                 // The tint set for a dead hero must be reset to white right after the sprite, or
                 // it would bleed into the name pill and later draws.
@@ -166,10 +166,10 @@ namespace GarriTec
             var lights = new List<(Vector2 at, float r)>();
             foreach (var p in s.rp ?? Array.Empty<RaidPlayerView>()) // живые герои светят
             {
-                var key = p.id; var tgt = new Vector2(p.x, p.y);
+                var tgt = new Vector2(p.x, p.y);
                 // The light follows the smoothed on-screen position when one exists, so it moves
                 // with the walking sprite instead of jumping to the server cell.
-                if (p.alive) lights.Add((_raidShown.TryGetValue(key, out var sh) ? sh : tgt, 3.6f));
+                if (p.alive) lights.Add((_raidShown.TryGetValue(p.id, out var sh) ? sh : tgt, 3.6f));
             }
             foreach (var t in s.things ?? Array.Empty<RThing>())
                 if (t.k == "candle" && t.falling) lights.Add((new Vector2(t.x + 0.5f, t.y + 0.5f), 2.8f + 0.1f * Mathf.Sin(Time.time * 9 + t.id)));

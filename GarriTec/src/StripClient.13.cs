@@ -390,7 +390,7 @@ namespace GarriTec
             {
                 _gift.TryGetValue(id, out int n);
                 // Amounts are clamped to what is held now.
-                _gift[id] = (int)System.Math.Max(0, System.Math.Min((long)n, Have(id)));
+                _gift[id] = (int)System.Math.Max(0, System.Math.Min(n, Have(id)));
                 given += _gift[id];
             }
 

@@ -59,21 +59,21 @@ namespace GarriTec
             switch (stage)
             {
                 case 0: // разворот: сидит с закрытыми глазами, покачивается
-                    return DrawHeroB(lk, x, gy + (UnityEngine.Mathf.Repeat(t, 1.2f) < 0.6f ? 0 : fp), fp, left, 0, true, 0,
+                    return DrawHeroBody(lk, x, gy + (UnityEngine.Mathf.Repeat(t, 1.2f) < 0.6f ? 0 : fp), fp, left, 0, true, 0,
                         HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.None, HeroArt.Prop.None));
                 case 1: // зевок: сидит, моргает
-                    return DrawHeroB(lk, x, gy, fp, left, 0,
+                    return DrawHeroBody(lk, x, gy, fp, left, 0,
                         UnityEngine.Mathf.Repeat(t, 0.5f) < 0.12f, 0,
                         HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.None, HeroArt.Prop.None));
                 case 2: // машет: подпрыгивает, рука вверх
                     // Half a sine period over the one-second stage: the hero rises by up to fp and
                     // lands back exactly at t = 3.7.
                     float hop = Mathf.Sin((t - 2.7f) * Mathf.PI) * fp;
-                    return DrawHeroB(lk, x, gy - hop, fp, left, 0, false, 0,
+                    return DrawHeroBody(lk, x, gy - hop, fp, left, 0, false, 0,
                         HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Wave, HeroArt.Prop.None));
                 default: // приветствие: рука, сердечки
                     bool wave = UnityEngine.Mathf.Repeat(t, 0.5f) < 0.3f;
-                    return DrawHeroB(lk, x, gy, fp, left, 0, Blink(h.id), 0,
+                    return DrawHeroBody(lk, x, gy, fp, left, 0, Blink(h.id), 0,
                         wave ? HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Wave, HeroArt.Prop.None) : 0);
             }
         }

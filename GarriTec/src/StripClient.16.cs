@@ -216,7 +216,7 @@ namespace GarriTec
             if (_raidEndText != null)
             {
                 Rect er = new Rect(ox + s.w * T * 0.15f, oy + gh * 0.35f, s.w * T * 0.7f, gh * 0.3f);
-                GUI.DrawTexture(er, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, (Color)(_raidWin ? new Color32(46, 125, 79, 240) : new Color32(120, 30, 30, 240)), 0, 12 * _ui);
+                GUI.DrawTexture(er, Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, _raidWin ? new Color32(46, 125, 79, 240) : new Color32(120, 30, 30, 240), 0, 12 * _ui);
                 GUI.Label(er, (_raidWin ? L("ПОБЕДА!") + "\n" : "") + _raidEndText, S("raid-big", () => new GUIStyle(_label) { fontSize = Mathf.RoundToInt(22 * _ui), wordWrap = true }));
                 Button(L("Закрыть · Esc"), er.center.x, er.yMax + 6 * _ui, new Color32(20, 24, 30, 230), () => FinishRaid(), TextAnchor.UpperCenter);
             }

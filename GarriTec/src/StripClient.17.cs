@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DrawPoint = UnityEngine.Vector2;
-using DrawSize = UnityEngine.Vector2;
-using DrawContext = UnityEngine.GUIContent;
-using DrawColor = UnityEngine.Color;
 
 using UnityEngine;
 using UnityEngine.Networking;
@@ -77,7 +73,7 @@ namespace GarriTec
             _popRect = new Rect(Mathf.Round(x), top - ph - U(4f), pw, ph);
 
             float radius = U(8f);
-            Plate(new Rect(_popRect.x - U(3f), _popRect.y - U(1f), _popRect.width + U(6f),  _popRect.height + U(6f)), new DrawColor(0f, 0f, 0f, 0.18f), radius + U(3f));
+            Plate(new Rect(_popRect.x - U(3f), _popRect.y - U(1f), _popRect.width + U(6f),  _popRect.height + U(6f)), new Color(0f, 0f, 0f, 0.18f), radius + U(3f));
             Plate(_popRect, Pal.Panel, radius);
             Frame(_popRect, Pal.Line, radius);
 
@@ -238,8 +234,7 @@ namespace GarriTec
                         bool worn = o.shirt == l.shirt && o.pants == l.pants && o.shoes == l.shoes
                             && o.top == l.top && o.pattern == l.pattern && o.bottom == l.bottom
                             && (o.hat ?? "") == (l.hat ?? "") && o.acc == l.acc;
-                        int slot = i;
-                        if (GUILayout.Button(L("наряд {0}", i + 1), worn ? _chipOn : _chip, GUILayout.ExpandWidth(false))) WearOutfit(slot);
+                        if (GUILayout.Button(L("наряд {0}", i + 1), worn ? _chipOn : _chip, GUILayout.ExpandWidth(false))) WearOutfit(i);
                     }
                     GUILayout.FlexibleSpace();
                     GUILayout.EndHorizontal();
@@ -330,7 +325,7 @@ namespace GarriTec
                 _traces.TryGetValue(h.task, out var t);
                 // Seconds of work add up across all heroes on the task, capped at 90. The time of
                 // the last tick is kept for fading.
-                _traces[h.task] = (Mathf.Min(90f, t.done + dt), now);
+                _traces[h.task] = (Mathf.Min(TraceMax, t.done + dt), now);
             }
         }
 
@@ -340,7 +335,7 @@ namespace GarriTec
             float gone = Time.time - t.log;
             // A trace holds for 60 s, then loses 90 per TraceRegrow seconds. A full 90 reaches 0
             // at 60 + TraceRegrow seconds.
-            return gone < 60f ? t.done : Mathf.Max(0f, t.done - (gone - 60f) * 90f / TraceRegrow);
+            return gone < 60f ? t.done : Mathf.Max(0f, t.done - (gone - 60f) * TraceMax / TraceRegrow);
         }
 
         void DrawProgress(float gy, int px)

@@ -100,8 +100,8 @@ namespace GarriTec
             if (_ballDrag)
             {
                 Vector2 c = StripWindow.CursorInWindow(); // пиксели ОКНА, можно за край
-                _bx = Mathf.Clamp(c.x / k, 0.5f, 99.5f);
-                _bh = Mathf.Clamp((gy - r - c.y) / k, 0f, 9f);
+                _bx = Mathf.Clamp(c.x / k, BallWall, 99.5f);
+                _bh = Mathf.Clamp((gy - r - c.y) / k, 0f, BallCeil);
                 _bvx = _bvy = 0f;
                 // Only samples from the last 0.1 seconds are kept, so the release
                 // speed reflects the final flick rather than the whole drag.
@@ -121,13 +121,13 @@ namespace GarriTec
             }
             else if (!_ballCarried) // полёт/покой: фиксированными шагами независимо от кадров
             {
-                float px0 = _bvx;
+                float prevVx = _bvx;
                 _ballAcc += dt;
                 // This is a fixed-step accumulator: leftover time carries over to the next frame,
                 // so the flight is the same at any frame rate and matches the replay that OnBall
                 // does with the same BallTick.
                 while (_ballAcc >= BallStep) { _ballAcc -= BallStep; BallTick(); }
-                _ballSpin += (_bvx + px0) * 0.5f * dt / 0.5f; // обороты идут за средней скоростью
+                _ballSpin += (_bvx + prevVx) * 0.5f * dt / 0.5f; // обороты идут за средней скоростью
             }
             // The carried ball is where the dog holds it (CarryBall), not at the frozen units.
             if (_ballCarried) return;
@@ -141,7 +141,7 @@ namespace GarriTec
             // A ball at rest on the ground is skipped entirely. Without this early return, gravity
             // would pile up downward speed every step and the next throw would start with it.
             if (_bh <= 0f && _bvy == 0f && _bvx == 0f) return; // покой: не копим вертикальную скорость от гравитации
-            _bvy -= 42f / 72f; // гравитация на шаг
+            _bvy -= BallG / 120f; // гравитация на шаг
             _bx += _bvx * BallStep;
             _bh += _bvy * BallStep;
             if (_bh <= 0f)
@@ -151,15 +151,15 @@ namespace GarriTec
                 // than 5 rebounds at 55 percent, so a drop at -20 bounces up at 11. Anything
                 // slower just stops, which keeps the ball from jittering forever.
                 if (_bvy < 0f) { if (_bvy < -12f) Squash(SquashBall); _bvy = _bvy < -5f ? -_bvy * 0.55f : 0f; _bvx *= 0.85f; }
-                _bvx *= Mathf.Exp(-0.013333335f); // трение о землю
+                _bvx *= Mathf.Exp(-1.6f * BallStep); // трение о землю
                 // Below 0.15 the horizontal speed snaps to zero, so the exponential friction
                 // reaches a full stop and the rest check at the top of BallTick can fire.
                 if (Mathf.Abs(_bvx) < 0.15f) _bvx = 0f;
             }
             // The ceiling at 9 units and the walls at 0.5 and 99.5 match the clamps used while
             // dragging. Walls keep 60 percent of the speed and reverse its direction.
-            if (_bh > 9f) { _bh = 9f; _bvy = -Mathf.Abs(_bvy) * 0.5f; }
-            if (_bx < 0.5f) { _bx = 0.5f; _bvx = Mathf.Abs(_bvx) * 0.6f; }
+            if (_bh > BallCeil) { _bh = BallCeil; _bvy = -Mathf.Abs(_bvy) * 0.5f; }
+            if (_bx < BallWall) { _bx = BallWall; _bvx = Mathf.Abs(_bvx) * 0.6f; }
             if (_bx > 99.5f) { _bx = 99.5f; _bvx = -Mathf.Abs(_bvx) * 0.6f; }
         }
 
@@ -231,7 +231,7 @@ namespace GarriTec
                 // Throw speed is the distance across the short trail divided by its time span,
                 // floored at 16 ms so that two samples taken in the same instant cannot divide by
                 // zero. The result is capped at 90 units per second.
-                Vector2 vel = Vector2.ClampMagnitude((p1 - p0) / Mathf.Max(0.016f, t1 - t0), 90f);
+                Vector2 vel = Vector2.ClampMagnitude((p1 - p0) / Mathf.Max(0.016f, t1 - t0), BallMaxV);
                 _bvx = vel.x; _bvy = vel.y;
             }
             else { _bvx = UnityEngine.Random.Range(-2.5f, 2.5f); _bvy = 17f; } // простой клик — подбросить вверх
@@ -243,9 +243,8 @@ namespace GarriTec
         // Пинок питомца: скорость в экранных пикселях переводится в юниты (PxPerUnit).
         private void PetKick(Vector2 velPx)
         {
-            float tfk = PxPerUnit;
-            float bvx = velPx.x / tfk;
-            _bvx = bvx; _bvy = -velPx.y / tfk; _ballAcc = 0f;
+            float unitPx = PxPerUnit;
+            _bvx = velPx.x / unitPx; _bvy = -velPx.y / unitPx; _ballAcc = 0f;
             // The extra flag marks a pet kick, which is not counted toward the rally chain.
             Send(Cmd.BallThrow(_bx, _bh, _bvx, _bvy, false, true)); // пинок питомца, не в раллийную цепочку
         }

@@ -54,8 +54,7 @@ namespace GarriTec
             if (StripWindow.IsNative)
             {
                 GUILayout.Space(U(8));
-                bool a2 = GUILayout.Toggle(_autostartChoice, L(" Запускать вместе с Windows — полоска будет на месте каждое утро"), _text);
-                if (a2 != _autostartChoice) _autostartChoice = a2;
+                _autostartChoice = GUILayout.Toggle(_autostartChoice, L(" Запускать вместе с Windows — полоска будет на месте каждое утро"), _text);
             }
             if (!_askName) { SetAutostart(_autostartChoice); Send(Cmd.ChooseBody(_bodyChoice)); }
             GUILayout.EndVertical();

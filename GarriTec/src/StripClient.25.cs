@@ -148,7 +148,6 @@ namespace GarriTec
                 pose = HeroArt.Work(t0, HeroArt.SwingPhase(Mathf.Repeat((Time.time * s0 + h.id * 0.37f) / 2, 1)));
                 WorkHit(h, cx, gy, fp, t0, s0);
             }
-            var look2 = look;
             float dir = h.dir;
             if (h.joy && trail && !s_calm)        // радостный подпрыгивает на ходу
                 marker += Mathf.Round(Mathf.Abs(Mathf.Sin(Time.time * 9 + h.id)) * 1.5f) * fp;
@@ -186,10 +185,10 @@ namespace GarriTec
             // Greeting wins over rest, and rest wins over the normal body unless the hero is
             // pointing.
             Rect r = gt >= 0
-                ? DrawGreeting(h, look2, cx, gy, fp, gt)
+                ? DrawGreeting(h, look, cx, gy, fp, gt)
                 : h.anim == "rest" && !point
-                ? DrawRest(h, look2, cx, gy, px, fp)
-                : DrawHeroB(look2, cx, gy - marker, fp, dir < 0, frame, Blink(h.id), pose,
+                ? DrawRest(h, look, cx, gy, px, fp)
+                : DrawHeroBody(look, cx, gy - marker, fp, dir < 0, frame, Blink(h.id), pose,
                             point ? HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Wave, HeroArt.Prop.None) :
                             (!trail && !drag && pose == 0 && h.anim != "sleep") ? -1 : 0);
             EndScale(matS);
@@ -197,7 +196,7 @@ namespace GarriTec
             DrawSocial(h, r, cx, gy, fp);
             // Label row height: at least 18 UI units, or a plate plus padding if fonts are larger.
             float bubT = Mathf.Max(18f * _ui, PlateH + 3 * PlateP);
-            float bottom = gy - 36 * fp - HatRisePx(look2 != null ? look2.hat : null, fp);
+            float bottom = gy - 36 * fp - HatRisePx(look != null ? look.hat : null, fp);
             DrawJoyNotes(h, cx, bottom, fp);
             // Each label level moves the plate one more row height up from the top of the hat.
             float by = bottom - bubT - level * bubT;
@@ -602,7 +601,7 @@ namespace GarriTec
             }
         }
 
-        private Rect DrawHeroB(HeroLook lk, float cx, float bottom, float fp, bool flip, int frame, bool blink,
+        private Rect DrawHeroBody(HeroLook lk, float cx, float bottom, float fp, bool flip, int frame, bool blink,
             int work = 0, int pose = 0)
         {
             // наклон на ветру и неспешный вдох стоячего

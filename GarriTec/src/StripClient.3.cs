@@ -245,9 +245,8 @@ public partial class StripClient : MonoBehaviour
         // IMGUI also calls OnGUI for layout and input events. Drawing on those would do nothing
         // useful, so only Repaint draws.
         if (Event.current.type != EventType.Repaint) return;
-        foreach (var q0 in _particles)
+        foreach (var q in _particles)
         {
-            var q = q0;
             var col = q.color;
             // Alpha stays full until life drops below half of max, then falls linearly. With max
             // 0.6 and life 0.15, alpha is 0.5.

@@ -340,8 +340,7 @@ namespace GarriTec
                 else cooking = Mathf.Min(cooking, 1f - cook);
                 anyTurning |= sk.turning;
             }
-            float secs = _ui;
-            float barY = grill.y - 20 * secs;
+            float barY = grill.y - 20 * _ui;
             // The order gives priority: an empty grill first, then food that is done (burning
             // outranks ready), then turning, then idle.
             string bar = _skewers.Length == 0 ? L("Мангал: положи шампур — нужно мясо")
@@ -372,12 +371,12 @@ namespace GarriTec
             float total = 0;
             var widths = new float[acts.Count];
             for (int i = 0; i < acts.Count; i++)
-                total += widths[i] = _small.CalcSize(new GUIContent(acts[i].text)).x + 12 * secs + 4 * secs;
+                total += widths[i] = _small.CalcSize(new GUIContent(acts[i].text)).x + 12 * _ui + 4 * _ui;
             float lx = grill.center.x - total / 2;
             for (int i = 0; i < acts.Count; i++)
             {
                 // the row of buttons, centred over the grill
-                Button(acts[i].text, lx, grill.y - 40 * secs, new Color32(150, 80, 30, 235), acts[i].press, TextAnchor.UpperLeft);
+                Button(acts[i].text, lx, grill.y - 40 * _ui, new Color32(150, 80, 30, 235), acts[i].press, TextAnchor.UpperLeft);
                 lx += widths[i];
             }
         }

@@ -19,69 +19,69 @@ namespace GarriTec
             switch (h.act)
             {
                 case "f_grill":
-                    if (feasted) return DrawHeroB(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
+                    if (feasted) return DrawHeroBody(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
                     int tap;
                     // Two of every six seconds are spent presenting skewers, but only when there
                     // are any; otherwise the figure keeps fanning.
                     switch (Mathf.Repeat(sequence, 6f) > 4f && _skewers.Length > 0)
                     {
                         case true: bool air = Mathf.Repeat(sequence * 7f, 1f) < 0.5f; return
-                            DrawHeroB(lk, x, gy, fp, flip, 0, blink, 0, air
+                            DrawHeroBody(lk, x, gy, fp, flip, 0, blink, 0, air
                                 ? HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, HeroArt.Prop.Fan)
                                 : HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Five, HeroArt.Prop.None));
                         default:
                             tap = _skewers.Length > 0 && Mathf.Repeat(sequence, 0.8f) < 0.4f ? 1 : 0;
                             var stakePose = _skewers.Length > 0 ? HeroArt.Prop.SkewerUp : HeroArt.Prop.Fan;
-                            return DrawHeroB(lk, x, gy - tap * fp, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, stakePose));
+                            return DrawHeroBody(lk, x, gy - tap * fp, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, stakePose));
                     }
                 case "f_fire":
                     PropSprite(StumpArt, StumpPal, x - sign * fp, gy, fp, false);
-                    if (feasted) return DrawHeroB(lk, x, gy - beat * fp, fp, flip, 0, blink, 0,
+                    if (feasted) return DrawHeroBody(lk, x, gy - beat * fp, fp, flip, 0, blink, 0,
                         HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.SkewerUp));
                     // Only every third hero plays the lute, which keeps the campfire varied.
                     if (h.id % 3 == 0)
                     {
-                        var claw = DrawHeroB(lk, x, gy, fp, flip, 0, blink, 0,
+                        var heroRect = DrawHeroBody(lk, x, gy, fp, flip, 0, blink, 0,
                             HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Lute));
                         Notes(x + sign * 6 * fp, gy - 34 * fp, sequence);
-                        return claw;
+                        return heroRect;
                     }
                     HeroArt.Arm hand = Mathf.Repeat(sequence, 7f) < 3f
                         ? HeroArt.Arm.Five
                         : HeroArt.Arm.Relax;
-                    return DrawHeroB(lk, x, gy, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, hand, HeroArt.Prop.None));
+                    return DrawHeroBody(lk, x, gy, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, hand, HeroArt.Prop.None));
                 case "f_mushrooms":
                     PropSprite(ForestBasketArt, ForestBasketPal, x - sign * 8 * fp, gy, fp, flip);
-                    if (feasted) return DrawHeroB(lk, x, gy - beat * fp, fp, flip, 0, blink, 0,
+                    if (feasted) return DrawHeroBody(lk, x, gy - beat * fp, fp, flip, 0, blink, 0,
                         HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, HeroArt.Prop.SkewerUp));
                     float mphase = Mathf.Repeat(sequence, 9f);
                     // The last two of nine seconds are an idle look-around: in the final second
                     // the figure faces the other way.
                     if (mphase > 7f)
-                        return DrawHeroB(lk, x, gy, fp, mphase > 8f ? !flip : flip, 0, blink, 0, 0);
+                        return DrawHeroBody(lk, x, gy, fp, mphase > 8f ? !flip : flip, 0, blink, 0, 0);
                     int mpose = HeroArt.Work(HeroArt.Tool.Mushroom,
                         HeroArt.SwingPhase(Mathf.Repeat(sequence * 0.45f, 1f)));
-                    return DrawHeroB(lk, x, gy, fp, flip, 0, blink, mpose, 0);
+                    return DrawHeroBody(lk, x, gy, fp, flip, 0, blink, mpose, 0);
                 case "f_leaves":
                     return DrawLeafJump(h, lk, x, gy, fp, flip, blink, sequence, feasted);
                 case "f_stand":
-                    if (feasted) return DrawHeroB(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
+                    if (feasted) return DrawHeroBody(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
                     bool lean = Mathf.Repeat(sequence, 8f) > 6.5f;
-                    return DrawHeroB(lk, x, gy, fp, lean ? !flip : flip, 0, blink, 0, 0);
+                    return DrawHeroBody(lk, x, gy, fp, lean ? !flip : flip, 0, blink, 0, 0);
                 case "f_go":
-                    int gute = Mathf.FloorToInt(Time.time * 8f + h.id) % 8;
-                    return DrawHeroB(lk, x, gy, fp, flip, gute, blink, 0, 0);
+                    int frame = Mathf.FloorToInt(Time.time * 8f + h.id) % 8;
+                    return DrawHeroBody(lk, x, gy, fp, flip, frame, blink, 0, 0);
                 case "f_walk":
-                    if (feasted) return DrawHeroB(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
+                    if (feasted) return DrawHeroBody(lk, x, gy - beat * fp, fp, flip, 0, blink, 0, stake);
                     // The figure pauses briefly when the slow cosine nears zero, once per roughly
                     // 17 s half-period, staggered by id.
                     if (Mathf.Abs(Mathf.Cos(Time.time * 0.18f + h.id * 1.7f)) < 0.15f)
-                        return DrawHeroB(lk, x, gy, fp, flip, 0, blink, 0, -1);
+                        return DrawHeroBody(lk, x, gy, fp, flip, 0, blink, 0, -1);
                     int f = Mathf.FloorToInt(Time.time * 7f + h.id) % 8;
-                    return DrawHeroB(lk, x, gy, fp, flip, f, blink, 0, 0);
+                    return DrawHeroBody(lk, x, gy, fp, flip, f, blink, 0, 0);
             }
 
-            return DrawHeroB(lk, x, gy, fp, flip, 0, blink, 0, 0);
+            return DrawHeroBody(lk, x, gy, fp, flip, 0, blink, 0, 0);
         }
 
         private void Notes(float x, float y, float t)
@@ -111,7 +111,7 @@ namespace GarriTec
                 {
                     float arc = Mathf.Sin(Mathf.PI * el / 0.9f) * 16f * fp;
                     float drift = x - (flip ? -1 : 1) * 4 * fp * (1f - el / 0.9f);
-                    return DrawHeroB(lk, drift, gy - arc, fp, flip, 0, false, 0, HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Five, HeroArt.Prop.None));
+                    return DrawHeroBody(lk, drift, gy - arc, fp, flip, 0, false, 0, HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Five, HeroArt.Prop.None));
                 }
 
                 // Landing effects fire once per jump. The Landed flag is set before the effects,
@@ -128,7 +128,7 @@ namespace GarriTec
                 }
             }
 
-            if (feast) return DrawHeroB(lk, x, gy + 2 * fp, fp, flip, 0, blink, 0,
+            if (feast) return DrawHeroBody(lk, x, gy + 2 * fp, fp, flip, 0, blink, 0,
                 HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.SkewerUp));
 
             float c = Mathf.Repeat(t, 6f);
@@ -143,7 +143,7 @@ namespace GarriTec
                 }
             }
 
-            return DrawHeroB(lk, x, gy + 2 * fp, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, stir ? HeroArt.Arm.Hold : HeroArt.Arm.Relax, HeroArt.Prop.None));
+            return DrawHeroBody(lk, x, gy + 2 * fp, fp, flip, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, stir ? HeroArt.Arm.Hold : HeroArt.Arm.Relax, HeroArt.Prop.None));
         }
 
         private static long GlideKey(int kind, int id)
@@ -652,8 +652,7 @@ namespace GarriTec
 
             foreach (var b in _view.buildings)
             {
-                var hub = !b.site;
-                if (hub && (b.kind == "tent" || b.kind == "hut" || b.kind == "house" || b.kind == "manor"))
+                if (!b.site && (b.kind == "tent" || b.kind == "hut" || b.kind == "house" || b.kind == "manor"))
                 {
                     return b;
                 }

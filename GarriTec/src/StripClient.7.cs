@@ -62,7 +62,7 @@ namespace GarriTec
             // Walk cycle of 8 frames at 16 frames per second, or half a second a loop; standing
             // still shows frame 0.
             int frame = walking ? Mathf.FloorToInt(Time.time * 16f) % 8 : 0;
-            DrawHeroB(inside.look, _insideX * cell, floorY, HeroPx(px), _insideDir < 0f, frame, Blink(inside.id), 0, 0);
+            DrawHeroBody(inside.look, _insideX * cell, floorY, HeroPx(px), _insideDir < 0f, frame, Blink(inside.id), 0, 0);
         }
 
         void DrawPetOnBed(HeroView me, int px, bool repaint)

@@ -476,7 +476,7 @@ namespace GarriTec
         {
             // Fewer art rows means bigger pixels. On a 1080-pixel screen, Small gives 1080/360 =
             // 3, Medium 1080/270 = 4 and Large 1080/200 = 5.4, rounded to 5.
-            float artRows = (int)_size == 0 ? 360 : _size == StripSize.Large ? 200 : 270;
+            float artRows = _size == StripSize.Compact ? 360 : _size == StripSize.Large ? 200 : 270;
             // At least 2 screen pixels per art pixel, so a very short display still gets a
             // readable strip.
             _px = Mathf.Max(2, Mathf.RoundToInt(ScreenHeightPx() / artRows));
@@ -560,7 +560,7 @@ namespace GarriTec
             bool want = _fadeNearCursor && over && !interactive && !_menuOpen && !(InRaid && _raidExpanded);
             // Alpha moves at 4 per second, so a full fade between 1 and FadedAlpha takes at most a
             // quarter second, independent of time scale.
-            _fade = Mathf.MoveTowards(_fade, want ? FadedAlpha : 1f, Time.unscaledDeltaTime * 1 / 0.25f);
+            _fade = Mathf.MoveTowards(_fade, want ? FadedAlpha : 1f, Time.unscaledDeltaTime / 0.25f);
         }
 
         static Rect PropSprite(string[] rows, Dictionary<char, string> pal, float cx, float bottom, int fp, bool flip = false)

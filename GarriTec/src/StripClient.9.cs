@@ -24,18 +24,18 @@ namespace GarriTec
                     PropSprite(StumpArt, StumpPal, x - dir * fp, gy, fp);
                     // The arm pose and the droplet below use the same phase test, so they always
                     // appear together during the first second of each 6-second cycle.
-                    Rect rStump = DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit,
+                    Rect rStump = DrawHeroBody(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit,
                         Mathf.Repeat(t, 6f) < 1f ? HeroArt.Arm.Lap : HeroArt.Arm.None, HeroArt.Prop.None));
                     if (Mathf.Repeat(t, 6f) < 1f)
                         Fill(new Rect(x + dir * 6f * fp, gy - 30 * fp + Mathf.Repeat(t, 1f) * 6f * fp, fp, fp * 2), "#8ac8f0");
                     return rStump;
                 case "flask":
                     HeroArt.Arm fa = Mathf.Repeat(t, 4f) < 1.6f ? HeroArt.Arm.Lap : HeroArt.Arm.Hold;
-                    return DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, fa, HeroArt.Prop.Flask));
+                    return DrawHeroBody(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, fa, HeroArt.Prop.Flask));
                 case "clouds":
                     PropSprite(LogArt, LogPal, x - dir * fp, gy, fp, left);
                     HeroArt.Arm ca = Mathf.Repeat(t, 5f) < 1.2f ? HeroArt.Arm.Point : HeroArt.Arm.None;
-                    Rect rCloud = DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, ca, HeroArt.Prop.None));
+                    Rect rCloud = DrawHeroBody(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, ca, HeroArt.Prop.None));
                     // Rectangles are drawn only during Repaint. Other IMGUI events also reach this
                     // code and must not draw.
                     if (Event.current.type == EventType.Repaint)
@@ -52,9 +52,8 @@ namespace GarriTec
                 case "paint":
                     float bx = x + dir * 13f * fp;
                     PropSprite(EaselArt, EaselPal, bx, gy, fp, left);
-                    Rect rPaint = DrawHeroB(lk, x, gy - (Mathf.Repeat(t, 1.2f) < 0.6f ? 0 : fp), fp, left, 0, blink, 0,
+                    return DrawHeroBody(lk, x, gy - (Mathf.Repeat(t, 1.2f) < 0.6f ? 0 : fp), fp, left, 0, blink, 0,
                         HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, HeroArt.Prop.Brush));
-                    return rPaint;
                 case "lute":
                     float lx = x + dir * 13f * fp;
                     Glow(lx, gy - 4 * fp, 14 * fp, new Color(1, 0.6f, 0.2f, 0.18f));
@@ -62,7 +61,7 @@ namespace GarriTec
                     // at least two entries.
                     PropSprite(CampfireArt[Mathf.FloorToInt(t * 6) % 2], CampfirePal, lx, gy, fp);
                     PropSprite(StumpArt, StumpPal, x - dir * fp, gy, fp);
-                    Rect rLute = DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Lute));
+                    Rect rLute = DrawHeroBody(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Lute));
                     // A note rises and fades over about 1.67 seconds, with alpha falling from 1 to
                     // 0 as nt goes from 0 to 1.
                     float nt = Mathf.Repeat(t * 0.6f, 1f);
@@ -80,19 +79,18 @@ namespace GarriTec
                     Glow(lx2, gy - 3 * fp, 10 * fp, new Color(1, 0.85f, 0.4f, 0.2f));
                     PropSprite(LanternArt, LanternPal, lx2, gy, fp);
                     PropSprite(StumpArt, StumpPal, x - dir * fp, gy, fp);
-                    return DrawHeroB(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Book));
+                    return DrawHeroBody(lk, x, gy, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.Hold, HeroArt.Prop.Book));
                 case "grill":
                     float gx = x + dir * 11f * fp;
                     PropSprite(GrillArt, GrillPal, gx, gy, fp, left);
                     Puffs(gx, gy - 7 * fp, fp, h.id, 0.55f);
-                    Rect rGrill = DrawHeroB(lk, x, gy - (Mathf.Repeat(t, 0.8f) < 0.4f ? 0 : fp), fp, left, 0, blink, 0,
+                    return DrawHeroBody(lk, x, gy - (Mathf.Repeat(t, 0.8f) < 0.4f ? 0 : fp), fp, left, 0, blink, 0,
                         HeroArt.Pose(HeroArt.Legs.Stand, HeroArt.Arm.Hold, HeroArt.Prop.Spatula));
-                    return rGrill;
                 case "hammock":
                     float sway = Mathf.Sin(t * 1.5f) * fp * HammockSway();
-                    return DrawHeroB(lk, x + sway, gy - fp, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.None, HeroArt.Prop.None));
+                    return DrawHeroBody(lk, x + sway, gy - fp, fp, left, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, HeroArt.Arm.None, HeroArt.Prop.None));
                 default:
-                    return DrawHeroB(lk, x, gy, fp, left, 0, blink);
+                    return DrawHeroBody(lk, x, gy, fp, left, 0, blink);
             }
         }
 

@@ -411,7 +411,7 @@ namespace GarriTec
 
         private static string Spaced(string s)
         {
-            return string.Join("\u200A", new string(s.ToCharArray()).ToCharArray());
+            return string.Join("\u200A", s.ToCharArray());
         }
 
         // Полоска прогресса — значение приходит дробью.

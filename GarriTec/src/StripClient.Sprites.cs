@@ -302,8 +302,7 @@ public partial class StripClient {
         // Each hero's phase is offset by id so idle loops don't move in lockstep.
         float e = start < 0f ? 0f : Time.time - start, ph = Time.time + h.id * 0.37f;
         bool lead = mate == null || h.id < mate.id; // one side owns the flourish, the other does the mirrored half
-        float px0 = PxPerUnit;
-        var heart = mate == null ? new Vector2(x, gy - 30 * fp) : new Vector2((x + ShownUnits(mate) * px0) / 2f, gy - 30 * fp);
+        var heart = mate == null ? new Vector2(x, gy - 30 * fp) : new Vector2((x + ShownUnits(mate) * PxPerUnit) / 2f, gy - 30 * fp);
         switch (h.act) {
             case "five": {
                     // wind up, lean in for the slap, hold, then ease back while the hand bounces up again and again
@@ -312,7 +311,7 @@ public partial class StripClient {
                     var arm = HeroArt.Arm.Five; float rgy = gy;
                     if (e < 0.3f) { arm = HeroArt.Arm.Windup; if (e > 0.1f) rgy += fp; }
                     else if (e >= 1f) { float t = Mathf.Repeat((e - 1f) * 4f, 2f); arm = t < 1f ? HeroArt.Arm.Five : HeroArt.Arm.Rest; if (t < 1f) rgy -= Mathf.Sin(t * Mathf.PI) * 3f * fp; }
-                    return DrawHeroB(lk, x + ry, rgy, fp, facing, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arm)); }
+                    return DrawHeroBody(lk, x + ry, rgy, fp, facing, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arm)); }
             case "hug": {
                     // step toward each other, embrace and rock gently; eyes close once settled
                     float mine = Ease(e / 0.45f), myStep = TowardMate(x, mate, 8f, fp, mine);
@@ -322,12 +321,12 @@ public partial class StripClient {
                     // A heart is spawned on roughly one frame every 0.6 s, by the lead hero only,
                     // so a pair doesn't double them.
                     if (lead && e > 0.5f && Event.current.type == EventType.Repaint && Mathf.Repeat(Time.time, 0.6f) < Time.deltaTime) _hearts.Add((new Vector2(heart.x + rocking, heart.y + 4 * fp), Time.time));
-                    return DrawHeroB(lk, x + myStep + rocking, gy, fp, facing, 0, both || blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arm)); }
+                    return DrawHeroBody(lk, x + myStep + rocking, gy, fp, facing, 0, both || blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arm)); }
             case "sit": {
                     bool leaning = Mathf.Repeat(ph, 5f) < 1f; // now and then turn to the neighbour, then settle back
                     var arm = leaning ? HeroArt.Arm.Five : HeroArt.Arm.Rest;
                     if (lead && Event.current.type == EventType.Repaint && Mathf.Repeat(Time.time, 4f) < Time.deltaTime) _hearts.Add((new Vector2(heart.x, gy - 22 * fp), Time.time));
-                    return DrawHeroB(lk, x, gy, fp, facing, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, arm)); }
+                    return DrawHeroBody(lk, x, gy, fp, facing, 0, blink, 0, HeroArt.Pose(HeroArt.Legs.Sit, arm)); }
             case "dance": {
                     // Eight beats of 0.4 s make a 3.2 s loop; even beats cross and hop, beats 4 to
                     // mid-6 face the other way.
@@ -336,10 +335,10 @@ public partial class StripClient {
                     bool turn = beatI == 4 || beatI == 5 || (beatI == 6 && beatF > 0.5f);
                     float hop = cross ? Mathf.Sin(beatF * Mathf.PI) * 3f * fp : 0f, sway = Mathf.Sin(tt * Mathf.PI) * fp;
                     if (lead && Event.current.type == EventType.Repaint) { float a = Mathf.Repeat(Time.time * 0.8f, 1f); var saved = GUI.color; GUI.color = new Color(1f, 1f, 1f, 1f - a); GUI.Label(new Rect(heart.x - 10f * _ui + Mathf.Sin(a * 6f) * 6f * fp, heart.y - 6 * fp - a * 14f * fp, 20f * _ui, 20f * _ui), "♪", _label); GUI.color = saved; }
-                    return DrawHeroB(lk, x + sway, hop > 0f ? gy - hop : gy, fp, turn ? !facing : facing, DanceLegs[beatI], blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arms)); }
+                    return DrawHeroBody(lk, x + sway, hop > 0f ? gy - hop : gy, fp, turn ? !facing : facing, DanceLegs[beatI], blink, 0, HeroArt.Pose(HeroArt.Legs.Stand, arms)); }
             case "photo": {
-                    if (mate == null) return DrawHeroB(lk, x, gy, fp, facing, 0, blink, 0, 0);
-                    var rect = DrawHeroB(lk, x, gy, fp, false, 0, !(e > 1.2f && e < 1.8f) && blink, 0, -1); // eyes open for the shot
+                    if (mate == null) return DrawHeroBody(lk, x, gy, fp, facing, 0, blink, 0, 0);
+                    var rect = DrawHeroBody(lk, x, gy, fp, false, 0, !(e > 1.2f && e < 1.8f) && blink, 0, -1); // eyes open for the shot
                     if (lead && Event.current.type == EventType.Repaint) {
                         // A white flash fades from 75 percent to nothing over 0.4 s after the 1.5
                         // s countdown.
@@ -349,7 +348,7 @@ public partial class StripClient {
                     }
                     return rect; }
             default:
-                return DrawHeroB(lk, x, gy, fp, facing, 0, blink, 0, 0);
+                return DrawHeroBody(lk, x, gy, fp, facing, 0, blink, 0, 0);
         }
     }
     // runs once when a pair starts a gesture: a high five clinks, a photo that includes you becomes a moment

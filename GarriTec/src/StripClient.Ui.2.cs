@@ -106,7 +106,7 @@ namespace GarriTec
                 _guildIdx = ChipRow(_guildIdx, buyable, ref _guildScroll);
                 var item = buyable[_guildIdx % buyable.Length];
                 GUILayout.BeginHorizontal();
-                _guildN = (int)Stepper(_guildN, 1, 99);
+                _guildN = Stepper(_guildN, 1, 99);
                 GUILayout.FlexibleSpace();
                 // The item comes from the buyable list, so Price(item) was non-null with guild > 0
                 // when the list was filtered this frame. Cost is price times count, e.g. 12 × 5 =
@@ -309,7 +309,7 @@ namespace GarriTec
             GUILayout.Label(L("Прошу:"), _small, GUILayout.Width(80 * _ui));
             _wantIdx = Picker(_wantIdx, TradeItems);
             string want = TradeItems[_wantIdx % TradeItems.Length];
-            _wantN = (int)Stepper(_wantN, 0, 999);
+            _wantN = Stepper(_wantN, 0, 999);
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
 

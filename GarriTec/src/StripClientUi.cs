@@ -223,21 +223,20 @@ public partial class StripClient : MonoBehaviour
         if (string.IsNullOrEmpty(hat) || !Hats.TryGetValue(hat, out var h)) return 0f;
         // Pixels the hat sticks up above the hero's head, never negative. With 12 rows and bottom
         // 2 it gives (12 - (8 + 2)) * fp = 2 * fp. With bottom 4 or more it gives 0.
-        return Mathf.Max(0f, h.rows.Length * fp * 1f - HatBottomRow(h.bottom) * fp);
+        return Mathf.Max(0f, h.rows.Length * fp - HatBottomRow(h.bottom) * fp);
     }
 
     private void DrawHat(string hat, Rect hero, float fp, bool flip, int bob = 0, bool front = false)
     {
         if (string.IsNullOrEmpty(hat) || Event.current.type != EventType.Repaint || !Hats.TryGetValue(hat, out var h)) return;
         Texture2D t = PixelArt.Get(front ? FrontHat(h.rows) : h.rows, h.pal);
-        float k = fp * 1f;
         // Front art is already symmetric, so it is never mirrored.
         if (front) flip = false;
         // The hat's centre column shifts by one art pixel when the hero faces the other way or is
         // seen from the front. This keeps it over the head.
         float cx = hero.x + (flip || front ? 10.5f : 11.5f) * fp, by = hero.y + (HatBottomRow(h.bottom) + bob) * fp;
         // Rounded to whole screen pixels so the hat does not blur against the hero.
-        var r = new Rect(Mathf.Round(cx - t.width * k / 2), Mathf.Round(by - t.height * k), t.width * k, t.height * k);
+        var r = new Rect(Mathf.Round(cx - t.width * fp / 2), Mathf.Round(by - t.height * fp), t.width * fp, t.height * fp);
         if (!flip) GUI.DrawTexture(r, t);
         else GUI.DrawTextureWithTexCoords(r, t, new Rect(1, 0, -1, 1)); // matches hero texcoords flip
     }
