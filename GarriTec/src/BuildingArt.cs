@@ -172,8 +172,8 @@ namespace GarriTec
         {
             // --- the square's ground: the soil tone (warm earth / pale gravel / slate flint)
             // follows the variant, so only the soil underneath changes ---
-            int variant2 = variant / CropSets.Length % 2 == 0 ? variant % 3 : (variant + 1) % 3;
-            Color32 soil = variant2 == 2 ? H("#9aa3ad") : variant2 == 1 ? H("#c8a070") : H("#a8683a");
+            int soilKind = variant / CropSets.Length % 2 == 0 ? variant % 3 : (variant + 1) % 3;
+            Color32 soil = soilKind == 2 ? H("#9aa3ad") : soilKind == 1 ? H("#c8a070") : H("#a8683a");
             Color32 soilEdge = H("#5a3a33");
             // Raised soil within the plot and a darker edgeline framing it.
             int soilH = Mathf.Min(5, Mathf.Max(3, h / 3));
@@ -181,7 +181,7 @@ namespace GarriTec
             g.Rect(0, top, w, soilH, soil);
             g.Rect(0, top, w, 1, Light(soil, 0.25f));     // grows toward the sky
             g.Rect(0, h - 1, w, 1, Dark(soil, 0.7f));
-            if (variant2 == 2) // flinty slate: shards, not a granular grain
+            if (soilKind == 2) // flinty slate: shards, not a granular grain
                 for (int x = 0; x < w; x += 4) { g.Rect(x, top + 1, 1, soilH / 2, Dark(soil, 0.8f)); g.Rect(x + 2, top + 1 + (soilH / 2), 1, soilH / 2 - 1, Dark(soil, 0.8f)); }
 
             else
@@ -398,9 +398,9 @@ namespace GarriTec
 
             // The ore cart is placed just right of the adit's right-hand post. It is 7 px wide, so
             // a narrow sprite clips it.
-            int chestX = doorX + doorW + 2;
-            g.Rect(chestX, h - 7, 7, 4, mid); g.Rect(chestX, h - 7, 7, 1, liteBase); g.Set(chestX + 1, h - 8, H("#f5b84a")); g.Set(chestX + 3, h - 8, H("#c2503f")); g.Set(chestX + 5, h - 8, H("#f5b84a")); g.Set(chestX + 2, h - 9, H("#e0782e"));
-            g.Set(chestX + 1, h - 3, H("#2a1d2e")); g.Set(chestX + 5, h - 3, H("#2a1d2e"));
+            int cartX = doorX + doorW + 2;
+            g.Rect(cartX, h - 7, 7, 4, mid); g.Rect(cartX, h - 7, 7, 1, liteBase); g.Set(cartX + 1, h - 8, H("#f5b84a")); g.Set(cartX + 3, h - 8, H("#c2503f")); g.Set(cartX + 5, h - 8, H("#f5b84a")); g.Set(cartX + 2, h - 9, H("#e0782e"));
+            g.Set(cartX + 1, h - 3, H("#2a1d2e")); g.Set(cartX + 5, h - 3, H("#2a1d2e"));
         }
         // Not a producer — a pen with a sleeping beast.
 

@@ -679,24 +679,24 @@ namespace GarriTec
             var skirt = o.top == Top.Dress || o.top == Top.Sundress || o.bottom == Bottom.Skirt;
             var baseRows = legs == HeroArt.Legs.Sit ? (skirt ? HeroSprites.SkirtSit : HeroSprites.LegsSit) : crouch ? HeroSprites.LegsCrouch : skirt ? SkirtWalk(frame) : LegsWalk(frame);
             var knee = legs == HeroArt.Legs.Sit ? 6 : crouch ? 5 : 3;
-            // Legs and skirt go into g and are never shifted. The upper body in farg is pasted
-            // with lean and drop, so the feet stay planted while the torso bobs or sinks.
+            // Legs and skirt go into g and are never shifted. The upper body goes into upper and
+            // is pasted with lean and drop, so the feet stay planted while the torso bobs or sinks.
             Rows(g, Bottoms(baseRows, o, skirt && !crouch, knee), 0, 21, pal);
-            var farg = new PixelGrid(W, H);
+            var upper = new PixelGrid(W, H);
             var near = NearArm(tool, ph, arm, stride);
-            // Draw order inside farg runs back to front: far arm, backpack, torso, hood, any near
+            // Draw order inside upper runs back to front: far arm, backpack, torso, hood, any near
             // arm that sits behind the head, then face, hair, glasses, accessory, prop and the
             // near arm in front. Each Put overwrites, so a later layer covers an earlier one.
-            Segs(farg, Sleeves(FarSegs(FarArm(work, arm, stride)), o.top, true), pal);
+            Segs(upper, Sleeves(FarSegs(FarArm(work, arm, stride)), o.top, true), pal);
             if (o.acc == Acc.Backpack)
-                Segs(farg, AccProfileBack, pal);
-            Rows(farg, TorsoOf(o.top), 0, 14, pal);
+                Segs(upper, AccProfileBack, pal);
+            Rows(upper, TorsoOf(o.top), 0, 14, pal);
             if (o.top == Top.Hoodie)
-                Segs(farg, Hood, pal);
+                Segs(upper, Hood, pal);
             var nearSegs = Sleeves(NearSegs(near), o.top, false);
             var nearBehind = HeroSprites.BehindHead.Contains(near);
             if (nearBehind)
-                Segs(farg, nearSegs, pal);
+                Segs(upper, nearSegs, pal);
             for (var y = 0; y < HeroSprites.Face.Length; y++)
             {
                 var row = HeroSprites.Face[y];
@@ -710,61 +710,61 @@ namespace GarriTec
                         ch = 'S';
                     // Face and hair rows are authored 2 px wider, so they are drawn 2 px to the
                     // left.
-                    Put(farg, x - 2, y, ch, pal);
+                    Put(upper, x - 2, y, ch, pal);
                 }
             }
 
             if (o.freckles)
                 foreach (var (fx, fy) in FrecklesProfile)
-                    Put(farg, fx, fy, 'F', pal);
+                    Put(upper, fx, fy, 'F', pal);
             // While walking, flowing hair always trails 1 px, whatever sway was passed in.
-            var hseg = stride != 0 ? 1 : sway;
+            var hairShift = stride != 0 ? 1 : sway;
             var rows0 = HeroSprites.Hair[hairstyle];
             var from = HeroSprites.HairFlowFrom[hairstyle];
             for (var y = 0; y < rows0.Length; y++)
             {
                 // Only rows from the flow start down are shifted. The scalp stays fixed to the
                 // head.
-                var dx = y >= from ? -hseg : 0;
+                var dx = y >= from ? -hairShift : 0;
                 for (var x = 0; x < rows0[y].Length; x++)
                 {
-                    Put(farg, x - 2 + dx, y, rows0[y][x], pal);
+                    Put(upper, x - 2 + dx, y, rows0[y][x], pal);
                 }
             }
 
             if (o.lashes)
-                Put(farg, 12, 6, 'K', pal);
+                Put(upper, 12, 6, 'K', pal);
             if (glasses == 1)
             {
                 foreach (var (lx, ly) in new[] { (11, 6), (10, 7), (12, 7), (10, 8), (12, 8), (11, 9), (8, 7), (9, 7) })
-                    Put(farg, lx, ly, 'K', pal);
-                Put(farg, 11, 7, 'W', pal);
+                    Put(upper, lx, ly, 'K', pal);
+                Put(upper, 11, 7, 'W', pal);
             }
             else if (glasses == 2)
             {
                 // shades: the brows show above, the tint covers the eyes
                 for (var sx = 9; sx < 14; sx++)
                 {
-                    Put(farg, sx, 7, 'K', pal);
+                    Put(upper, sx, 7, 'K', pal);
                     if (sx >= 10)
-                        Put(farg, sx, 8, 'K', pal);
+                        Put(upper, sx, 8, 'K', pal);
                 }
 
-                Put(farg, 11, 7, 'W', pal);
+                Put(upper, 11, 7, 'W', pal);
             }
 
             // A Backpack was already drawn behind the torso, so it is skipped here.
             if (o.acc is not (Acc.None or Acc.Backpack))
-                Segs(farg, o.acc == Acc.Scarf && stride != 0 ? ScarfFlying : AccProfile[(int)o.acc], pal);
+                Segs(upper, o.acc == Acc.Scarf && stride != 0 ? ScarfFlying : AccProfile[(int)o.acc], pal);
             if (arm == HeroArt.Arm.Hold)
             {
                 var prop = PropSegs(PropOf(pose));
                 if (prop != null)
-                    Segs(farg, prop, pal);
+                    Segs(upper, prop, pal);
             }
 
             if (!nearBehind)
-                Segs(farg, nearSegs, pal);
+                Segs(upper, nearSegs, pal);
             var lean = Lean(work);
             // Example: a sitting idle frame on frame 2 drops 1 (bob) + 0 + 5 + 0 = 6 px.
             var drop = Bob(frame) + WorkDrop(work) + PoseDrop(pose) + breath;
@@ -790,7 +790,7 @@ namespace GarriTec
                 return buf.ToTexture();
             }
 
-            g.Paste(farg, lean.x, lean.y + drop);
+            g.Paste(upper, lean.x, lean.y + drop);
             g.OutlineColored(Hex("#2a1d2e"));
             // mid-strike smear rides the blade, over the outline
             if (ph == 2)
@@ -1302,12 +1302,10 @@ namespace GarriTec
         {
             var stride = Stride[frame];
             var rows = Blank(16, 8);
-            // The first argument is the column (0..15) and the second is the row (0..7), even
-            // though they are named y and x.
-            void Set(int y, int x, char ch)
+            void Set(int x, int r, char ch)
             {
-                if (y >= 0 && y < 16 && x >= 0 && x < 8)
-                    rows[x][y] = ch;
+                if (x >= 0 && x < 16 && r >= 0 && r < 8)
+                    rows[r][x] = ch;
             }
 
             for (var i = 0; i < 6; i++)

@@ -22,7 +22,7 @@ namespace GarriTec {
     // their icon and count (orange once full), the rest fold into a "+N" tail.
     // Counts leave out what is still flying in.
     Rect DrawInvBar(float cx, float y, string prefix) {
-      var items = new List<(string item, string rows, bool full)>();
+      var items = new List<(string item, string count, bool full)>();
       int more = 0;
       foreach (var it in ItemOrder) {
         long n = Have(it);
@@ -45,7 +45,7 @@ namespace GarriTec {
       string suffix = more > 0 ? L("+{0} ещё", more) : null;
       float w = 2 * pad;
       if (prefix != null) w += TextW(prefix) + gap;
-      foreach (var it in items) w += PixelArt.Get(LootIcon(it.item).rows, LootIcon(it.item).key).width * sc + dot + nums.CalcSize(new GUIContent(it.rows)).x + gap;
+      foreach (var it in items) w += PixelArt.Get(LootIcon(it.item).rows, LootIcon(it.item).key).width * sc + dot + nums.CalcSize(new GUIContent(it.count)).x + gap;
       if (suffix != null) w += TextW(suffix);
       else w -= gap;
       // This keeps the bar 2*_ui from both screen edges. The Max stops the upper bound falling
@@ -71,8 +71,8 @@ namespace GarriTec {
         float lift = _hudPop.TryGetValue(it.item, out var pt) && Time.time - pt < 0.25f ? Mathf.Sin((Time.time - pt) / 0.25f * Mathf.PI) * 3 * _ui : 0;
         DrawSprite(tex, spcx, y + rowH / 2f + tex.height * sc / 2f - lift, sc);
         _hudItemX[it.item] = spcx;
-        float nw = nums.CalcSize(new GUIContent(it.rows)).x;
-        GUI.Label(new Rect(x + spw + dot, y, nw + 2, rowH), it.rows, it.full ? numsFull : nums);
+        float nw = nums.CalcSize(new GUIContent(it.count)).x;
+        GUI.Label(new Rect(x + spw + dot, y, nw + 2, rowH), it.count, it.full ? numsFull : nums);
         x += spw + dot + nw + gap;
       }
       if (suffix != null) GUI.Label(new Rect(x, y, TextW(suffix) + 2, rowH), suffix, nums);
@@ -83,7 +83,7 @@ namespace GarriTec {
     // The detail card floats above the bar: every held item with its icon,
     // name and count, in up to four columns, and the storage cap beneath.
     void DrawInvTip(Rect anchor) {
-      var items = new List<(Texture2D icon, string name, string rows, bool full)>();
+      var items = new List<(Texture2D icon, string name, string count, bool full)>();
       foreach (var it in ItemOrder) {
         long n = Have(it);
         if (n <= 0 && it != "wood" && it != "stone") continue;
@@ -103,7 +103,7 @@ namespace GarriTec {
       float maxIcon = 0;
       foreach (var it in items) maxIcon = Mathf.Max(maxIcon, it.icon.width * sc);
       // Items fill columns round-robin, so each column is as wide as its widest entry.
-      for (int i = 0; i < items.Count; i++) { var it = items[i]; float cw = maxIcon + gap + nm.CalcSize(new GUIContent(it.name)).x + nameGap + nums.CalcSize(new GUIContent(it.rows)).x; colW[i % colN] = Mathf.Max(colW[i % colN], cw); }
+      for (int i = 0; i < items.Count; i++) { var it = items[i]; float cw = maxIcon + gap + nm.CalcSize(new GUIContent(it.name)).x + nameGap + nums.CalcSize(new GUIContent(it.count)).x; colW[i % colN] = Mathf.Max(colW[i % colN], cw); }
       string note = _cap > 0 ? L("склад {0}", _cap) : null;
       float noteH = note != null ? rowH : 0, w = 2 * pad + (colN - 1) * colGap; foreach (var cw in colW) w += cw;
       float tipH = 2 * pad + rowsN * rowH + noteH;
@@ -122,7 +122,7 @@ namespace GarriTec {
         GUI.Label(new Rect(x + maxIcon + gap, y, colW[col], rowH), it.name, nm);
         // The count shares the full column rect with right alignment, so it sits flush to the
         // column's right edge.
-        GUI.Label(new Rect(x, y, colW[col], rowH), it.rows, it.full ? numsFull : nums);
+        GUI.Label(new Rect(x, y, colW[col], rowH), it.count, it.full ? numsFull : nums);
       }
       if (note != null) GUI.Label(new Rect(r.x + pad, ry + rowsN * rowH, w - 2 * pad, noteH), note, _muted);
     }
@@ -244,17 +244,17 @@ namespace GarriTec {
       if (Event.current.type != EventType.Repaint) return;
       // The event type must be put back, or everything drawn after this in the same Repaint would
       // skip drawing.
-      var probe = Event.current.type;
+      var savedType = Event.current.type;
       Event.current.type = EventType.Layout;
       var full = DrawBuildingSprite(b, cx, w, gy, px); // Layout: learn its rect, draw nothing
-      Event.current.type = probe;
+      Event.current.type = savedType;
       // At u=0.5 with gy=400 and top 300, the clip line sits at 350, so the top half of the
       // building shows.
       float rise = Mathf.Round(gy - (gy - full.y) * Mathf.Clamp01(u)); // the ground line, rising from below
       var keep = GUI.color;
       // Both GUI.color and s_tint are saved and restored, so the grey tint doesn't leak onto later
       // sprites.
-      var stayTint = s_tint;
+      var savedTint = s_tint;
       GUI.color = new Color(keep.r * 0.92f, keep.g * 0.9f, keep.b * 0.88f, keep.a); // half-built: a touch greyer than the real thing
       s_tint = new Color(s_tint.r * 0.92f, s_tint.g * 0.9f, s_tint.b * 0.88f, s_tint.a);
       GUI.BeginClip(new Rect(0, rise, Screen.width, Screen.height - rise));
@@ -263,7 +263,7 @@ namespace GarriTec {
       DrawBuildingSprite(b, cx, w, gy - rise, px); // same draw, shifted into the clip's coordinates
       GUI.EndClip();
       GUI.color = keep;
-      s_tint = stayTint;
+      s_tint = savedTint;
     }
     static bool IsGhostKind(string k) => k == "ghost" || k == "ghost_blow" || k == "ghost_lady";
     /// <summary>

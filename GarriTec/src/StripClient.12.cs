@@ -95,8 +95,8 @@ namespace GarriTec
                 if (!p.alive) GUI.color = new Color(1, 1, 1, 0.35f);
                 var hr = DrawSprite(HeroArt.Get(p.body, p.hair, HeroFrame(GlideKey(0, p.id), p.id), Blink(p.id)), px, py, RaidHeroPx(T), p.dir < 0);
                 GUI.color = Color.white;
-                var rtx = p.id == _me ? new Color32(47, 111, 196, 230) : new Color32(20, 24, 30, 210); // свой — синий, чужой — тёмно-красный
-                Pill(p.alive ? p.name : L("{0} · призрак", p.name), px, hr.y - 16 * _ui, rtx, _small);
+                var tagBg = p.id == _me ? new Color32(47, 111, 196, 230) : new Color32(20, 24, 30, 210); // свой — синий, чужой — тёмно-красный
+                Pill(p.alive ? p.name : L("{0} · призрак", p.name), px, hr.y - 16 * _ui, tagBg, _small);
             }
             // Order matters: heroes and items are drawn under the darkness, ghosts above it, so
             // ghosts stay visible in unlit cells.

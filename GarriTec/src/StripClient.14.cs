@@ -11,10 +11,10 @@ namespace GarriTec
         private void DrawSettingsPanel()
         {
             // With no view yet, the camera is shown as following the hero.
-            var front = _view == null || _view.follow;
-            int order = SettingRow(L("Камера"), L("что показывает полоска"), front ? 0 : 1,
+            var follow = _view == null || _view.follow;
+            int camera = SettingRow(L("Камера"), L("что показывает полоска"), follow ? 0 : 1,
                 L("За героем"), L("Неподвижно"));
-            if (order != (front ? 0 : 1)) Send(Cmd.Watch(order == 0));
+            if (camera != (follow ? 0 : 1)) Send(Cmd.Watch(camera == 0));
             int size = SettingRow(L("Размер панели"), L("по высоте экрана"), (int)_size, L("Компакт"), L("Обычный"), L("Крупный"));
             if (size != (int)_size) SetSize((StripSize)size);
             int fade = SettingRow(L("Прятать у курсора"), L("полоска бледнеет под мышью"), _fadeNearCursor ? 0 : 1,
@@ -37,19 +37,19 @@ namespace GarriTec
             // Полноэкранные окна — только в настоящем окне полоски.
             if (StripWindow.IsNative)
             {
-                int share = SettingRow(L("Полноэкранные окна"),
+                int fullscreen = SettingRow(L("Полноэкранные окна"),
                     L("полоска прячется, пока идёт игра или видео на весь экран"), _hideFullscreen ? 0 : 1,
                     L("Прятать"), L("Оставлять"));
-                if (share != (_hideFullscreen ? 0 : 1)) { _hideFullscreen = share == 0; SaveSettings(); }
+                if (fullscreen != (_hideFullscreen ? 0 : 1)) { _hideFullscreen = fullscreen == 0; SaveSettings(); }
             }
 
             // Автозапуск — только в настоящем exe (не Editor, не Mac).
             if (StripWindow.IsNative)
             {
                 var auto = Autostart;
-                int order2 = SettingRow(L("Запуск с Windows"), L("полоска появляется сама после входа в систему"), auto ? 0 : 1,
+                int autostart = SettingRow(L("Запуск с Windows"), L("полоска появляется сама после входа в систему"), auto ? 0 : 1,
                     L("Вкл"), L("Выкл"));
-                if (order2 != (auto ? 0 : 1)) SetAutostart(order2 == 0);
+                if (autostart != (auto ? 0 : 1)) SetAutostart(autostart == 0);
             }
 
             // Звуки — три точки: выключено, тихо, громко.

@@ -183,7 +183,7 @@ namespace GarriTec
             float k = W / PlotW;
             Color a = PixelArt.Hex(ground[0]), b = PixelArt.Hex(ground[1]);
             // Тон тропы: смесь двух цветов земли, чуть высветленная.
-            string sel = "#" + ColorUtility.ToHtmlStringRGB(
+            string pathColor = "#" + ColorUtility.ToHtmlStringRGB(
                 Color.Lerp(Color.Lerp(a, b, 0.3f), Color.white, 0.18f));
             int n = Mathf.CeilToInt(W / unit);
             for (int i = 0; i < n; i++)
@@ -194,7 +194,7 @@ namespace GarriTec
                 // чем плотнее тропа, тем чаще светлые штрихи.
                 if (Hash01(i + 5000) < d * 0.95f)
                 {
-                    Fill(new Rect(x, gy, unit, 1.2f * px), sel);
+                    Fill(new Rect(x, gy, unit, 1.2f * px), pathColor);
                 }
                 // выжженное: колея темнее — отдельный тон
                 if (d > 0.6f && Hash01(i + 7000) < 0.07f)
@@ -528,12 +528,12 @@ namespace GarriTec
         private void DrawRod(HeroView h, Rect hero, int px, float gy)
         {
             if (h.anim != "fish") return;
-            float left = h.dir < 0f ? -1f : 1f;
-            Vector2 tip = new Vector2(hero.center.x + left * 3f * px, hero.y + 8 * px);
-            Vector2 holder = tip + new Vector2(left * 9f * px, -6 * px);
+            float side = h.dir < 0f ? -1f : 1f;
+            Vector2 grip = new Vector2(hero.center.x + side * 3f * px, hero.y + 8 * px);
+            Vector2 rodTip = grip + new Vector2(side * 9f * px, -6 * px);
             for (int j = 0; j <= 6; j++)
             {
-                Vector2 p = Vector2.Lerp(tip, holder, j / 6f);
+                Vector2 p = Vector2.Lerp(grip, rodTip, j / 6f);
                 Plate(new Rect(p.x - px * .4f, p.y - px * .4f, px * .8f, px * .8f),
                       PixelArt.Hex("#7a5230"), 0f);
             }
@@ -542,8 +542,8 @@ namespace GarriTec
             // при поклёвке поплавок дёргается, в покое — мелко качается.
             float bob = biting ? Mathf.Sin(Time.time * 30f) * px * 0.8f
                                : Mathf.Sin(Time.time * 2f) * px * 0.3f;
-            Vector2 fl = new Vector2(holder.x + left * 2f * px, gy - 2 * px + bob);
-            Plate(new Rect(holder.x, holder.y, 0.3f * px, fl.y - holder.y),
+            Vector2 fl = new Vector2(rodTip.x + side * 2f * px, gy - 2 * px + bob);
+            Plate(new Rect(rodTip.x, rodTip.y, 0.3f * px, fl.y - rodTip.y),
                   new Color(1f, 1f, 1f, 0.5f), 0f);
             Plate(new Rect(fl.x - px, fl.y - px, 2 * px, 2 * px), PixelArt.Hex("#e0433a"), px);
             if (biting)

@@ -358,10 +358,10 @@ namespace GarriTec
             Shadow(petCx + (pose == PetArt.Pose.Belly ? belly : 0), gy, 15 * HeroPx(px), bob / (6f * px));
             // BeginScale must be paired with the EndScale below, or the scale leaks into everything
             // drawn after it.
-            var spiPet = BeginScale(SquashScale(SquashPet(h.id)), new Vector2(petCx, gy));
+            var saved = BeginScale(SquashScale(SquashPet(h.id)), new Vector2(petCx, gy));
             Rect r = pose == PetArt.Pose.Belly ? DrawSprite(tex, petCx + belly, gy, HeroPx(px), left)
                 : DrawSprite(tex, petCx + wag, gy - bob - drunkBob, HeroPx(px), left);
-            EndScale(spiPet);
+            EndScale(saved);
             if (h.id == _me) CarryBall(r, left);
             if (sleep) Pill("z", r.xMax + 2 * _ui, r.y - 10 * _ui, new Color32(0, 0, 0, 0), _small, TextAnchor.UpperCenter);
             if (!sleep && pet.pkind == "dog" && (_view?.raccoons?.Length > 0 || chasing) && Mathf.Repeat(Time.time + h.id * 0.3f, 1.5f) < 0.6f)

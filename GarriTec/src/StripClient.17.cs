@@ -87,21 +87,21 @@ namespace GarriTec
             // drawer switched it.
             GUIStyle ol = _label, os = _small;
             _label = _menuLabel; _small = _menuSmall;
-            Panel ok = _panel; int oid = _panelId;
+            Panel savedPanel = _panel; int savedPanelId = _panelId;
             _panel = _popPanel; _panelId = _popId;
             _inPopup = true;
             bool en = GUI.enabled;
             _guiBase = _online;
             GUI.enabled = _guiBase;
 
-            float beg = U(24);
+            float closeSize = U(24);
             // Drawn outside the scroll area so the close button stays put while the content
             // scrolls.
-            if (GUI.Button(new Rect(_popRect.xMax - beg - U(6f), _popRect.y + U(6f), beg, beg), "×", _iconBtn)) ClosePopup();
+            if (GUI.Button(new Rect(_popRect.xMax - closeSize - U(6f), _popRect.y + U(6f), closeSize, closeSize), "×", _iconBtn)) ClosePopup();
 
-            GUILayout.BeginArea(new Rect(_popRect.x + U(12f), _popRect.y + U(8f), pw - U(24f) - beg - U(4f), ph - U(16f)));
+            GUILayout.BeginArea(new Rect(_popRect.x + U(12f), _popRect.y + U(8f), pw - U(24f) - closeSize - U(4f), ph - U(16f)));
             _popScroll = GUILayout.BeginScrollView(_popScroll, false, false, GUIStyle.none, GUI.skin.verticalScrollbar, GUIStyle.none);
-            float bw = _bodyW; _bodyW = pw - U(40f) - beg;
+            float bw = _bodyW; _bodyW = pw - U(40f) - closeSize;
             GUILayout.BeginVertical();
             switch (_popPanel)
             {
@@ -126,7 +126,7 @@ namespace GarriTec
             // instead of staying over it.
             bool moved = _panel != _popPanel;
             if (moved && _popOpen && _panel == Panel.Plots) _popOpen = false;
-            if (!moved) { _panel = ok; _panelId = oid; }
+            if (!moved) { _panel = savedPanel; _panelId = savedPanelId; }
             _label = ol; _small = os;
 
             // Drawn after the area closes and only on repaint, so the tooltip sits on top and in
@@ -332,7 +332,7 @@ namespace GarriTec
         float TraceLeft(int id)
         {
             if (!_traces.TryGetValue(id, out var t)) return 0;
-            float gone = Time.time - t.log;
+            float gone = Time.time - t.lastAt;
             // A trace holds for 60 s, then loses 90 per TraceRegrow seconds. A full 90 reaches 0
             // at 60 + TraceRegrow seconds.
             return gone < 60f ? t.done : Mathf.Max(0f, t.done - (gone - 60f) * TraceMax / TraceRegrow);

@@ -226,15 +226,15 @@ namespace GarriTec
                     b = Button(L("Старт (3 камня)"), x, y, action, () => { WantRaid(); Send(Cmd.RaidStart()); });
                     x = b.xMax + gap;
                 }
-                var isub = Button(L("Выйти"), x, y, quiet, () => Send(Cmd.RaidLeave()));
-                return isub.xMax;
+                var leave = Button(L("Выйти"), x, y, quiet, () => Send(Cmd.RaidLeave()));
+                return leave.xMax;
             }
             if (_invite != null && Time.time < _inviteUntil)
             {
                 var b = Button(L("{0} зовёт в рейд · Присоединиться", _invite.host_name), x, y, action, () => { WantRaid(); Send(Cmd.RaidJoin(_invite.raid)); });
                 x = b.xMax + gap;
-                var isub = Button("×", x, y, quiet, () => _invite = null);
-                return isub.xMax;
+                var dismiss = Button("×", x, y, quiet, () => _invite = null);
+                return dismiss.xMax;
             }
             // With no buttons drawn, the trailing gap is taken back so the caller's x is not
             // shifted.
@@ -295,8 +295,8 @@ namespace GarriTec
                     {
                         // The door counts as open once no slimes remain; until then it is dimmed
                         // and shows a lock.
-                        bool sealed_ = (st.slimes?.Length ?? 0) == 0;
-                        if (sealed_)
+                        bool open = (st.slimes?.Length ?? 0) == 0;
+                        if (open)
                         {
                             float glow = 0.35f + 0.25f * Mathf.Sin(Time.time * 5);
                             GUI.DrawTexture(new Rect(cell.x - tile * 0.1f, cell.y - tile * 0.1f, tile * 1.2f, tile * 1.2f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color(1f, 0.85f, 0.3f, glow), 0, tile * 0.3f);
@@ -309,7 +309,7 @@ namespace GarriTec
                         Fill(new Rect(cell.x + tile * 0.22f, cell.y + tile * 0.15f, tile * 0.56f, tile * 0.83f), "#9a6a32");
                         Fill(new Rect(cell.x + tile * 0.22f, cell.y + tile * 0.5f, tile * 0.56f, tile * 0.05f), "#6a4520");
                         Fill(new Rect(cell.x + tile * 0.62f, cell.y + tile * 0.55f, tile * 0.09f, tile * 0.09f), "#ffd23f");
-                        if (!sealed_)
+                        if (!open)
                         {
                             Fill(new Rect(cell.x + tile * 0.40f, cell.y + tile * 0.42f, tile * 0.20f, tile * 0.18f), "#3a3a44");
                             Fill(new Rect(cell.x + tile * 0.44f, cell.y + tile * 0.33f, tile * 0.12f, tile * 0.1f), "#3a3a44");
@@ -359,8 +359,8 @@ namespace GarriTec
                     var v = new Vector2(rp.x - (st.boss.x + 0.5f), rp.y - (st.boss.y + 0.5f));
                     if (v.sqrMagnitude < best) { best = v.sqrMagnitude; toward = v.normalized; }
                 }
-                var nose = core.center + toward * tile * 0.14f;
-                GUI.DrawTexture(new Rect(nose.x - tile * 0.12f, nose.y - tile * 0.12f, tile * 0.24f, tile * 0.24f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color32(255, 210, 122, 255), 0, tile * 0.12f);  // eyes
+                var eyes = core.center + toward * tile * 0.14f;
+                GUI.DrawTexture(new Rect(eyes.x - tile * 0.12f, eyes.y - tile * 0.12f, tile * 0.24f, tile * 0.24f), Texture2D.whiteTexture, ScaleMode.StretchToFill, true, 0, new Color32(255, 210, 122, 255), 0, tile * 0.12f);  // eyes
             }
 
             foreach (var f in st.flames ?? Array.Empty<RCell>())

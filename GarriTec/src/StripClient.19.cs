@@ -139,10 +139,10 @@ namespace GarriTec
             }
             // Smoothed positions in _mobShown are keyed by array index, not by an id. Reordering
             // mobs on the server would therefore swap their eased positions.
-            RCell[] facts = s.mobs ?? Array.Empty<RCell>();
-            for (int i = 0; i < facts.Length; i++)
+            RCell[] mobs = s.mobs ?? Array.Empty<RCell>();
+            for (int i = 0; i < mobs.Length; i++)
             {
-                RCell b = facts[i];
+                RCell b = mobs[i];
                 Vector2 target = new Vector2(b.x + 0.5f, b.y + 0.5f);
                 // Without a smoothed position the sprite draws straight at the cell centre.
                 Vector2 at = _mobShown.TryGetValue(i, out Vector2 sb) ? sb : target;
@@ -335,10 +335,10 @@ namespace GarriTec
             }
             // The companion is detected by its name in the lobby list, checked both localised and
             // raw.
-            bool sats = Array.IndexOf(names, L("Спутник")) >= 0 || Array.IndexOf(names, "Спутник") >= 0;
+            bool hasCompanion = Array.IndexOf(names, L("Спутник")) >= 0 || Array.IndexOf(names, "Спутник") >= 0;
             // The companion button appears only for the host, either when alone (to take the bot)
             // or when the bot is present (to release it).
-            if (HostingLobby && (names.Length == 1 || sats) && GUILayout.Button(sats ? L("Отпустить спутника") : L("Взять спутника-бота"), _btn, GUILayout.ExpandWidth(false)))
+            if (HostingLobby && (names.Length == 1 || hasCompanion) && GUILayout.Button(hasCompanion ? L("Отпустить спутника") : L("Взять спутника-бота"), _btn, GUILayout.ExpandWidth(false)))
             {
                 Send(Cmd.RaidCompanion());
             }

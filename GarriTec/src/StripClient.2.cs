@@ -194,13 +194,13 @@ namespace GarriTec
                     return new Rect(cx - w / 2f, gy - 10 * px, w, 10 * px);
             }
         }
-        static Texture2D Bld(string kind, string[] old, int px, float scale = 1.5f, string tint = null, int variant = 0)
+        static Texture2D Bld(string kind, string[] pattern, int px, float scale = 1.5f, string tint = null, int variant = 0)
         {
             int hp = HeroPx(px);
             // The pattern size (columns = row length, rows = line count) is scaled by px/hp, so
             // the texture is built at a pixel size that DrawSprite then enlarges by HeroPx.
             // Rounding keeps the size whole.
-            return BuildingArt.Get(kind, Mathf.RoundToInt(old[0].Length * scale * px / hp), Mathf.RoundToInt(old.Length * scale * px / hp), tint, variant);
+            return BuildingArt.Get(kind, Mathf.RoundToInt(pattern[0].Length * scale * px / hp), Mathf.RoundToInt(pattern.Length * scale * px / hp), tint, variant);
         }
         /// <summary>
         /// The salt separates independent choices for the same building. The seed mixes plot and

@@ -266,13 +266,13 @@ namespace GarriTec
             if (!_hasStreet) { DrawNoStreet(); return; }
             var s = _street;
             float gap = U(8);
-            float proj = Mathf.Floor(_bodyW * 0.34f);
-            float journal = Mathf.Floor(_bodyW * 0.36f);
+            float infoW = Mathf.Floor(_bodyW * 0.34f);
+            float projectW = Mathf.Floor(_bodyW * 0.36f);
             // Whatever width the project and journal columns and the gaps don't use goes to the
             // journal. U(4) × 6 allows for card padding.
-            float space = _bodyW - proj - journal - 2 * gap - 6 * U(4);
+            float journalW = _bodyW - infoW - projectW - 2 * gap - 6 * U(4);
             GUILayout.BeginHorizontal(GUILayout.ExpandHeight(true));
-            GUILayout.BeginVertical(_card, GUILayout.Width(proj), GUILayout.ExpandHeight(true));
+            GUILayout.BeginVertical(_card, GUILayout.Width(infoW), GUILayout.ExpandHeight(true));
             GUILayout.BeginHorizontal();
             var er = GUILayoutUtility.GetRect(U(44), U(44), GUILayout.Width(U(44)), GUILayout.Height(U(44)));
             Plate(er, Pal.Input, U(4));
@@ -330,13 +330,13 @@ namespace GarriTec
             {
                 // The emblem editor takes the width of both the project and journal columns, plus
                 // the gap between them.
-                DrawStreetEmblemEditor(journal + space + gap);
+                DrawStreetEmblemEditor(projectW + journalW + gap);
             }
             else
             {
-                DrawStreetProject(s, journal);
+                DrawStreetProject(s, projectW);
                 GUILayout.Space(gap);
-                DrawStreetJournal(s, space);
+                DrawStreetJournal(s, journalW);
             }
             GUILayout.EndHorizontal();
         }

@@ -40,8 +40,8 @@ namespace GarriTec
         {
             // Drawing happens only on Repaint, but step bookkeeping and expiry below run on every
             // pass.
-            var wet = Event.current.type == EventType.Repaint;
-            if (Raining && wet)
+            var repaint = Event.current.type == EventType.Repaint;
+            if (Raining && repaint)
             {
                 if (_buildingRects.Count > 0 && UnityEngine.Random.value < 0.5f)
                 {
@@ -70,7 +70,7 @@ namespace GarriTec
                 _steps.Clear();
                 return;
             }
-            if (wet)
+            if (repaint)
                 foreach (var h in _view.heroes)
                 {
                     if (h.anim != "walk") continue;
@@ -93,7 +93,7 @@ namespace GarriTec
                 // A print fades linearly over 60 s, from alpha 0.35 at birth to 0, then it is
                 // removed.
                 if (age > 60f) { _steps.RemoveAt(i); continue; }
-                if (!wet) continue;
+                if (!repaint) continue;
                 var a = (1f - age / 60f) * 0.35f * _fade;
                 // Alternating by list index offsets every other print to mimic left and right
                 // feet; removals shift indices, so a print may swap sides.
@@ -308,8 +308,8 @@ namespace GarriTec
             // снеговик — зимой, замок из песка — летом у пруда
             var season = _season?.id;
             // The snowman sits at a fixed 48 on the 0–100 strip scale that k turns into pixels.
-            float sx; string what = null; string[][] st = null; Dictionary<char, string> pal = null;
-            if (season == "winter") { sx = 48f; what = "snowman"; st = SnowmanStages; pal = SnowmanPal; }
+            float sx; string what = null; string[][] stages = null; Dictionary<char, string> pal = null;
+            if (season == "winter") { sx = 48f; what = "snowman"; stages = SnowmanStages; pal = SnowmanPal; }
             else if (season == "summer")
             {
                 sx = -1f;
@@ -318,15 +318,15 @@ namespace GarriTec
                 foreach (var b in _view.yard ?? Array.Empty<YardView>()) if (b.ykind == "pond") sx = Mathf.Clamp(b.yx + 9f, 3f, 97f);
                 // Summer without a pond draws no castle at all.
                 if (sx < 0f) return;
-                what = "castle"; st = CastleStages; pal = CastlePal;
+                what = "castle"; stages = CastleStages; pal = CastlePal;
             } else return;
-            var st2 = Stage(what);
+            var stage = Stage(what);
             var px2 = sx * k;
             // Stage n draws sprite n-1, so stage 0 has no sprite and gets a fixed flat rectangle
             // as its click area instead.
-            var sub = st2 > 0 ? PropSprite(st[st2 - 1], pal, px2, gy, hp, false)
+            var sub = stage > 0 ? PropSprite(stages[stage - 1], pal, px2, gy, hp, false)
                 : new Rect(px2 - 4 * hp, gy - 3 * hp, 8 * hp, 3 * hp);
-            if (st2 == 0 && repaint)
+            if (stage == 0 && repaint)
                 Fill(new Rect(px2 - 4 * hp, gy - 1.5f * hp, 8 * hp, 1.5f * hp), season == "winter" ? "#f3f6ff" : "#e8c878");
             if (!repaint) return;
             // зона клика = фигура(ы) И подставка: первый этаж — тонюсенькая
@@ -343,8 +343,8 @@ namespace GarriTec
                 Sfx.Play("put", 0.6f);
             }));
             if (zone.Contains(cur))
-                Pill(st2 >= 5 ? L("Готово! Завтра можно заново") :
-                    what == "snowman" ? L("Лепить снеговика ({0}/5)", st2) : L("Строить замок из песка ({0}/5)", st2),
+                Pill(stage >= 5 ? L("Готово! Завтра можно заново") :
+                    what == "snowman" ? L("Лепить снеговика ({0}/5)", stage) : L("Строить замок из песка ({0}/5)", stage),
                     px2, zone.y - 20f * _ui, new Color32(20, 24, 30, 220), _small, TextAnchor.UpperCenter);
         }
 

@@ -18,10 +18,10 @@ namespace GarriTec
             switch (ev.ekind)
             {
                 case "rain":
-                    var now = Event.current;
+                    var e = Event.current;
                     // Rain has no button, so on every non-Repaint pass the whole method returns
                     // here and draws nothing. Layout and input events get no rects from it.
-                    if (now.type != EventType.Repaint) return;
+                    if (e.type != EventType.Repaint) return;
                     float t = Time.time;
                     for (int i = 0; i < 70; i++)
                     {
@@ -150,7 +150,7 @@ namespace GarriTec
             {
                 _nextPositionCheck = Time.unscaledTime + 0.5f;
                 StripWindow.TrackForeground();
-                StripWindow.KeepResponsive();
+                StripWindow.KeepOnTop();
                 StripWindow.SetFullscreenHidden(_hideFullscreen && StripWindow.OtherIsFullscreen());
                 AudioListener.pause = StripWindow.Hidden;
                 CheckDisplayChanged();
@@ -402,13 +402,13 @@ namespace GarriTec
             // the rects from the last repaint.
             if (repaint) _buttons.Clear();
 
-            static void ResetRaidModal()
+            static void ResetTint()
             {
                 s_alpha = 1f;
                 GUI.color = Color.white;
             }
 
-            ResetRaidModal();
+            ResetTint();
             // An expanded raid returns early, before the map rects are cleared. Those rects keep
             // their last values, but IsInteractive ignores them in this mode.
             if (InRaid && _raidExpanded)
@@ -432,11 +432,11 @@ namespace GarriTec
                 _petRects.Clear();
             }
             // Esc cancels placing.
-            var escapeKey = Event.current;
-            if (Placing && escapeKey.type == EventType.KeyDown && escapeKey.keyCode == KeyCode.Escape)
+            var e = Event.current;
+            if (Placing && e.type == EventType.KeyDown && e.keyCode == KeyCode.Escape)
             {
                 StopPlacing();
-                escapeKey.Use();
+                e.Use();
             }
             // Everything in the window fades together
             s_alpha = _fade;

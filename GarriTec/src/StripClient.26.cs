@@ -257,7 +257,7 @@ namespace GarriTec
         float _strayDir = 1f;
         readonly Dictionary<(int, int, string), float> _gestureStart =
             new Dictionary<(int, int, string), float>();
-        readonly Dictionary<int, (float done, float log)> _traces = new Dictionary<int, (float, float)>();
+        readonly Dictionary<int, (float done, float lastAt)> _traces = new Dictionary<int, (float, float)>();
         readonly Dictionary<int, float> _raccoonShown = new Dictionary<int, float>();
         readonly Dictionary<int, (float a, float b, float speed, float start)> _raccoonLeg =
             new Dictionary<int, (float, float, float, float)>();

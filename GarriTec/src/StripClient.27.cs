@@ -11,8 +11,8 @@ namespace GarriTec
         /// Builds a fresh style on every call so callers can change it freely; the font size
         /// follows the UI scale, so at _ui = 1.5 it is 33.
         /// </summary>
-        private GUIStyle eh() { return new GUIStyle(_label) { fontSize = Mathf.RoundToInt(22f * _ui), wordWrap = true }; }
-        private GUIStyle ga() { return new GUIStyle(_mono) { fontStyle = FontStyle.Bold }; }
+        private GUIStyle BigLabelStyle() { return new GUIStyle(_label) { fontSize = Mathf.RoundToInt(22f * _ui), wordWrap = true }; }
+        private GUIStyle MonoBoldStyle() { return new GUIStyle(_mono) { fontStyle = FontStyle.Bold }; }
 
         /// <summary>
         /// Per-animal walk state; scaredAt stays at -1 until the animal is startled, so any value

@@ -13,9 +13,9 @@ public partial class StripClient : MonoBehaviour
         // If the building is gone, for example after demolition, fall back to the main panel.
         if (b == null) { _panel = Panel.Main; return; }
         var def = Def(b.kind);
-        var title0 = (def != null ? def.name : null) ?? b.kind;
+        var title = (def != null ? def.name : null) ?? b.kind;
         var homeB = _view != null && _view.home;
-        if (!PanelHeader(b.site ? L("{0} — леса", title0) : b.level > 1 ? L("{0} · уровень {1}", title0, b.level) : title0)) return;
+        if (!PanelHeader(b.site ? L("{0} — леса", title) : b.level > 1 ? L("{0} · уровень {1}", title, b.level) : title)) return;
         if (def != null) GUILayout.Label(def.info, _small);
 
         GUILayout.BeginHorizontal();

@@ -687,33 +687,33 @@ namespace GarriTec
             var wallC = Color.Lerp(_view?.house != null && _view.plot == h?.house_of ? PixelArt.Hex(_view.house.wall) : PixelArt.Hex("#c9a36a"), Color.black, 0.35f);
             // Room width leaves 160 units of margin and is capped at 360; the total width adds the
             // door plate and 6 units of padding.
-            float plate = U(26), rw = Mathf.Min((W - U(160)) / rooms, U(360)), dw = plate + rooms * rw + U(6), dt = top + U(44);
+            float plate = U(26), rw = Mathf.Min((W - U(160)) / rooms, U(360)), dw = plate + rooms * rw + U(6), houseTop = top + U(44);
             float dx = Mathf.Round(W / 2 - dw / 2);
-            _houseRect = new Rect(dx, dt, dw, gy - dt);
+            _houseRect = new Rect(dx, houseTop, dw, gy - houseTop);
             float lift = U(7);
-            Plate(new Rect(dx - U(8), dt - lift, dw + U(16), lift), roofC);
-            Plate(new Rect(dx - U(4), dt - lift - U(4), dw + U(8), U(4)), Color.Lerp(roofC, Color.black, 0.15f));
+            Plate(new Rect(dx - U(8), houseTop - lift, dw + U(16), lift), roofC);
+            Plate(new Rect(dx - U(4), houseTop - lift - U(4), dw + U(8), U(4)), Color.Lerp(roofC, Color.black, 0.15f));
             Plate(_houseRect, wallC);
             // The door height is capped to the house height minus 10 units, so it fits in short
             // strips.
-            var via = new Rect(dx + U(4), gy - Mathf.Min(U(46), _houseRect.height - U(10)), plate - U(6), Mathf.Min(U(46), _houseRect.height - U(10)));
-            bool hover = via.Contains(e.mousePosition);
-            Plate(via, hover ? PixelArt.Hex("#a8733d") : PixelArt.Hex("#7a4b2a"));
-            Plate(new Rect(via.xMax - U(6), via.center.y, U(3), U(3)), PixelArt.Hex("#f2d04b"));
+            var door = new Rect(dx + U(4), gy - Mathf.Min(U(46), _houseRect.height - U(10)), plate - U(6), Mathf.Min(U(46), _houseRect.height - U(10)));
+            bool hover = door.Contains(e.mousePosition);
+            Plate(door, hover ? PixelArt.Hex("#a8733d") : PixelArt.Hex("#7a4b2a"));
+            Plate(new Rect(door.xMax - U(6), door.center.y, U(3), U(3)), PixelArt.Hex("#f2d04b"));
             if (repaint)
             {
                 // The button is registered only on Repaint, so it is added once per frame.
-                _buttons.Add((via, CloseHouse));
+                _buttons.Add((door, CloseHouse));
             }
 
             if (hover)
             {
-                Pill(L("Выйти"), via.center.x, via.y - U(18), new Color32(20, 24, 30, 220), _small);
+                Pill(L("Выйти"), door.center.x, door.y - U(18), new Color32(20, 24, 30, 220), _small);
             }
 
             if (h?.rooms == null)
             {
-                Pill(L("Открываю дверь…"), W / 2, dt + U(10), new Color32(20, 24, 30, 200), _small);
+                Pill(L("Открываю дверь…"), W / 2, houseTop + U(10), new Color32(20, 24, 30, 200), _small);
                 return;
             }
 
@@ -723,7 +723,7 @@ namespace GarriTec
             for (int i = 0; i < h.rooms.Length; i++)
             {
                 var room = h.rooms[i];
-                var far = new Rect(dx + plate + i * rw + U(3), dt + U(4), rw - U(6), gy - dt - U(4));
+                var far = new Rect(dx + plate + i * rw + U(3), houseTop + U(4), rw - U(6), gy - houseTop - U(4));
                 Plate(far, PixelArt.Hex(Wallpapers[i % Wallpapers.Length]));
 
                 var bd = new Rect(far.x, gy - baseH, far.width, baseH);

@@ -275,9 +275,9 @@ namespace GarriTec
             {
                 return;
             }
-            bool ridin = s.boss != null && s.boss.warn;
-            Pill(L("Заказы {0}/{1} · ушли голодными {2}/{3}", view.served, view.quota, view.missed, view.misses_max) + (ridin ? L(" · ревизор!") : ""), ox, y + 30 * _ui,
-                ridin ? new Color32(150, 40, 40, 235) : new Color32(120, 84, 40, 230), _small, TextAnchor.UpperLeft);
+            bool inspector = s.boss != null && s.boss.warn;
+            Pill(L("Заказы {0}/{1} · ушли голодными {2}/{3}", view.served, view.quota, view.missed, view.misses_max) + (inspector ? L(" · ревизор!") : ""), ox, y + 30 * _ui,
+                inspector ? new Color32(150, 40, 40, 235) : new Color32(120, 84, 40, 230), _small, TextAnchor.UpperLeft);
             var orders = view.orders ?? System.Array.Empty<KOrder>();
             const float CW = 104;
             const float CH = 46;

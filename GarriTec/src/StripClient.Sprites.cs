@@ -182,7 +182,7 @@ public partial class StripClient {
             if (building != null && !building.site && (Def(building.kind)?.home ?? false) && _view != null) { OpenHouse(_view.plot); return; }
         }
         // Only the first chest whose centre is within one chest width of the drop point is opened.
-        foreach (var (r, index) in _chestRects) if (myHome && Mathf.Abs(r.center.x - p.x) < r.width) { Send(Cmd.OpenChest(index)); break; }
+        foreach (var (r, chestId) in _chestRects) if (myHome && Mathf.Abs(r.center.x - p.x) < r.width) { Send(Cmd.OpenChest(chestId)); break; }
         if (myHome && _view?.@event is { ekind: "stray" } ev) {
             // Dropping the hero near the stray on your own plot takes it in, and the hero still
             // lands at the drop point.

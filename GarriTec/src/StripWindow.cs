@@ -95,7 +95,7 @@ namespace GarriTec
         }
 
         /// <summary>Puts the strip back on top, where other topmost windows may have covered it.</summary>
-        public static void KeepResponsive()
+        public static void KeepOnTop()
         {
             if (IsNative) SetWindowPos(Hwnd, HWND_TOPMOST, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOACTIVATE);
         }

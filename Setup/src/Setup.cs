@@ -37,12 +37,12 @@ internal static class Setup
         };
         // A missing icon is cosmetic and must not stop the install.
         try { form.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch { }
-        string hd = update
+        string heading = update
             ? (Ru() ? "Обновляем GarriTec…" : "Updating GarriTec…")
             : (Ru() ? "Ставим GarriTec…" : "Installing GarriTec…");
         var label = new Label
         {
-            Text = hd,
+            Text = heading,
             Left = 20, Top = 18, Width = 370, Font = new Font("Segoe UI", 11f),
         };
         var bar = new ProgressBar { Left = 20, Top = 55, Width = 365, Height = 22, Minimum = 0, Maximum = 1000 };
