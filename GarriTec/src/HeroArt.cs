@@ -939,7 +939,7 @@ namespace GarriTec
                 return;
             // The 3 px left and 4 px top margin lets art reach x = -3 and y = -4. That room holds
             // the flying scarf tail and the front bow at y = -1.
-            g.Set(3 + x, 4 + y, c);
+            g.Set(HeroSprites.OX + x, HeroSprites.OY + y, c);
         }
 
         static void Rows(PixelGrid g, string[] rows, int x0, int y0, Dictionary<char, Color32> pal)

@@ -161,13 +161,13 @@ namespace GarriTec
                 {
                     var pal = PixelArt.RockPalFor(theme);
                     int v = Variant(b, 97);
-                    int shape = v % 5;
+                    int shape = v % WorldArt.RockKinds;
                     int tone = v / 5 % 4;
                     // The digits of v choose independently: shape is v%5, tone is (v/5)%4, and
                     // every third value of v/20 gives the front rock a shifted shape. With v=437:
                     // shape 2, tone 3, and 437/20=21 gives 0 mod 3, so the other shape is
                     // (2+3)%5=0.
-                    int other = v / 20 % 3 == 0 ? (shape + 3) % 5 : shape;
+                    int other = v / 20 % 3 == 0 ? (shape + 3) % WorldArt.RockKinds : shape;
                     Rect back = DrawSprite(WorldArt.Rock(pal, 1, shape, tone), cx - w * 0.18f, gy, HeroPx(px), false);
                     Rect front = DrawSprite(WorldArt.Rock(pal, 0, other, tone), cx + w * 0.2f, gy, HeroPx(px), true);
                     return Union(back, front);

@@ -288,7 +288,7 @@ namespace GarriTec
             Fill(new Rect(x - fp, y - fp, w + 2 * fp, fp), "#8a8f99");
             if (lit) Glow(cx, y, 18 * fp, new Color(1f, 0.5f, 0.15f, 0.16f));
             // each skewer on the grill, up to four
-            for (int j = 0; j < _skewers.Length && j < 4; j++)
+            for (int j = 0; j < _skewers.Length && j < SkewersMax; j++)
             {
                 var sk = _skewers[j];
                 var (cook, burn) = SkewerNow(sk);
@@ -354,7 +354,7 @@ namespace GarriTec
 
             var acts = new List<(string text, Action press)>();
             // At most four skewers, matching the four drawn on the grill.
-            if (_skewers.Length < 4)
+            if (_skewers.Length < SkewersMax)
                 acts.Add((L("Шампур · −1 мясо"), () => Send(Cmd.ForestGrill())));
             if (done > 0)
                 // serving is a thing a body does, at the grill — so when you're

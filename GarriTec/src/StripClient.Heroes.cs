@@ -204,7 +204,7 @@ namespace GarriTec
             float topRow = TopRowBottom();
             // Other heroes' labels above level 3 or above the menu-button line become thin: no
             // plate, no bubble, no connector, no click rect.
-            bool thin = (level > 3 || by < topRow) && h.id != _me;
+            bool thin = (level > MaxLabelLevel || by < topRow) && h.id != _me;
             // Own label is never thin; it is pushed down to sit just below the menu button
             // instead.
             if (h.id == _me) by = Mathf.Max(by, topRow);
@@ -615,8 +615,8 @@ namespace GarriTec
                 bottom + HeroArt.FootGap(work, pose) * fp, fp, flip);
             Vector2Int tilt = HeroArt.Lean(work);
             int drop = HeroArt.Bob(frame) + HeroArt.WorkDrop(work) + HeroArt.PoseDrop(pose) + tilt.y + breath;
-            int emblemX = HeroArt.Front(pose) ? 8 : (flip ? 10 : 7) + (flip ? -tilt.x : tilt.x);
-            DrawCanvas(lk?.emblem, body.x + emblemX * fp, body.y + (18 + drop) * fp, fp, false);
+            int emblemX = HeroArt.Front(pose) ? HeroArt.EmblemColFront : (flip ? 10 : HeroArt.EmblemCol) + (flip ? -tilt.x : tilt.x);
+            DrawCanvas(lk?.emblem, body.x + emblemX * fp, body.y + (HeroArt.EmblemRow + drop) * fp, fp, false);
             // поверх эмблемы — руки
             if (lk?.emblem != null && lk.emblem.w > 0)
                 DrawSprite(HeroArt.Get(lk, frame, blink, work, pose, lean, breath, true), cx,

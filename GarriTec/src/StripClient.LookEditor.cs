@@ -300,8 +300,8 @@ public partial class StripClient : MonoBehaviour {
         if (Event.current.type != EventType.Repaint) return;
         r = new Rect(r.x, r.y + pad, tex.width * p, tex.height * p);
         GUI.DrawTexture(r, tex);
-        // The emblem offset of 7, 18 hero pixels places it on the shirt of the hero sprite.
-        DrawCanvasPixels(_emblemPx, 5, 5, r.x + 7 * p, r.y + 18 * p, p);
+        // The emblem offset in hero pixels places it on the shirt of the hero sprite.
+        DrawCanvasPixels(_emblemPx, 5, 5, r.x + HeroArt.EmblemCol * p, r.y + HeroArt.EmblemRow * p, p);
         DrawHat(_draft.hat, r, p, false, 0, false);
     }
 

@@ -643,6 +643,6 @@ namespace GarriTec
         /// <summary>
         /// A greeting lasts seven seconds, and only on the home view while not away.
         /// </summary>
-        private bool Greeting => Time.time - _greetStart < 7f && _view is { home: true } && !Away;
+        private bool Greeting => Time.time - _greetStart < GreetSecs && _view is { home: true } && !Away;
     }
 }

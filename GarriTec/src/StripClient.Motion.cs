@@ -275,7 +275,7 @@ namespace GarriTec
         private static float TrailGoal(Trail tr)
         {
             // Progress along the path is 8 units per second from start, capped at the destination.
-            return tr.walking ? Mathf.MoveTowards(tr.from, tr.to, 8f * (Time.time - tr.start)) : tr.from;
+            return tr.walking ? Mathf.MoveTowards(tr.from, tr.to, HeroSpeed * (Time.time - tr.start)) : tr.from;
         }
 
         private float HeroTrail(int id, float fallback, float? hold = null)

@@ -51,7 +51,7 @@ namespace GarriTec
                     // The bubble lasts until 7 s after the greeting began: at stage 3 entry t is
                     // about 3.7, so it shows for about 3.3 s and disappears together with the
                     // greeting animation.
-                    _localBubbles[_me] = (GreetWord(), Time.time + 7f - t);
+                    _localBubbles[_me] = (GreetWord(), Time.time + GreetSecs - t);
                     for (int i = 0; i < 3; i++)
                         _hearts.Add((new Vector2(x + (i - 1) * 8 * fp, gy - 36 * fp + i * 3 * fp), Time.time));
                 }
@@ -263,7 +263,7 @@ namespace GarriTec
             int v = Variant(b, 17);
             // kR picks one of 5 tree shapes. In half of the variants the left tree gets a
             // different shape, shifted by 1–4 so it never matches kR.
-            int kR = v % 5, kL = (v / 5) % 2 == 0 ? kR : (kR + 1 + v / 10 % 4) % 5;
+            int kR = v % WorldArt.TreeKinds, kL = (v / 5) % 2 == 0 ? kR : (kR + 1 + v / 10 % 4) % WorldArt.TreeKinds;
             Rect a = DrawSwaying(WorldArt.Tree(pal, Mathf.Max(-2, 0 + boost), kL), cx - w * 0.28f, gy,
                                  unit, false, TreeSway(b.id * 3, chopping));
             Rect c = DrawSwaying(WorldArt.Tree(pal, Mathf.Max(-2, 1 + boost), kR), cx + w * 0.28f, gy,

@@ -403,7 +403,7 @@ namespace GarriTec
             bool known = ws.Exists(o => SameOutfit(o, cur));
             // The wardrobe holds at most 4 outfits. An outfit that is already saved cannot be
             // added twice, which keeps the duplicate check in SameOutfit meaningful.
-            GUI.enabled = _guiBase && ws.Count < 4 && !known;
+            GUI.enabled = _guiBase && ws.Count < WardrobeSize && !known;
             if (GUILayout.Button(L("+ запомнить наряд"), _chip, GUILayout.ExpandWidth(false)))
             { ws.Add(cur); SaveLook(); }
             GUI.enabled = _guiBase;

@@ -402,7 +402,7 @@ namespace GarriTec
             if (_view == null || !_view.home) { GUILayout.Label(L("Вернись домой, чтобы ставить украшения"), _small); return; }
             GUILayout.BeginHorizontal();
             GUILayout.Label(L("Место:"), _small, GUILayout.Width(110f * _ui));
-            for (var i = 0; i < 8; i++)
+            for (var i = 0; i < YardSpots; i++)
             {
                 var at = YardAt(i);
                 // A kind missing from YardKinds makes IndexOf return −1; such a kind is shown by

@@ -217,7 +217,7 @@ public partial class StripClient : MonoBehaviour
     /// <summary>
     /// A hat's bottom row sits 8 pixel rows below the hero's top, plus the hat's own offset.
     /// </summary>
-    private static int HatBottomRow(int bottom) { return 8 + bottom; }
+    private static int HatBottomRow(int bottom) { return HeroArt.HairLine + bottom; }
     private static float HatRisePx(string hat, float fp)
     {
         if (string.IsNullOrEmpty(hat) || !Hats.TryGetValue(hat, out var h)) return 0f;
@@ -234,7 +234,7 @@ public partial class StripClient : MonoBehaviour
         if (front) flip = false;
         // The hat's centre column shifts by one art pixel when the hero faces the other way or is
         // seen from the front. This keeps it over the head.
-        float cx = hero.x + (flip || front ? 10.5f : 11.5f) * fp, by = hero.y + (HatBottomRow(h.bottom) + bob) * fp;
+        float cx = hero.x + (flip || front ? 10.5f : HeroArt.HeadCenter) * fp, by = hero.y + (HatBottomRow(h.bottom) + bob) * fp;
         // Rounded to whole screen pixels so the hat does not blur against the hero.
         var r = new Rect(Mathf.Round(cx - t.width * fp / 2), Mathf.Round(by - t.height * fp), t.width * fp, t.height * fp);
         if (!flip) GUI.DrawTexture(r, t);
