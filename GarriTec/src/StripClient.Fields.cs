@@ -371,11 +371,11 @@ namespace GarriTec
         /// UI scale factor; pixel sizes across the strip multiply by it.
         /// </summary>
         float _ui = 1f;
-        int _height = 140;
+        int _height = BaseHeight;
         // The height the window is actually at, sent to the panel as a cap. It
         // lags `_height` while a resize animates, so the ceiling the server
         // reports never chases the very resize it is checking.
-        int _windowHeight = 140;
+        int _windowHeight = BaseHeight;
         /// <summary>
         /// -1 means no resize is pending.
         /// </summary>

@@ -106,7 +106,7 @@ namespace GarriTec
                 // every density decays to about 0.
                 long.TryParse(s.Substring(0, bar), out long then);
                 // Шрам затягивается: 0.9^(дней).
-                float aged = Mathf.Pow(0.9f, Mathf.Max(0f, (UnixNow() - then) / 86400f));
+                float aged = Mathf.Pow(1f - PathRegrowPerDay, Mathf.Max(0f, (UnixNow() - then) / 86400f));
                 string[] vals = s.Substring(bar + 1).Split(',');
                 // Extra values past 100 are ignored, missing ones stay 0, and unparseable entries
                 // are skipped one by one.
