@@ -70,6 +70,18 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void AtelierCardShowsARecipeOfATradeWithNoName()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server);
+            server.Send(Catalog.Replace("\"recipes\":[", "\"recipes\":[{\"id\":\"nail\",\"station\":\"atelier\",\"prof\":\"smith\",\"level\":2,"
+                + "\"output\":\"nail\",\"n\":1,\"secs\":5,\"inputs\":[{\"item\":\"wood\",\"n\":1}]},"));
+            server.Send(Plot.Replace("\"kind\":\"workshop\",", "\"kind\":\"atelier\",\"recipe\":\"nail\","));
+            game.ClickAt("rclick", "texture 36x30 ");
+            game.WaitFor("● nail ← Дерево ×1 (smith 2)");   // «smith» is no trade the client names
+        }
+
+        [Fact]
         public void WorkshopCardStopsItsRecipe()
         {
             using var server = new ServerProcess();
@@ -127,7 +139,9 @@ namespace GarriTec.Tests
         {
             using var server = new ServerProcess();
             using var game = Start(server, "look");
-            server.Send("{\"t\":\"my_look\",\"look\":{\"hair\":1,\"skin\":1,\"hairstyle\":0,\"body_set\":true}}");
+            // '.' is an empty pixel, in the look's own emblem and on the easel alike
+            server.Send("{\"t\":\"my_look\",\"look\":{\"hair\":1,\"skin\":1,\"hairstyle\":0,\"body_set\":true,\"emblem\":{\"w\":5,\"h\":5,\"palette\":[0,3],\"pixels\":\"1.1..\"}},"
+                + "\"easel\":{\"w\":16,\"h\":16,\"colors\":[\"#000000\",\"#ffffff\"],\"pixels\":\"1.1.\"},\"easel_title\":\"Закат\"}");
             game.Click("Меню");
             game.Send("wait 0.5");
             game.Send("key Alpha4");
@@ -135,6 +149,9 @@ namespace GarriTec.Tests
             game.WaitFor("есть несохранённые изменения");
             game.Click("Сохранить");
             server.WaitLine(l => l.StartsWith("{\"t\":\"set_look\",\"look\":{\"hair\":1,\"skin\":1,") && l.Contains("\"hairstyle\":2,"));
+            game.Click("Картина");
+            game.Click("Взять с мольберта");
+            game.WaitFor("field \"Закат\"");
         }
 
         [Fact]

@@ -35,8 +35,10 @@ namespace GarriTec.Tests
             using var server = new ServerProcess();
             using var game = new GameProcess(server);
             game.WaitFor("Сейчас ты — Игрок 1");
+            server.Send("{\"t\":\"forest\",\"instance\":3,\"members\":[{\"id\":1,\"name\":\"Игрок 1\"}]}");
+            game.WaitFor("Уйти из леса");
             server.Dispose();
-            game.WaitFor("нет связи с сервером, переподключаюсь…");
+            Assert.DoesNotContain(game.WaitFor("нет связи с сервером, переподключаюсь…"), l => l.Contains("Уйти из леса"));   // the forest is left
             game.Click("Написать соседям");
             game.Send("type раз");
             game.Send("key Return");
@@ -73,9 +75,12 @@ namespace GarriTec.Tests
                 foreach (var row in new[] { "Камера", "Размер панели", "Звуки", "Музыка", "Сервер", "Подселять соседей" })
                     Assert.Contains(rows, l => l.StartsWith("label \"" + row + "\""));
                 string normal = rows.First(l => l.StartsWith("button \"×\""));
+                int[] chip = GameProcess.Box(rows.First(l => l.StartsWith("button \"Крупный\"")));
                 game.Click("Крупный");
-                large = game.Dump().First(l => l.StartsWith("button \"×\""));
+                var after = game.Dump();
+                large = after.First(l => l.StartsWith("button \"×\""));
                 Assert.NotEqual(normal, large);
+                Assert.True(GameProcess.Box(after.First(l => l.StartsWith("button \"Крупный\"")))[3] > chip[3]);   // the panel's styles too, at once
                 game.Quit();
             }
             using var again = new GameProcess(server, home);

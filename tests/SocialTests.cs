@@ -22,15 +22,21 @@ namespace GarriTec.Tests
             Join(game);
             server.Send(Open);
             server.Send(Street);
-            server.Send(StreetInfo);
+            // a founder's street with a jam on for 8100 s and an emblem with empty ('.') pixels
+            server.Send(StreetInfo.Replace("\"level\":1,", "\"level\":1,\"festival\":true,\"festival_left\":8100,\"project\":\"Фонтан\",\"is_founder\":true,"
+                + "\"emblem\":{\"w\":8,\"h\":8,\"colors\":[\"#000000\",\"#ffffff\"],\"pixels\":\"1.1.\"},"));
             game.Click("Улица");
             var tab = game.WaitFor("ул. Липовая");
             Assert.Contains(tab, l => l.Contains("Жители: Игрок 1"));
+            Assert.Contains(tab, l => l.Contains("Праздник идёт: ещё 2 ч 15 мин"));
+            game.Click("Герб");
+            game.WaitFor("К проекту");
             Assert.Contains(tab, l => l.StartsWith("button \"Позвать Оля\""));   // a neighbour not yet living on it
             game.Send("key Alpha1");
             game.WaitFor("в сети");
             game.Click("Оля");
             server.WaitLine(l => l == "{\"t\":\"visit\",\"to\":2}");
+            Assert.DoesNotContain(game.Errors, l => l.Contains("Exception"));
         }
 
         [Fact]
@@ -59,11 +65,19 @@ namespace GarriTec.Tests
             game.Send("type Всем привет");
             game.Send("key Return");
             server.WaitLine(l => l == "{\"t\":\"chat\",\"text\":\"Всем привет\"}");
+            for (int i = 1; i <= 45; i++) server.Send("{\"t\":\"trade_closed\",\"text\":\"обмен " + i + "\"}");
+            server.Send("{\"t\":\"raid_end\",\"text\":\"Все выбрались\",\"win\":true}");
             server.Send("{\"t\":\"log\",\"text\":\"Оля: и тебе привет\"}");
+            game.Click("Меню");   // the raid's end closed it
             game.Click("Оля и тебе привет");   // the newest line, the name in bold, opens the journal
             var journal = game.WaitFor("label \"Журнал\"");
             int foot = GameProcess.Box(journal.First(l => l.StartsWith("field")))[1];   // the chat field; the HUD shows the line below it
             Assert.Contains(journal, l => l.StartsWith("label \"Оля: и тебе привет\"") && GameProcess.Box(l)[1] < foot);
+            // the journal keeps its newest 40 lines, whatever adds them: scrolled to its oldest
+            int[] line = GameProcess.Box(journal.First(l => l.StartsWith("label \"обмен 45\"")));
+            game.Send("scroll " + line[0] + " " + line[1] + " 100");
+            var oldest = game.WaitFor("label \"обмен 8\"");
+            Assert.DoesNotContain(oldest, l => l.StartsWith("label \"обмен 7\""));
         }
 
         [Fact]
@@ -112,13 +126,14 @@ namespace GarriTec.Tests
         }
 
         [Fact]
-        public void ABotsPlotHasNoReportButton()
+        public void ABotsPlotHasNoReportOrFriendButton()
         {
             using var server = new ServerProcess();
             using var game = new GameProcess(server);
             Join(game);
+            server.Send("{\"t\":\"street\",\"left\":[{\"id\":1000001,\"name\":\"Бот\",\"near\":true}],\"right\":[]}");   // placed beside us
             server.Send("{\"t\":\"view\",\"home\":false,\"plot\":1000001,\"owner\":\"Бот\",\"heroes\":[],\"buildings\":[]}");
-            Assert.DoesNotContain(game.WaitFor("button \"Домой\""), l => l.Contains("Жалоба"));
+            Assert.DoesNotContain(game.WaitFor("Переехать"), l => l.Contains("Жалоба") || l.Contains("В друзья"));
         }
 
         // A fresh player: keeps the offered name and closes the guide, so the home tab shows.

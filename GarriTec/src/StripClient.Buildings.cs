@@ -248,9 +248,9 @@ namespace GarriTec
             {
                 if (b.started) return string.Format("{0}: {1}%", name, Mathf.RoundToInt(b.progress * 100f));
                 if (hover || string.IsNullOrEmpty(b.need)) return L("{0}: нужно {1}", name, b.need);
-                // A collapsed label shows only the count of comma-separated missing items.
+                // A collapsed label shows only the count of '+'-joined missing items.
                 // Hovering, or an empty need, shows the full text instead.
-                return L("{0} · не хватает {1}", name, b.need.Split(',').Length);
+                return L("{0} · не хватает {1}", name, b.need.Split('+').Length);
             }
             if ((b.kind == "workshop" || b.kind == "atelier") && string.IsNullOrEmpty(b.recipe))
                 return hover ? L("{0}: выбери рецепт", name) : L("рецепт?");

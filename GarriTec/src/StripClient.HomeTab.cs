@@ -361,7 +361,7 @@ namespace GarriTec
                 GUILayout.Label(L("Сосед поселился рядом сам — сервер подбирает тех, кто играет в те же часы"), S("muted-wrap", () => new GUIStyle(_muted) { wordWrap = true }));
                 GUILayout.BeginHorizontal();
                 GUILayout.FlexibleSpace();
-                if (GUILayout.Button(new GUIContent(L("В друзья"), L("Если согласится — останетесь соседями навсегда")), _btn, GUILayout.ExpandWidth(false)))
+                if (!IsBot(_view.plot) && GUILayout.Button(new GUIContent(L("В друзья"), L("Если согласится — останетесь соседями навсегда")), _btn, GUILayout.ExpandWidth(false)))
                     Send(Cmd.FriendAsk(_view.plot));
                 // Moving away also asks for confirmation and takes you home.
                 if (Confirm("near-move", L("Переехать"), _btn, GUILayout.ExpandWidth(false)))

@@ -93,7 +93,7 @@ namespace GarriTec
             if (c == null || c.w != 8 || string.IsNullOrEmpty(c.pixels)) return;
             for (int i = 0; i < c.pixels.Length && i < 64; i++)
             {
-                int idx = Convert.ToInt32(c.pixels[i].ToString(), 16);
+                int idx = HexDigit(c.pixels[i]);
                 // Palette index 0 and indices past the colour list stay empty. A colour that is
                 // not in _colors maps through IndexOf to -1, which is also empty.
                 if (idx > 0 && idx < c.colors.Length) _streetPx[i] = System.Array.IndexOf(_colors, c.colors[idx]);

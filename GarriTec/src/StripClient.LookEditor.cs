@@ -51,7 +51,7 @@ public partial class StripClient : MonoBehaviour {
         for (int i = 0; i < px.Length; i++) {
             // Each pixel char is one hex digit indexing the palette; a missing canvas, short pixel
             // string or absent entry reads as 0.
-            int d = c != null && c.pixels != null && i < c.pixels.Length ? System.Convert.ToInt32(c.pixels[i].ToString(), 16) : 0;
+            int d = c != null && c.pixels != null && i < c.pixels.Length ? HexDigit(c.pixels[i]) : 0;
             // Index 0 and any index past the palette become -1, the empty cell, so slot 0 never
             // carries a colour.
             px[i] = d > 0 && d < c.palette.Length ? c.palette[d] : -1;

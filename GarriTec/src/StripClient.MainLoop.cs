@@ -311,6 +311,8 @@ namespace GarriTec
             if (InRaid || _raidExpanded || _raidEndUntil > 0) FinishRaid();
             _squareId = 0;
             _square = Array.Empty<SquareMember>();
+            _forestId = 0;
+            _forest = Array.Empty<SquareMember>();
             _friendAsks.Clear();
             _board = null;
             _houseOpen = false;
@@ -363,8 +365,8 @@ namespace GarriTec
         // ---------- Drawing ----------
         private void EnsureStyles()
         {
-            // Styles are built once, on the first OnGUI, with the _ui value at that moment. Later
-            // changes to _ui do not reach these sizes.
+            // Styles are built on the first OnGUI with the _ui value at that moment, and again
+            // whenever ApplySize clears _label for a new _ui.
             if (_label != null) return;
             BuildTheme();
             _label = new GUIStyle(GUI.skin.label)

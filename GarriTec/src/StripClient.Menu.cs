@@ -309,7 +309,7 @@ namespace GarriTec
             var body = new Rect(_menuRect.x + U(16), head.yMax + U(10), _menuRect.width - U(32), foot.y - head.yMax - U(18)); // воздух между шапкой и ножкой
             float bodyPad = U(12); _bodyW = body.width - bodyPad; // справа — место для полосы прокрутки
             // Label styles are swapped for menu styles during the panel and restored after
-            // EndArea.
+            // EndArea, unless the panel cleared _label to have the styles rebuilt.
             var wasL = _label; var wasS = _small;
             _label = _menuLabel; _small = _menuSmall;   // стили меню на время отрисовки панели
             GUILayout.BeginArea(body);
@@ -344,7 +344,7 @@ namespace GarriTec
                 case Panel.Album: DrawAlbumPanel(); break;
             }
             GUILayout.EndVertical(); GUILayout.EndScrollView(); GUI.enabled = wasEnabled; _guiBase = true;
-            GUILayout.EndArea(); _label = wasL; _small = wasS;
+            GUILayout.EndArea(); if (_label != null) { _label = wasL; _small = wasS; }
             // The tooltip pill is drawn last so it lies above the panel; the build and raid panels
             // get none.
             if (!string.IsNullOrEmpty(GUI.tooltip) && _panel != Panel.Build && _panel != Panel.Raid && Event.current.type == EventType.Repaint) // подсказка — сразу, в пилюле над курсором

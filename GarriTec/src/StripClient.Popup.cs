@@ -551,6 +551,7 @@ namespace GarriTec
                     _raidWin = m.win;
                     _raidEndUntil = UnityEngine.Time.time + 60f;
                     _log.Add(((m.win ? L("Рейд: победа. ") : L("Рейд: поражение. ")) + m.text, false, UnityEngine.Time.time));
+                    if (_log.Count > 40) _log.RemoveAt(0);
                     // An end with no raid running is finished at once; otherwise the result is
                     // shown over the raid view.
                     if (_raidState == null) FinishRaid();

@@ -121,6 +121,7 @@ namespace GarriTec
         void ReleaseKeys()
         {
             _heldDirs.Clear();
+            _usesHeld.Clear();
             _spaceHeld = false;
             // A stop command is sent only if a non-zero direction was last sent and the raid is
             // still live, so a release with nothing held sends nothing.

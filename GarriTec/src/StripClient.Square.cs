@@ -358,8 +358,8 @@ namespace GarriTec
             Heading(cap);
             GUILayout.Label(s.festival ? L("<b>{0}</b> <color=#{1}>· {2} · +10% к добыче всем на сутки</color>", s.project, Rgb(Pal.Muted), s.project_info)
                 : L("<b>{0}</b> <color=#{1}>· {2} · +3% к добыче всем</color>", s.project, Rgb(Pal.Muted), s.project_info), _text);
-            // festival_left is in minutes: 135 shows as 2 h 15 min.
-            if (s.festival_left > 0) GUILayout.Label(L("Праздник идёт: ещё {0} ч {1} мин", s.festival_left / 60, s.festival_left % 60), _text2);
+            // festival_left is in seconds: 8100 shows as 2 h 15 min.
+            if (s.festival_left > 0) GUILayout.Label(L("Праздник идёт: ещё {0} ч {1} мин", s.festival_left / 3600, s.festival_left / 60 % 60), _text2);
             foreach (var need in s.need ?? Array.Empty<NeedView>())
             {
                 GUILayout.BeginHorizontal();

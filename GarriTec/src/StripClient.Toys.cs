@@ -592,7 +592,7 @@ namespace GarriTec
                     _trade = m; return true;
                 case "trade_closed":
                     if (_trade != null && _trade.id == m.id) _trade = null;
-                    _log.Add((m.text, false, Time.time)); return true; // «обмен отменён/принят»
+                    _log.Add((m.text, false, Time.time)); if (_log.Count > 40) _log.RemoveAt(0); return true; // «обмен отменён/принят»
                 default: return false;
             }
         }

@@ -326,7 +326,7 @@ namespace GarriTec
             {
                 // Each character of the packed pixel string is one hex digit, so one pixel holds a
                 // palette index from 0 to 15; pixels past the end of the string read as 0.
-                int v = i < cv.pixels.Length ? Convert.ToInt32(cv.pixels[i].ToString(), 16) : 0;
+                int v = i < cv.pixels.Length ? HexDigit(cv.pixels[i]) : 0;
                 // Index 0 and any index outside the canvas palette become -1, which is empty. A
                 // colour missing from the local _colors list also ends up as -1, because IndexOf
                 // returns -1 for it.
