@@ -185,6 +185,25 @@ namespace GarriTec.Tests
         }
 
         [Fact]
+        public void TwoFriendsArrivingAtOnceAreTwoMomentsInTheirShape()
+        {
+            using var server = new ServerProcess();
+            using var game = Start(server, "album");
+            server.Send("{\"t\":\"friends\",\"list\":[{\"id\":2,\"name\":\"Оля\"},{\"id\":3,\"name\":\"Петя\"}]}");
+            const string me = "{\"id\":1,\"name\":\"Игрок 1\",\"x\":50}";
+            server.Send(Plot.Insert(Plot.Length - 1, ",\"heroes\":[" + me + "]"));
+            server.Send(Plot.Insert(Plot.Length - 1, ",\"heroes\":[" + me + ",{\"id\":2,\"name\":\"Оля\",\"x\":30},{\"id\":3,\"name\":\"Петя\",\"x\":70}]"));
+            game.Send("wait 4");   // each is caught 2.5 s after the arrival, within the same second
+            game.Click("Альбом");
+            game.Click("Моменты");
+            var frame = game.WaitFor("В гости пришёл друг: Оля");
+            Assert.Equal(2, System.IO.Directory.GetFiles(System.IO.Path.Combine(game.Home, ".config", "unity3d", "GarriTec", "GarriTec", "moments"), "*.png").Length);
+            var picture = frame[frame.FindIndex(l => l.Contains("В гости пришёл друг: Оля")) - 1].Split(' ');   // texture WxH x,y,w,h
+            int[] size = System.Array.ConvertAll(picture[1].Split('x'), int.Parse), shown = System.Array.ConvertAll(picture[2].Split(','), int.Parse);
+            Assert.InRange(shown[3], shown[2] * size[1] / size[0] - 1, shown[2] * size[1] / size[0] + 1);   // the picture keeps its aspect ratio
+        }
+
+        [Fact]
         public void FocusStartsAndCountsDown()
         {
             using var server = new ServerProcess();

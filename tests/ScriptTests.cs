@@ -120,6 +120,7 @@ namespace GarriTec.Tests
             Music.Init(host, 0.5f);
             var source = (AudioSource)typeof(Music).GetField("s_source",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Equal(0f, source.volume);   // it fades in to the setting
             var until = DateTime.Now.AddSeconds(60);
             while (source.clip == null && DateTime.Now < until) { Music.Update(0.5f); Thread.Sleep(50); }
             Assert.InRange(source.clip.samples, 22050 * 50, 22050 * 51);

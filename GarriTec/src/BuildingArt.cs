@@ -268,7 +268,7 @@ namespace GarriTec
                     {
                         // Sunflower stems are 8 to 10 px, tall enough that the head clears the
                         // other two rows in the same plot.
-                        int ht = 8 + (x * 3) % 3;
+                        int ht = 8 + (x * 7) % 3;
                         g.Rect(x, top - 1 - ht, 1, ht, stem);
                         g.Set(x - 1, top - 4, sprout); g.Set(x + 1, top - 6, sprout);
                         int hy = top - 2 - ht;

@@ -32,6 +32,7 @@ namespace GarriTec
             s_source.playOnAwake = false;
             s_source.loop = true;
             s_source.spatialBlend = 0f;
+            s_source.volume = 0f;   // fades in to the setting
             s_volume = volume;
             // Composing takes a while, so it runs off the main thread; AudioClip may only be built
             // on the main thread, which Update does.

@@ -85,7 +85,7 @@ namespace GarriTec
                 DrawSwaying(WorldArt.Tree(pal, 1 + i % 2, form), fx[i] * k, gy, fp, i % 2 == 1, TreeSway(950 + i, false));
             }
             // ground band
-            DrawGroundBand(W, gy, ForestGround, false);
+            DrawGroundBand(W, gy, PixelArt.Ground["autumn"], false);
             // first fallen leaves half-buried
             if (repaint)
                 for (int i = 0; i * 9 * fp < W; i++)

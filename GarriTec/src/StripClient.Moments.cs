@@ -297,7 +297,7 @@ namespace GarriTec
                 tex.ReadPixels(new Rect(f.x, f.y, w, h), 0, 0);
                 tex.Apply();
                 Directory.CreateDirectory(MomentsDir);
-                var file = System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".png";
+                var file = System.DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".png";
                 File.WriteAllBytes(System.IO.Path.Combine(MomentsDir, file), tex.EncodeToPNG());
                 Destroy(tex);
 
@@ -375,7 +375,7 @@ namespace GarriTec
                 {
                     // The height keeps the image's aspect ratio. Max(1, width) guards against a
                     // zero-width texture.
-                    float imgW = cardW - U(16), imgH = cardW * tex.height / Mathf.Max(1, tex.width);
+                    float imgW = cardW - U(16), imgH = imgW * tex.height / Mathf.Max(1, tex.width);
                     var r = GUILayoutUtility.GetRect(imgW, imgH, GUILayout.ExpandWidth(false));
                     if (Event.current.type == EventType.Repaint)
                     {

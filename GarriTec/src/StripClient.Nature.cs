@@ -45,13 +45,12 @@ namespace GarriTec
                 if (stage == 1) _localBubbles[_me] = (L("Ааах…"), Time.time + 1.1f);
                 if (stage == 3)
                 {
-                    // GreetWord is called twice here; both calls read the clock, so near an hour
-                    // boundary the moment and the bubble could get different words.
-                    Moment("morning", GreetWord(), x, 0.3f, 0f);
+                    var word = GreetWord();
+                    Moment("morning", word, x, 0.3f, 0f);
                     // The bubble lasts until 7 s after the greeting began: at stage 3 entry t is
                     // about 3.7, so it shows for about 3.3 s and disappears together with the
                     // greeting animation.
-                    _localBubbles[_me] = (GreetWord(), Time.time + GreetSecs - t);
+                    _localBubbles[_me] = (word, Time.time + GreetSecs - t);
                     for (int i = 0; i < 3; i++)
                         _hearts.Add((new Vector2(x + (i - 1) * 8 * fp, gy - 36 * fp + i * 3 * fp), Time.time));
                 }

@@ -36,7 +36,7 @@ namespace GarriTec
                     Mathf.Clamp01((float)s.boss.hp / s.boss.max) : 0f;
                 // In these modes hp counts what is still left to collect, so the bar is inverted
                 // to show progress gained. For example hp 3 of max 10 fills 70%.
-                bool gained = s.mode == "cave" || s.mode == "night" || s.mode == "manor";
+                bool gained = s.mode == "treasure" || s.mode == "cave" || s.mode == "night" || s.mode == "manor";
                 if (gained) frac = 1f - frac;
                 // Skips the fill when it would have zero width, so a rounded zero-width texture is
                 // not drawn.

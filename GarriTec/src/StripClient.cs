@@ -1056,7 +1056,7 @@ private static readonly string[] GlassesNames = CharacterArt.EyewearNames.ToArra
         private static readonly string[] Predictions = new[]
         {
             "Сегодня повезёт в рейде", "Сосед принесёт подарок", "Найдёшь редкую находку", "Рыба клюнет с первого раза",
-            "Лучший день для стройки", "Торговля пойдёт бойко", "Загляни к соседу — будет приятно",
+            "Лучший день для стройки", "Торговля пойдёт бойко",
         };
         private static readonly string[][] SnowmanStages = new[]
         {
