@@ -129,8 +129,7 @@ namespace GarriTec.Tests
             server.Send("{\"t\":\"raid_state\",\"mode\":\"treasure\",\"floor\":1,\"w\":4,\"h\":3,\"tiles\":\"............\",\"boss\":{\"hp\":3,\"max\":10}}");
             var frame = game.WaitFor("Золото: 7 / 10");
             int[] bar = GameProcess.Box(frame.First(l => l.Contains("Золото: 7 / 10")));
-            var fill = frame.Where(l => l.StartsWith("texture ")).Select(l => Array.ConvertAll(l.Split(' ')[2].Split(','), int.Parse))
-                .First(r => r[0] == bar[0] && r[1] == bar[1] && r[2] < bar[2]);
+            var fill = frame.Where(l => l.StartsWith("texture ")).Select(GameProcess.Box).First(r => r[0] == bar[0] && r[1] == bar[1] && r[2] < bar[2]);
             Assert.InRange(fill[2], bar[2] * 0.69, bar[2] * 0.71);   // the 7 collected, not the 3 left
         }
 

@@ -144,14 +144,14 @@ namespace GarriTec.Tests
         public void ClickAt(string step, string control)
         {
             string line = Settled(control).Find(l => l.StartsWith(control));
-            var r = Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
+            var r = Box(line);
             Send(step + " " + (r[0] + r[2] / 2) + " " + (r[1] + r[3] / 2));
             Send("wait 0.2");
         }
 
-        /// x, y, w, h of a dumped control.
+        /// x, y, w, h of a dumped control or texture.
         public static int[] Box(string line) =>
-            line.Substring(line.LastIndexOf('"') + 2).Split(' ')[0].Split(',').Select(int.Parse).ToArray();
+            Array.ConvertAll(line.Split(' ').Last(t => t.Count(c => c == ',') == 3).Split(','), int.Parse);
 
         /// Quits through the game (so settings are saved) and waits for the exit.
         public void Quit()

@@ -198,8 +198,8 @@ namespace GarriTec.Tests
             game.Click("Моменты");
             var frame = game.WaitFor("В гости пришёл друг: Оля");
             Assert.Equal(2, System.IO.Directory.GetFiles(System.IO.Path.Combine(game.Home, ".config", "unity3d", "GarriTec", "GarriTec", "moments"), "*.png").Length);
-            var picture = frame[frame.FindIndex(l => l.Contains("В гости пришёл друг: Оля")) - 1].Split(' ');   // texture WxH x,y,w,h
-            int[] size = System.Array.ConvertAll(picture[1].Split('x'), int.Parse), shown = System.Array.ConvertAll(picture[2].Split(','), int.Parse);
+            string picture = frame[frame.FindIndex(l => l.Contains("В гости пришёл друг: Оля")) - 1];   // texture WxH x,y,w,h
+            int[] size = System.Array.ConvertAll(picture.Split(' ')[1].Split('x'), int.Parse), shown = GameProcess.Box(picture);
             Assert.InRange(shown[3], shown[2] * size[1] / size[0] - 1, shown[2] * size[1] / size[0] + 1);   // the picture keeps its aspect ratio
         }
 

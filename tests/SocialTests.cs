@@ -29,9 +29,9 @@ namespace GarriTec.Tests
             var tab = game.WaitFor("ул. Липовая");
             Assert.Contains(tab, l => l.Contains("Жители: Игрок 1"));
             Assert.Contains(tab, l => l.Contains("Праздник идёт: ещё 2 ч 15 мин"));
+            Assert.Contains(tab, l => l.StartsWith("button \"Позвать Оля\""));   // a neighbour not yet living on it
             game.Click("Герб");
             game.WaitFor("К проекту");
-            Assert.Contains(tab, l => l.StartsWith("button \"Позвать Оля\""));   // a neighbour not yet living on it
             game.Send("key Alpha1");
             game.WaitFor("в сети");
             game.Click("Оля");

@@ -46,13 +46,15 @@ namespace GarriTec
                     // A recipe with no profession is open to everyone at any level; out of season
                     // it is locked whatever the level.
                     var unlocked = (string.IsNullOrEmpty(r.prof) || ProfLevel(r.prof) >= r.level) && inSeason;
-                    var lock_ = !inSeason ? L(" (не сезон)") : unlocked ? "" : $" ({L(ProfNames.TryGetValue(r.prof, out var lockName) ? lockName : r.prof)} {r.level})";
+                    // A trade missing from ProfNames is shown by its id.
+                    var profName = !string.IsNullOrEmpty(r.prof) && ProfNames.TryGetValue(r.prof, out var named) ? named : r.prof;
+                    var lock_ = !inSeason ? L(" (не сезон)") : unlocked ? "" : $" ({L(profName)} {r.level})";
                     // Each button sets GUI.enabled for itself and the next line restores the base
                     // state, so a locked recipe does not grey out what follows.
                     GUI.enabled = _guiBase && unlocked;
                     var tip = string.IsNullOrEmpty(r.prof)
                         ? L("Доступно всем")
-                        : L("{0}, уровень {1}. Партия {2} с", L(ProfNames.TryGetValue(r.prof, out var tipName) ? tipName : r.prof), r.level, Mathf.RoundToInt(r.secs));
+                        : L("{0}, уровень {1}. Партия {2} с", L(profName), r.level, Mathf.RoundToInt(r.secs));
                     if (GUILayout.Button(new GUIContent((b.recipe == r.id ? "● " : "") + RecipeText(r) + lock_, tip), _btn, GUILayout.Width(250 * _ui)))
                         Send(Cmd.Recipe(b.id, r.id));
                     GUI.enabled = _guiBase;

@@ -405,11 +405,12 @@ public partial class StripClient : MonoBehaviour
         if (friend == null) return null;
         // Both heroes derive the same exchange number from the lower id. This way they agree on
         // whose turn it is.
-        int exchange = Mathf.FloorToInt((Time.time + Mathf.Min(h.id, friend.id)) / 4f);
+        float clock = Time.time + Mathf.Min(h.id, friend.id);
+        int exchange = Mathf.FloorToInt(clock / 4f);
         bool mine = h.id < friend.id;
         // On even exchanges the lower id speaks, on odd ones the higher id. A line shows only for
         // the first 2.5 s of each 4 s exchange.
-        if (((exchange % 2 == 0) != mine) || Mathf.Repeat(Time.time + Mathf.Min(h.id, friend.id), 4f) > 2.5f) return null;
+        if (((exchange % 2 == 0) != mine) || Mathf.Repeat(clock, 4f) > 2.5f) return null;
         // The text rotates through ChatLines every two exchanges. The speaker's id offsets it so
         // different pairs say different things.
         return L(ChatLines[(exchange / 2 + h.id) % ChatLines.Length]);
