@@ -191,19 +191,22 @@ namespace GarriTec
                     if (j > i) GUILayout.Space(gap);
                     (string name, string det, bool here, var plot, FriendView fv) = all[j];
                     Rect b = GUILayoutUtility.GetRect(w, cardH, GUILayout.Width(w), GUILayout.Height(cardH));
+                    // The card is painted first, so that its arrows show on top of it.
+                    bool repaint = Event.current.type == EventType.Repaint;
+                    if (repaint) GUI.Box(b, GUIContent.none, _placeStyle);
                     // Order on the street: every neighbour's card has corner
                     // arrows that move it left or right.
                     if (plot >= 0)
                     {
                         float ab = U(20), ah = U(18);
                         Rect rArr = new Rect(b.xMax - ab - U(4), b.yMax - ah - U(6), ab, ah);
-                        // The arrows are drawn before the card button that lies under them, so
+                        // The arrows come before the card button that lies under them, so
                         // they get the click first and a click on an arrow does not also visit the
                         // plot.
                         if (GUI.Button(new Rect(rArr.x - ab - U(2), rArr.y, ab, rArr.height), new GUIContent("‹", L("Передвинуть влево по улице")), _btn)) Send(Cmd.StreetMove(plot, -1));
                         if (GUI.Button(rArr, new GUIContent("›", L("Передвинуть вправо по улице")), _btn)) Send(Cmd.StreetMove(plot, 1));
                     }
-                    if (GUI.Button(b, GUIContent.none, _placeStyle))
+                    if (!repaint && GUI.Button(b, GUIContent.none, _placeStyle))
                     {
                         // The home entry carries plot -1.
                         if (plot < 0) Send(Cmd.Home());
