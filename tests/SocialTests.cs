@@ -34,11 +34,8 @@ namespace GarriTec.Tests
             game.WaitFor("К проекту");
             game.Send("key Alpha1");
             var home = game.WaitFor("в сети");
-            // Оля's card is painted under its reorder arrows, not over them
-            int arrow = home.FindIndex(l => l.StartsWith("button \"›\""));
-            int[] a = GameProcess.Box(home[arrow]);
-            Assert.True(home.FindLastIndex(l => l.Contains(" \"\" ") && GameProcess.Box(l) is var c
-                && c[0] <= a[0] && c[1] <= a[1] && a[0] + a[2] <= c[0] + c[2] && a[1] + a[3] <= c[1] + c[3]) < arrow);
+            // no empty button (Оля's card) is painted after its reorder arrows, over them
+            Assert.DoesNotContain(home.SkipWhile(l => !l.StartsWith("button \"›\"")), l => l.StartsWith("button \"\""));
             game.Click("Оля");
             server.WaitLine(l => l == "{\"t\":\"visit\",\"to\":2}");
             Assert.DoesNotContain(game.Errors, l => l.Contains("Exception"));
